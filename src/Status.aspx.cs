@@ -1,0 +1,186 @@
+using System;
+using System.Net.NetworkInformation;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Xml.Serialization;
+using System.Security.Cryptography;
+using System.Threading;
+using Jalsano.TDS.BusinessObjects;
+using Jalsano.TDS.Exceptions;
+using Jalsano.TDS.Facade;
+using Jalsano.TDS.BusinessObjects.EReturn;
+using Jalsano.Framework;
+using Jalsano.TDS.DataObjects;
+using Jalsano.TDS.BusinessObjects.eReturnClasses;
+
+
+
+
+
+public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventHandler
+{
+    #region Protected Variable
+
+    /// <summary>
+    /// Hidden fields are posted back with the form, so their values survive postbacks, unlike the
+    /// instance fields below, which start over with each new page object.
+    /// </summary>
+    protected System.Web.UI.WebControls.HiddenField hdnFinYear;
+    protected System.Web.UI.WebControls.HiddenField hdnReviseNumber;
+    protected System.Web.UI.WebControls.HiddenField hdnIsValidEReturn;
+    protected System.Web.UI.WebControls.HiddenField hdnAckNo;
+    protected System.Web.UI.WebControls.HiddenField hdnProcess;
+    protected System.Web.UI.WebControls.HiddenField hdntdsTAN;
+    protected System.Web.UI.WebControls.HiddenField hdnDeductorTAN;
+    protected System.Web.UI.WebControls.HiddenField hdnNoOfDays;
+    protected System.Web.UI.WebControls.HiddenField hdnOrgPRN;
+    protected System.Web.UI.WebControls.HiddenField hdnPrePRN;
+    protected System.Web.UI.WebControls.HiddenField hdnFiledDate;
+    protected System.Web.UI.WebControls.HiddenField hdnDeletedRecordsCount;
+    protected System.Web.UI.WebControls.HiddenField hdnIsCorrectionStarted;
+    protected System.Web.UI.WebControls.HiddenField hdnC9Found;
+    protected System.Web.UI.WebControls.HiddenField hdnisUpdated;
+
+    /// <summary>
+    /// An ASP.NET AJAX Timer raises a postback at each interval while it is enabled.
+    /// </summary>
+    protected System.Web.UI.Timer timer1;
+
+    protected System.Web.UI.UpdatePanel UpdatePanel1;
+
+    protected System.Web.UI.WebControls.TextBox txtMediaUsed;
+
+    protected System.Web.UI.WebControls.TextBox txtNoOfMedia;
+
+    protected System.Web.UI.WebControls.TextBox txtPlace;
+
+    protected System.Web.UI.WebControls.TextBox txtDate;
+
+    protected System.Web.UI.WebControls.Button btnPreview;
+
+    protected System.Web.UI.WebControls.Button btnCancel;
+
+    protected System.Web.UI.WebControls.Panel pnlPopUp27A;
+
+    protected System.Web.UI.WebControls.Label lblStatus;
+
+    protected System.Web.UI.WebControls.Label lblCorrCount;
+
+    protected System.Web.UI.WebControls.Button btnStart;
+
+    protected System.Web.UI.WebControls.FileUpload fupCorrection;
+
+    protected System.Web.UI.WebControls.Button btnUpload;
+
+    protected System.Web.UI.HtmlControls.HtmlTableRow rowUpload;
+
+    protected System.Web.UI.WebControls.LinkButton lnkErrors;
+
+    protected System.Web.UI.HtmlControls.HtmlGenericControl fileInfo;
+
+    protected System.Web.UI.WebControls.Label lblMsg;
+
+    protected System.Web.UI.WebControls.Label lblTAN;
+
+    protected System.Web.UI.WebControls.Label lblDate;
+
+    protected System.Web.UI.WebControls.Label lblForm;
+
+    protected System.Web.UI.WebControls.Label lblFinYear;
+
+    protected System.Web.UI.WebControls.Label lblQuarter;
+
+    protected System.Web.UI.WebControls.Label lblOrgPRN;
+
+    protected System.Web.UI.WebControls.Label lblChallanCount;
+
+    protected System.Web.UI.WebControls.Label lblPrePRN;
+
+    protected System.Web.UI.WebControls.Label lblDeductionCount;
+
+    protected System.Web.UI.HtmlControls.HtmlGenericControl Fieldset1;
+
+    protected System.Web.UI.HtmlControls.HtmlTableRow rowInfo;
+
+    protected System.Web.UI.WebControls.Button btnDeductor;
+
+    protected System.Web.UI.WebControls.Button btnChallan;
+
+    protected System.Web.UI.WebControls.Button btnMaster;
+
+    protected System.Web.UI.WebControls.Button btnPANUpdate;
+
+    protected System.Web.UI.WebControls.Button btnDeduction;
+
+    protected System.Web.UI.WebControls.Button btnDisplayLinkedChallans;
+
+    protected System.Web.UI.WebControls.Button btnSalary;
+
+    protected System.Web.UI.WebControls.Repeater rptCorrectionSummary;
+
+    protected System.Web.UI.WebControls.Panel navPanel;
+
+    protected System.Web.UI.WebControls.FileUpload fileUpload;
+
+    protected System.Web.UI.WebControls.CheckBox chkCIN;
+
+    protected System.Web.UI.WebControls.Button btnCorrectioneReturn;
+
+    protected System.Web.UI.WebControls.Button btnGetFiles;
+
+    protected System.Web.UI.WebControls.HyperLink lnkForm27A;
+
+    protected System.Web.UI.WebControls.HyperLink hlnkOpenOutput;
+
+    protected System.Web.UI.WebControls.HyperLink hlnkDownloadFvu;
+
+    protected System.Web.UI.WebControls.HyperLink hlnkDownloadFVUZip;
+
+    protected System.Web.UI.WebControls.HyperLink hlnkStatisticsRpt;
+
+    protected System.Web.UI.WebControls.HyperLink hlnkHtmlError;
+
+    protected System.Web.UI.WebControls.Label lblProcess;
+
+    protected System.Web.UI.WebControls.Button btnUpdate;
+
+    protected System.Web.UI.WebControls.Panel pnlCorrection;
+    #endregion
+
+    #region Local Variable
+
+    UserRoles _userLicences = null;
+    FormType _formType;
+
+    /// <summary>
+    /// Static fields belong to the type, not the page object, so one copy is shared by every
+    /// request and user in the application domain and outlives each request.
+    /// </summary>
+    static string[] postbackVar;
+    static int noOfDays;
+    static double tdsChallanTotal = 0;
+    static string filePath;
+    /// <summary>
+    /// Instance fields are rebuilt for each request, so anything needed on a later postback has to
+    /// be stored elsewhere, such as the hidden fields above.
+    /// </summary>
+    private DateTime fileCreationDate;
+    int deductionCount = 0;
+    static string message;
+    int challanCount = 0;
+    /// <summary>
+    /// Starts true, so it reads as true on any request where no code sets it.
+    /// </summary>
+    private bool HasError = true;
+    private bool value = false;
+    private int deductorStatus = 0;
+
+    /// <summary>
+    /// Starts as Quarter.All on each request until code assigns a specific quarter.
+    /// </summary>
+    private Jalsano.Framework.Quarter _quarter = Quarter.All;
+
+    private string returnValue;
+    #endregion
+}
