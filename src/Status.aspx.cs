@@ -7,12 +7,8 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Threading;
 using Jalsano.TDS.BusinessObjects;
-using Jalsano.TDS.Exceptions;
-using Jalsano.TDS.Facade;
 using Jalsano.TDS.BusinessObjects.EReturn;
 using Jalsano.Framework;
-using Jalsano.TDS.DataObjects;
-using Jalsano.TDS.BusinessObjects.eReturnClasses;
 
 
 

@@ -1,0 +1,54 @@
+#!/usr/bin/env bash
+# Starts the site: fastcgi-mono-server4 serving web/ behind nginx on 127.0.0.1, and the stand-in
+# servers of stubs/. Prints the site's address. Stop it with scripts/stop.sh.
+set -euo pipefail
+root=$(cd "$(dirname "$0")/.." && pwd)
+run="$root/.run"
+port=${PORT:-8080}
+fcgi_port=${FCGI_PORT:-9000}
+mkdir -p "$run"
+"$root/scripts/stop.sh" >/dev/null 2>&1 || true
+
+export MONO_IOMAP=all
+cd "$root/web"
+nohup fastcgi-mono-server4 /applications=/:"$root/web" /socket=tcp:127.0.0.1:$fcgi_port \
+    /loglevels=Error /printlog=true >"$run/fastcgi.log" 2>&1 &
+echo $! >"$run/fastcgi.pid"
+
+cat >"$run/nginx.conf" <<CONF
+worker_processes 1;
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events { worker_connections 64; }
+http {
+    access_log $run/nginx-access.log;
+    client_max_body_size 600m;
+    client_body_temp_path $run/client_body;
+    fastcgi_temp_path $run/fastcgi_temp;
+    proxy_temp_path $run/proxy_temp;
+    uwsgi_temp_path $run/uwsgi_temp;
+    scgi_temp_path $run/scgi_temp;
+    fastcgi_read_timeout 600s;
+    server {
+        listen 127.0.0.1:$port;
+        root $root/web;
+        location / {
+            index Default.aspx;
+            fastcgi_pass 127.0.0.1:$fcgi_port;
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_param PATH_INFO "";
+        }
+    }
+}
+CONF
+nginx -c "$run/nginx.conf"
+
+# Wait until the application answers.
+for i in $(seq 1 60); do
+    if curl -s -o /dev/null "http://127.0.0.1:$port/App_Themes/Standard/Standard.css"; then
+        break
+    fi
+    sleep 1
+done
+echo "http://127.0.0.1:$port/Correction/Status.aspx?FormType=Form26&QuarterSelected=Quarter2"

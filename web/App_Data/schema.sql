@@ -1,0 +1,1 @@
+-- The site's database (SQLite), applied by DB.Open on first use.
