@@ -12,18 +12,13 @@ using System.Reflection;
 using Ionic.Zip;
 
 using Jalsano.Framework;
-using Jalsano.Framework.Controls;
-using Jalsano.Framework.Data;
 using Jalsano.Framework.Utils;
 using Jalsano.Framework.Validations;
-using Jalsano.Framework.Exceptions;
 
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.TDS.BusinessObjects.EReturn;
 using Jalsano.TDS.BusinessLayer.Facade;
 using Jalsano.TDS.DataLayer.DataObjects;
-using Jalsano.DSC.Framework;
-using Jalsano.TDS.Components.CCCI;
 
 
 using System.Linq;
@@ -70,7 +65,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                              {
                                  Name = remain.Split('^')[12].Trim().ToUpper(),
                                  PAN = remain.Split('^')[9].Trim().ToUpper(),
-                                 DeducteeCode = (_formType == FormType.Form24Q) ? 0 : Convert.ToInt32(remain.Split('^')[7]),
+                                 DeducteeCode = (_formType == FormType.Form24) ? 0 : Convert.ToInt32(remain.Split('^')[7]),
                                  PanRef = remain.Split('^')[11].Trim().ToUpper()
                                }
 
@@ -91,7 +86,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                            DeducteeName = remain.Split('^')[12].Trim().ToUpper()
                                            ,
                                            Pan = remain.Split('^')[9].Trim().ToUpper(),
-                                           DeducteeCode = (_formType == FormType.Form24Q) ? 0 : Convert.ToInt32(remain.Split('^')[7]),
+                                           DeducteeCode = (_formType == FormType.Form24) ? 0 : Convert.ToInt32(remain.Split('^')[7]),
                                            CorrectionSerialNo = serialNo
                                            ,
                                            CorrectionStatus = (int)CorrectionStatus.Original
@@ -437,7 +432,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     public void checkDeductorName(string BranchFolder)
     {
         List<eReturnBatchHeader> deductorList = new CorrectionFacade().GetCorrDeductorDetails(Convert.ToInt32(SessionHelper.Current.SelectedBranchID), (int)_formType, (int)_quarter);
-        var type = _formType == FormType.Form27EQ ? "Frm27E" : _formType.ToString();
+        var type = _formType == FormType.Form27E ? "Frm27E" : _formType.ToString();
         var path = BranchFolder + @"\UP" + type + "Q" + (int)_quarter + ".csi";
         // The deductor name is read from the anonymous type's ToString form, "{ nam = ACME }".
         // Splitting on '=' and dropping the last character leaves "ACME". A name that itself

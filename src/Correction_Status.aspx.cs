@@ -16,8 +16,6 @@ using System.Xml.Serialization;
 using System.Net;
 using System.Xml.Schema;
 using System.Security.Cryptography.X509Certificates;
-using WhizModule.EReturn;
-using Jalsano.TDS.BusinessLayer.Concrete;
 using Ionic.Zip;
 using System.Threading;
 

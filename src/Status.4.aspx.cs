@@ -8,9 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Data;
 
 using Jalsano;
-using Jalsano.Security;
 using Jalsano.TDS.BusinessObjects;
-using Jalsano.TDS.DataObjects;
 using Jalsano.Framework;
 using System.IO;
 using System.Globalization;
@@ -219,17 +217,17 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                 // gets no PAN line.
                 if (hdnFinYear.Value == "2009")
                 {
-                    if (_formType == FormType.Form24Q || _formType == FormType.Form26Q)
+                    if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
-                        desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24Q)
-                            ? "95%" : (_formType == FormType.Form26Q) ? "85%" : "")
+                        desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24)
+                            ? "95%" : (_formType == FormType.Form26) ? "85%" : "")
                             + ";&nbsp&nbsp&nbspValid PAN Found: "
                             + aff + "%";
                     }
                 }
                 else
                 {
-                    if (_formType == FormType.Form24Q || _formType == FormType.Form26Q)
+                    if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
                         desc += "Required Valid PAN: 100%&nbsp&nbsp&nbspValid PAN Found: "
                             + aff + "%";
@@ -253,7 +251,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
         // Salary corrections apply only to Form24Q in the fourth quarter. GetC4Statement is
         // filtered by branch alone.
-        if (_formType == FormType.Form24Q && _quarter == Quarter.Fourth)
+        if (_formType == FormType.Form24 && _quarter == Quarter.Quarter4)
         {
             List<CorrectionSummary> challanAndSalaryRecordsOnly =
                                                 new CorrectionFacade().
@@ -306,17 +304,17 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
                 if (hdnFinYear.Value == "2009")
                 {
-                    if (_formType == FormType.Form24Q || _formType == FormType.Form26Q)
+                    if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
-                        desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24Q)
-                            ? "95%" : (_formType == FormType.Form26Q) ? "85%" : "")
+                        desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24)
+                            ? "95%" : (_formType == FormType.Form26) ? "85%" : "")
                             + ";&nbsp&nbsp&nbspValid PAN Found: "
                             + aff + "%";
                     }
                 }
                 else
                 {
-                    if (_formType == FormType.Form24Q || _formType == FormType.Form26Q)
+                    if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
                         desc += "Required Valid PAN: 100%&nbsp&nbsp&nbspValid PAN Found: "
                             + aff + "%";
@@ -723,13 +721,13 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     {
         switch (formType)
         {
-            case FormType.Form24Q:
+            case FormType.Form24:
                 // Each form type maps to its own filing access flag for the session's financial
                 // year. Any other form type is refused.
                 return ApplicationHelper.Current.License.Features[SessionHelper.Current.FinancialYear].AccessControls[Access.Q4FilingAccess];
-            case FormType.Form26Q:
+            case FormType.Form26:
                 return ApplicationHelper.Current.License.Features[SessionHelper.Current.FinancialYear].AccessControls[Access.Q2FilingAccess];
-            case FormType.Form27Q:
+            case FormType.Form27:
                 return ApplicationHelper.Current.License.Features[SessionHelper.Current.FinancialYear].AccessControls[Access.Q5FilingAccess];
 
             default:

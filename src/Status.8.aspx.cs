@@ -561,11 +561,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     private static bool isUbi = false;
     private static bool IsServiceEnable = false;
     private static bool IsCorrectionStarted = false;
-    private static int spanReference = 0;
-    private static int sPanBranchCode = 0;
     private static bool isKB = false;
-    private static string formType = "";
-    private static string quarter = "";
 
     public void GenerateIds(int branchId, int batchId)
     {

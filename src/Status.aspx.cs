@@ -166,9 +166,9 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     static string message;
     int challanCount = 0;
     /// <summary>
-    /// Starts true, so it reads as true on any request where no code sets it.
+    /// Set by the BSR-code check when it finds errors.
     /// </summary>
-    private bool HasError = true;
+    private bool HasError = false;
     private bool value = false;
     private int deductorStatus = 0;
 
@@ -176,6 +176,20 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     /// Starts as Quarter.All on each request until code assigns a specific quarter.
     /// </summary>
     private Jalsano.Framework.Quarter _quarter = Quarter.All;
+
+    /// <summary>
+    /// These fields are static, so one value is shared by every request and every user in the
+    /// application domain. A value set during one user's request can still be seen during another
+    /// user's request.
+    /// </summary>
+    private static bool isUbi = false;
+    private static bool IsServiceEnable = false;
+    private static bool IsCorrectionStarted = false;
+    private static int spanReference = 0;
+    private static int sPanBranchCode = 0;
+    private static bool isKB = false;
+    private static string formType = "";
+    private static string quarter = "";
 
     private string returnValue;
     #endregion

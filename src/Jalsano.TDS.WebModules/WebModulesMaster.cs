@@ -6,7 +6,7 @@ namespace Jalsano.TDS.WebModules
     /// <summary>
     /// The site's master page: the header panel above each page.
     /// </summary>
-    public class WebModulesMaster : MasterPage
+    public partial class WebModulesMaster : MasterPage
     {
         protected Label lblPanelHeader;
 

@@ -1,5 +1,11 @@
 -- The site's database (SQLite), applied by DB.Open on first use.
 
+-- Correction data of the import (begin)
+-- Correction data of the import (end)
+
+-- Data entry (begin)
+-- Data entry (end)
+
 -- The deductor of each branch, as the returns filed so far name it.
 CREATE TABLE DEDUCTOR (
     BRANCHID INTEGER NOT NULL,

@@ -153,6 +153,8 @@
         </td></tr>
     </table>
 </asp:Panel>
+<%-- Data entry (begin) --%>
+<%-- Data entry (end) --%>
 </ContentTemplate>
 </asp:UpdatePanel>
 </asp:Content>
