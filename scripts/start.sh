@@ -1,13 +1,24 @@
 #!/usr/bin/env bash
-# Starts the site: fastcgi-mono-server4 serving web/ behind nginx on 127.0.0.1, and the stand-in
+# Builds and starts the site: fastcgi-mono-server4 serving web/ behind nginx on 127.0.0.1, and the stand-in
 # servers of stubs/. Prints the site's address. Stop it with scripts/stop.sh.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run="$root/.run"
 port=${PORT:-8080}
 fcgi_port=${FCGI_PORT:-9000}
+csi_port=${CSI_PORT:-8091}
 mkdir -p "$run"
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
+
+# Build the site and the stand-in servers.
+for project in Site.csproj stubs/CsiStandIn/CsiStandIn.csproj; do
+    dotnet build "$root/$project" -nologo -v q >"$run/build.log" 2>&1 || { cat "$run/build.log"; exit 1; }
+done
+
+# The stand-in servers of stubs/.
+nohup mono "$root/stubs/CsiStandIn/bin/CsiStandIn.exe" "http://127.0.0.1:$csi_port/" "$root/stubs/CsiStandIn/challans.txt" \
+    >"$run/csi.log" 2>&1 &
+echo $! >"$run/csi.pid"
 
 export MONO_IOMAP=all
 cd "$root/web"

@@ -1,9 +1,8 @@
 #!/usr/bin/env bash
-# Builds the site, starts it on 127.0.0.1 with a fresh database, runs the tests, stops the site.
+# Builds and starts the site on 127.0.0.1 with a fresh database, runs the tests, stops the site.
 set -uo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
-dotnet build Site.csproj -nologo -v q || exit 1
 rm -f web/App_Data/tds.db
 rm -rf web/UserFiles
 scripts/start.sh || { scripts/stop.sh; exit 1; }

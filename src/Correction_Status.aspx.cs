@@ -67,9 +67,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             string year = FinanceYear.ToString();
             tDate = new DateTime(FinanceYear, Convert.ToInt32(month), Convert.ToInt32(day));
             // The end of the challan search range is today when the year start plus 720 days is
-            // still in the future. Otherwise it stays on 1 April of the year start.
-            if (tDate.AddDays(720) > DateTime.Now)
-                tDate = DateTime.Now;
+            // still in the future. Otherwise it is the year start plus 720 days.
+            tDate = (tDate.AddDays(720) > DateTime.Now) ? DateTime.Now : tDate.AddDays(720);
             if (File.Exists(FolderPath + @"\*.csi"))
             {
                 File.Delete(FolderPath + @"\*.csi");
@@ -79,7 +78,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             string toDayMonth = toDay.Substring(2, 2);
             string toDayYear = toDay.Substring(4, 4);
             string isKBText = string.Empty;
-            isKBText = "https://tin.tin.nsdl.com/oltas/servlet/TanSearch?";
+            isKBText = System.Configuration.ConfigurationManager.AppSettings["CsiSearchUrl"];
             isKBText = isKBText + "TAN_NO=" + TAN1 + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year + "&TAN_TO_DT_DD=" + toDayDay + "&TAN_TO_DT_MM=" + toDayMonth + "&TAN_TO_DT_YY=" + toDayYear + "&HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + toDayDay + "&HIDDEN_TAN_TO_DT_MM=" + toDayMonth + "&HIDDEN_TAN_TO_DT_YY=&appUser=T&submit=Download Challan file&appUser=T";
             string csiPath = FolderPath + @"\UP" + _formType.ToString() + "Q" + (int)(_quarter) + ".csi";
             using (WebClient _WebClient = new WebClient())

@@ -431,8 +431,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     var year1 = Convert.ToInt32(SessionHelper.Current.FinYear);
                     var year2 = year1.ToString();
                     var strDate = new DateTime(year1, Convert.ToInt32(month), Convert.ToInt32(day));
-                    if (strDate.AddDays(720) > DateTime.Now)
-                        strDate = DateTime.Now;
+                    strDate = (strDate.AddDays(720) > DateTime.Now) ? DateTime.Now : strDate.AddDays(720);
 
                     if (File.Exists(lastpath + "\\*.csi"))
                     {
@@ -445,7 +444,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     var strmonth = challandate.Substring(2, 2);
                     var stryear = challandate.Substring(4, 4);
                     var strChallan = string.Empty;
-                    strChallan = "https://tin.tin.nsdl.com/oltas/servlet/TanSearch?";
+                    strChallan = ConfigurationManager.AppSettings["CsiSearchUrl"];
                     strChallan += "TAN_NO=" + TAN + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year2 + "&TAN_TO_DT_DD=" + strday + "&TAN_TO_DT_MM=" + strmonth +
                                 "&TAN_TO_DT_YY=" + stryear + "&" + "HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + strday +
                                 "&HIDDEN_TAN_TO_DT_MM=" + strmonth + "&HIDDEN_TAN_TO_DT_YY=" + "&appUser=T&submit=Download Challan file&appUser=T";
