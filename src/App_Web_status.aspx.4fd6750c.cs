@@ -245,7 +245,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         foreach (var item in challanBSRCodes)
         {
-            int bankIndex = banks.FindIndex(xc => xc.BSRCode == item.BSRCODE);
+            int bankIndex = banks.FindIndex(xc => xc.BankCode == item.BSRCODE);
 
             /* Not a valid BSR Code */
             if (bankIndex == -1)

@@ -354,7 +354,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                                 ShowAlertMessage("Invalid Password");
                                 return;
                             }
-                            string extractedFile = folder + "\\" + fupCorrection.FileName.Substring(0, fupCorrection.FileName.IndexOf('.')) + ".tds";
+                            string extractedFile = folder + "\\" + tdsFileName + ".tds";
                             File.Copy(extractedFile, folder + "\\" + uploadName + ".tds", true);
                             savedFile = folder + "\\" + uploadName + ".tds";
                             if (File.Exists(extractedFile))
