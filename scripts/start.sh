@@ -7,11 +7,12 @@ run="$root/.run"
 port=${PORT:-8080}
 fcgi_port=${FCGI_PORT:-9000}
 csi_port=${CSI_PORT:-8091}
+traces_port=${TRACES_PORT:-8092}
 mkdir -p "$run"
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 
 # Build the site and the stand-in servers.
-for project in Site.csproj stubs/CsiStandIn/CsiStandIn.csproj; do
+for project in Site.csproj stubs/CsiStandIn/CsiStandIn.csproj stubs/TracesStandIn/TracesStandIn.csproj; do
     dotnet build "$root/$project" -nologo -v q >"$run/build.log" 2>&1 || { cat "$run/build.log"; exit 1; }
 done
 
@@ -19,6 +20,9 @@ done
 nohup mono "$root/stubs/CsiStandIn/bin/CsiStandIn.exe" "http://127.0.0.1:$csi_port/" "$root/stubs/CsiStandIn/challans.txt" \
     >"$run/csi.log" 2>&1 &
 echo $! >"$run/csi.pid"
+nohup mono "$root/stubs/TracesStandIn/bin/TracesStandIn.exe" $traces_port "$root/stubs/TracesStandIn/data" >"$run/traces.log" 2>&1 &
+echo $! >"$run/traces.pid"
+mkdir -p "$root/web/UserFiles"
 
 export MONO_IOMAP=all
 cd "$root/web"
@@ -57,7 +61,7 @@ nginx -c "$run/nginx.conf"
 
 # Wait until the application answers.
 for i in $(seq 1 60); do
-    if curl -s -o /dev/null "http://127.0.0.1:$port/App_Themes/Standard/Standard.css"; then
+    if curl -sf -o /dev/null "http://127.0.0.1:$port/App_Themes/Standard/Standard.css"; then
         break
     fi
     sleep 1

@@ -487,6 +487,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
     public void RaiseCallbackEvent(string eventArgument)
     {
+        if (eventArgument.StartsWith("C#") || eventArgument.StartsWith("A#"))
+        {
+            this.returnValue = CallbackEvent(eventArgument);
+            return;
+        }
         string returnValue = string.Empty;
         Form27A form27A = new EReturnFacade().GetForm27ADetail(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
 
@@ -494,7 +499,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         {
             // The text after the last '|' is kept only if it converts to a date other than
             // Common.DefaultDate. Otherwise it is replaced by an empty string.
-            returnValue = Common.ConvertToDateTime(form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|'))) == Common.DefaultDate ? string.Empty : form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|'));
+            returnValue = Common.ConvertToDateTime(form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1)) == Common.DefaultDate ? string.Empty : form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1);
             // This sets the field that GetCallbackResult returns, not the local variable of the
             // same name declared above. If no Form 27A is found, the field keeps its earlier
             // value.

@@ -9,7 +9,7 @@ using System.Web.UI;
 /// <summary>
 /// Base of the site's pages: alerts, the query-string encryption and the page callback.
 /// </summary>
-public class BasePage : Page, ICallbackEventHandler
+public partial class BasePage : Page, ICallbackEventHandler
 {
     private string callbackResult;
 

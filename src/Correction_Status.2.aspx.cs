@@ -8,16 +8,15 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Jalsano.Framework;
 using Jalsano.Security;
-using Jalsano.Security.BusinessObjects;
 using Jalsano;
 using Jalsano.TDS.Facade;
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.TDS.BusinessLayer.Facade;
-using ClsLibrary;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using Ionic.Zip;
 using Jalsano.TDS.BusinessObjects.EReturn;
+using EReturn = Jalsano.TDS.BusinessObjects.EReturn;
 
 public partial class Correction_Status : BasePage, System.Web.SessionState.IRequiresSessionState, System.Web.UI.ICallbackEventHandler
 {
@@ -66,7 +65,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         _bathHeader.LinkedChallans = new List<eReturnChallan>();
 
 
-                        if (this._formType == FormType.eReturn24Q && this._quarter == Quarter.Q4)
+                        if (this._formType == FormType.Form24 && this._quarter == Quarter.Quarter4)
                         {
                             _bathHeader.SalaryDetails = new List<eReturnSalaryDetail>();
                         }
@@ -82,7 +81,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         _bathHeader.ChallanCount = Convert.ToInt32(_splitString[_index]);
                         _index++;
                         // Any form code other than "24Q" or "26Q" is treated as 27Q.
-                        _bathHeader.FormNumber = _splitString[_index] == "24Q" ? FormType.eReturn24Q : _splitString[_index] == "26Q" ? FormType.eReturn26Q : FormType.eReturn27Q;
+                        _bathHeader.FormNumber = _splitString[_index] == "24Q" ? FormType.Form24 : _splitString[_index] == "26Q" ? FormType.Form26 : FormType.Form27;
                         _index++;
                         _bathHeader.TransactionType = _splitString[_index];
                         _index++;
@@ -118,12 +117,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         _bathHeader.FinancialYear = Convert.ToInt32(_splitString[_index].Substring(0, 4));
                         _index++;
                         // Any period other than Q1 to Q3 is treated as Q4.
-                        _bathHeader.Period = _splitString[_index] == "Q1" ? Quarter.Q1 : _splitString[_index] == "Q2" ? Quarter.Q2 : _splitString[_index] == "Q3" ? Quarter.Q3 : Quarter.Q4;
+                        _bathHeader.Period = _splitString[_index] == "Q1" ? Quarter.Quarter1 : _splitString[_index] == "Q2" ? Quarter.Quarter2 : _splitString[_index] == "Q3" ? Quarter.Quarter3 : Quarter.Quarter4;
                         _index++;
                         _bathHeader.DeductorName = _splitString[_index];
                         _index++;
                         _bathHeader.DeductorBranch = _splitString[_index];
-                        _bathHeader.BranchID = Jalsano.TDS.BusinessLayer.Facade.SessionHelper.Current.SelectedBranchID;
+                        _bathHeader.BranchID = SessionHelper.Current.SelectedBranchID;
                         _index++;
                         _bathHeader.Address1 = _splitString[_index];
                         _index++;

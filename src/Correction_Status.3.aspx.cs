@@ -32,7 +32,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         // for 26Q, the remittance fields at positions 33 to 38.
         Boolean _newFVU = Common.ConvertToInt(SessionHelper.Current.FinYear) > 2012;
         BankFacade bankFacade = new BankFacade();
-        DataTable banks = bankFacade.GetBanksDetail();
+        List<Bank> banks = bankFacade.GetBanksDetail();
         DataTable deductees = new CorrectionFacade().GetCorrDeducteeDetail(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter, IsNonemployee, false, allPan);
 
 
@@ -68,10 +68,10 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                    // deductee there.
                                    name = c.remain.Split(Convert.ToChar("^"))[12].Trim().ToUpper(),
                                    reference = c.remain.Split(Convert.ToChar("^"))[9].Trim().ToUpper(),
-                                   code = _formType != FormType.Type24Q ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
+                                   code = _formType != FormType.Form24 ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
                                    panref = c.remain.Split(Convert.ToChar("^"))[11].Trim().ToUpper()
                                }
-                               equals new { name = deductee.Field<string>("NAME").Trim().ToUpper(), reference = deductee.Field<string>("PAN").Trim().ToUpper(), code = _formType != FormType.Type24Q ? deductee.Field<int>("CODE") : 0, panref = deductee.Field<string>("PANREFERENCE").Trim().ToUpper() }
+                               equals new { name = deductee.Field<string>("NAME").Trim().ToUpper(), reference = deductee.Field<string>("PAN").Trim().ToUpper(), code = _formType != FormType.Form24 ? deductee.Field<int>("CODE") : 0, panref = deductee.Field<string>("PANREFERENCE").Trim().ToUpper() }
             join ded in deductionList.AsEnumerable()
               on new
               {
@@ -80,7 +80,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                   // e-return, section, amounts and payment date.
                   name = dontMatchNamepan ? "" : c.remain.Split(Convert.ToChar("^"))[12].Trim().ToUpper(),
                   reference = dontMatchNamepan ? "" : c.remain.Split(Convert.ToChar("^"))[9].Trim().ToUpper(),
-                  code = dontMatchNamepan ? 0 : _formType != FormType.Type24Q ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
+                  code = dontMatchNamepan ? 0 : _formType != FormType.Form24 ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
                   panref = dontMatchNamepan ? "" : c.remain.Split(Convert.ToChar("^"))[11].Trim().ToUpper(),
                   challanNo = NilChallanNo.Contains(c.remain.Split(Convert.ToChar("^"))[3]) ? 0 : Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[3]),
                   ereturn = ShouldMatch ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[4]) : 0,
@@ -96,7 +96,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
               {
                   name = dontMatchNamepan ? "" : ded.DeducteeName.Trim().ToUpper(),
                   reference = dontMatchNamepan ? "" : ded.DeducteePAN.Trim().ToUpper(),
-                  code = dontMatchNamepan ? 0 : _formType != FormType.Type24Q ? ded.DeducteeCode : 0,
+                  code = dontMatchNamepan ? 0 : _formType != FormType.Form24 ? ded.DeducteeCode : 0,
                   panref = dontMatchNamepan ? "" : ded.DeducteePANReference.Trim().ToUpper(),
                   challanNo = ded.ChallanSrNo,
                   ereturn = ShouldMatch ? ded.EReturnID : 0,
@@ -126,16 +126,16 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 taxDeducted = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[13].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[13].Trim()),
                 incomeTax = 0,
                 incomeTaxExpences = 0,
-                infoIncomeTax = Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[14]),
+                infoIncomeTax = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[14].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[14].Trim()),
                 surcharge = 0,
                 surchargeExpences = 0,
-                infoSurcharge = Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[15]),
+                infoSurcharge = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[15].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[15].Trim()),
                 educationCess = 0,
                 deductionCess = 1,
                 infoEductionCess = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[25].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[25].Trim()),
                 infoTotalTax = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[16].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[16].Trim()),
                 deductionStatus = 0,
-                dateOfTDSDeposited = (Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[13].Trim()) > 0) ? (c.remain.Split(Convert.ToChar("^"))[23].Trim() != "" ? new DateTime(Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(4)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(2, 2)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(0, 2))) : currentDate) : (Nullable<DateTime>)null,
+                dateOfTDSDeposited = (Common.ConvertToDouble(c.remain.Split(Convert.ToChar("^"))[13]) > 0) ? (c.remain.Split(Convert.ToChar("^"))[23].Trim() != "" ? new DateTime(Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(4)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(2, 2)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(0, 2))) : currentDate) : (Nullable<DateTime>)null,
                 fileAcknowledgement = c.remain.Split(Convert.ToChar("^"))[27].Trim() == "Y" ? 1 : 0,
                 status = c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "A" ? 1 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "B" ? 2 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "C" ? 3 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "T" ? 4 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "Y" ? 5 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "Z" ? 7 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "S" ? 6 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "R" ? 8 : 0,
                 lowerTax = c.remain.Split(Convert.ToChar("^"))[26].Trim() == "Y" ? 1 : 0,
@@ -145,14 +145,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 quarterTotalAmt = GetNullableInt(null),
                 challanAmount = GetNullableInt(null),
                 natureofPayment = _newFVU ? c.remain.Split(Convert.ToChar("^"))[34].Trim() : string.Empty,
-                stateremitted = _newFVU && _formType == FormType.Type26Q ? (c.remain.Split(Convert.ToChar("^"))[35].Trim().Length > 0 ? Convert.ToChar(c.remain.Split(Convert.ToChar("^"))[35].Trim()) : ' ') : ' ',
-                timecode = _newFVU && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[37].Trim() : string.Empty,
-                taxregimeforAY = _newFVU && _formType == FormType.Type26Q ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[36].Trim()) : -1,
-                bookentry = _newFVU && _formType == FormType.Type26Q ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[38].Trim()) : -1,
-                grossTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[39].Trim() : string.Empty,
-                grossSoChargeTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[40].Trim() : string.Empty,
-                grossTaxCessSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[41].Trim() : string.Empty,
-                grossTotalTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[42].Trim() : string.Empty
+                stateremitted = _newFVU && _formType == FormType.Form26 ? (c.remain.Split(Convert.ToChar("^"))[35].Trim().Length > 0 ? Convert.ToChar(c.remain.Split(Convert.ToChar("^"))[35].Trim()) : ' ') : ' ',
+                timecode = _newFVU && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[37].Trim() : string.Empty,
+                taxregimeforAY = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[36].Trim()) : -1,
+                bookentry = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[38].Trim()) : -1,
+                grossTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[39].Trim() : string.Empty,
+                grossSoChargeTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[40].Trim() : string.Empty,
+                grossTaxCessSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[41].Trim() : string.Empty,
+                grossTotalTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[42].Trim() : string.Empty
 
             }).ToList();
 
@@ -211,7 +211,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         Boolean _newFVU = Common.ConvertToInt(SessionHelper.Current.FinYear) > 2012;
         BankFacade bankFacade = new BankFacade();
-        DataTable banks = bankFacade.GetBanksDetail();
+        List<Bank> banks = bankFacade.GetBanksDetail();
         // Serial numbers continue from the highest one already stored for this branch, form and
         // quarter. If this returns 40, the rows built below are numbered 41, 42, and so on.
         var serialNo = new CorrectionFacade().GetCorrDeductionSNo(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
@@ -229,14 +229,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                              join deductee in deductees.AsEnumerable()
                                on new
                                {
-                                   // The deductee name is trimmed on both sides, while PAN and PAN
-                                   // reference are also upper-cased before comparing.
-                                   name = c.remain.Split(Convert.ToChar("^"))[12].Trim(),
+                                   // The deductee name, PAN and PAN reference are trimmed and
+                                   // upper-cased on both sides before comparing.
+                                   name = c.remain.Split(Convert.ToChar("^"))[12].Trim().ToUpper(),
                                    reference = c.remain.Split(Convert.ToChar("^"))[9].Trim().ToUpper(),
-                                   code = _formType != FormType.Type24Q ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
+                                   code = _formType != FormType.Form24 ? Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[7]) : 0,
                                  panref = c.remain.Split(Convert.ToChar("^"))[11].Trim().ToUpper()
                                  }
-                                 equals new { name = deductee.Field<string>("NAME").Trim(), reference = deductee.Field<string>("PAN").Trim().ToUpper(), code = deductee.Field<int>("CODE"), panref = deductee.Field<string>("PANREFERENCE").Trim().ToUpper() }
+                                 equals new { name = deductee.Field<string>("NAME").Trim().ToUpper(), reference = deductee.Field<string>("PAN").Trim().ToUpper(), code = _formType != FormType.Form24 ? deductee.Field<int>("CODE") : 0, panref = deductee.Field<string>("PANREFERENCE").Trim().ToUpper() }
                              select new
                              {
                                  branchID = SessionHelper.Current.SelectedBranchID,
@@ -255,16 +255,16 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                  taxDeducted = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[13].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[13].Trim()),
                                  incomeTax = 0,
                                  incomeTaxExpences = 0,
-                                 infoIncomeTax = Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[14]),
+                                 infoIncomeTax = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[14].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[14].Trim()),
                                  surcharge = 0,
                                  surchargeExpences = 0,
-                                 infoSurcharge = Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[15]),
+                                 infoSurcharge = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[15].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[15].Trim()),
                                  educationCess = 0,
                                  deductionCess = 1,
                                  infoEductionCess = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[25].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[25].Trim()),
                                  infoTotalTax = Convert.ToDecimal((c.remain.Split(Convert.ToChar("^"))[16].Trim()) == string.Empty ? "0" : c.remain.Split(Convert.ToChar("^"))[16].Trim()),
                                  deductionStatus = 0,
-                                 dateOfTDSDeposited = (Convert.ToDecimal(c.remain.Split(Convert.ToChar("^"))[13].Trim()) > 0) ? (c.remain.Split(Convert.ToChar("^"))[23].Trim() != "" ? new DateTime(Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(4)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(2, 2)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(0, 2))) : currentDate) : (Nullable<DateTime>)null,
+                                 dateOfTDSDeposited = (Common.ConvertToDouble(c.remain.Split(Convert.ToChar("^"))[13]) > 0) ? (c.remain.Split(Convert.ToChar("^"))[23].Trim() != "" ? new DateTime(Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(4)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(2, 2)), Convert.ToInt32(c.remain.Split(Convert.ToChar("^"))[23].Substring(0, 2))) : currentDate) : (Nullable<DateTime>)null,
                                  fileAcknowledgement = c.remain.Split(Convert.ToChar("^"))[27].Trim() == "Y" ? 1 : 0,
                                  status = c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "A" ? 1 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "B" ? 2 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "C" ? 3 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "T" ? 4 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "Y" ? 5 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "Z" ? 7 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "S" ? 6 : c.remain.Split(Convert.ToChar("^"))[29].Trim().ToUpper() == "R" ? 8 : 0,
                                  lowerTax = c.remain.Split(Convert.ToChar("^"))[26].Trim() == "Y" ? 1 : 0,
@@ -274,14 +274,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                  quarterTotalAmt = GetNullableInt(null),
                                  challanAmount = GetNullableInt(null),
                                  natureofPayment = _newFVU ? c.remain.Split(Convert.ToChar("^"))[34].Trim() : string.Empty,
-                                 stateremitted = _newFVU && _formType == FormType.Type26Q ? (c.remain.Split(Convert.ToChar("^"))[35].Trim().Length > 0 ? Convert.ToChar(c.remain.Split(Convert.ToChar("^"))[35].Trim()) : ' ') : ' ',
-                                 timecode = _newFVU && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[37].Trim() : string.Empty,
-                                 taxregimeforAY = _newFVU && _formType == FormType.Type26Q ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[36].Trim()) : -1,
-                                 bookentry = _newFVU && _formType == FormType.Type26Q ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[38].Trim()) : -1,
-                                 grossTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[39].Trim() : string.Empty,
-                                 grossSoChargeTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[40].Trim() : string.Empty,
-                                 grossTaxCessSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[41].Trim() : string.Empty,
-                                 grossTotalTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Type26Q ? c.remain.Split(Convert.ToChar("^"))[42].Trim() : string.Empty
+                                 stateremitted = _newFVU && _formType == FormType.Form26 ? (c.remain.Split(Convert.ToChar("^"))[35].Trim().Length > 0 ? Convert.ToChar(c.remain.Split(Convert.ToChar("^"))[35].Trim()) : ' ') : ' ',
+                                 timecode = _newFVU && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[37].Trim() : string.Empty,
+                                 taxregimeforAY = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[36].Trim()) : -1,
+                                 bookentry = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split(Convert.ToChar("^"))[38].Trim()) : -1,
+                                 grossTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[39].Trim() : string.Empty,
+                                 grossSoChargeTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[40].Trim() : string.Empty,
+                                 grossTaxCessSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[41].Trim() : string.Empty,
+                                 grossTotalTaxSeqNo = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split(Convert.ToChar("^"))[42].Trim() : string.Empty
                              }).ToList();
 
         // This table goes to the same CORRDEDUCTIONDETAIL target as the rows built in

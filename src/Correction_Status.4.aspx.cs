@@ -62,7 +62,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         int _deducteeCode;
         // Salary forms carry no deductee code in this record, so 0 is used and grouping and
         // matching treat every salary deductee as code 0.
-        if (_formType == FormType.Salary)
+        if (_formType == FormType.Form24)
         {
             _deducteeCode = 0;
         }

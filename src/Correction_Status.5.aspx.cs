@@ -8,15 +8,14 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.TDS.BusinessObjects.EReturn;
-using Jalsano.TDS.Facade.EReturn;
 
 using Ionic.Zip;
 using FrameworkCommon = Jalsano.Framework.Common;
 
 using Jalsano.Framework;
+using TIN.TDS;
 using System.Web.UI.HtmlControls;
 using Jalsano.Security;
-using Jalsano.TDS.BusinessObjects.Payment;
 
 using System.Messaging;
 using Jalsano.WebLicense;
@@ -29,7 +28,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
     private sealed partial class SalarySectionScope
     {
-        public bj<int, double, double, double> GetSection16Amounts(bi<ay<int, string, string, string, int, int, decimal, double, decimal, double, decimal, double, double, double, double, double, double, double, double, double, double, DateTime, DateTime, char, int, double, double, double, double, int, string, int, string, string, string, string, string, string, string, string, string, int, string, string, string, string, string, string, string, string, string, string, DateTime?, DateTime?, double, double, double, double, double, double, double, double, double, double, double, double, double, double, double, double>, IEnumerable<string>> c, string section16)
+        public Tuple<int, double, double, double> GetSection16Amounts(SalarySection16 c, string section16)
         {
             // Each call re-parses the same line and yields its amount only when the line's section
             // ID equals the one asked for, so at most one of the three slots below is non-zero.
@@ -52,7 +51,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
             // Slots hold the amounts for section IDs 1, 2 and 24, keyed by the deductee serial
             // number.
-            return new bj<int, double, double, double>(c.salary.CorrDeducteeSerialNo, amountFor(1), amountFor(2), amountFor(24));
+            return new Tuple<int, double, double, double>(c.salary.CorrDeducteeSerialNo, amountFor(1), amountFor(2), amountFor(24));
         }
     }
 
@@ -75,92 +74,108 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         public bool _newFVU;
         public Correction_Status page;
 
-        public z<string> CreateBranchCode(y<t<string, string, int, string, char, int>, eReturnDeductees> c)
+        public dynamic CreateBranchCode(dynamic c)
         {
-            return new z<string>(branch.Code);
+            return new { BRANCHCODE = branch.Code };
         }
 
         /// <summary>
         /// Builds a new-deductee row from a parsed line; PAN and PAN reference are each written
         /// twice, and the serial number is taken then incremented.
         /// </summary>
-        public aa<int, int, int, int, int?, int, string, string, string, string, string, string, int, string, int, int, string, string, string, string, string, string, int, int, int, int, char, int> CreateNewDeductee(y<t<string, string, int, string, char, int>, eReturnDeductees> c, DataRow PanRef)
+        public NewDeducteeEntry CreateNewDeductee(dynamic c, DataRow PanRef)
         {
-            return new aa<int, int, int, int, int?, int, string, string, string, string, string, string, int, string, int, int, string, string, string, string, string, string, int, int, int, int, char, int>(
-                SessionHelper.Current.SelectedBranchID,
-                (int)page._formType,
-                (int)page._quarter,
-                deducteeSNo++,
-                page.GetNullableValue(-1),
-                0,
-                c.deductee.NAME.Trim(),
-                "", "", "", "", "",
-                stateID,
-                "",
-                1,
-                1,
-                "",
-                "",
-                c.deductee.PAN.Trim(),
-                c.deductee.PANREFERENCE.Trim(),
-                c.deductee.PAN.Trim(),
-                c.deductee.PANREFERENCE.Trim(),
-                c.deductee.DEDUCTEECODE,
-                0,
-                1,
-                1,
-                c.deductee.PANFLAG,
-                c.deductee.PANCOUNTER);
+            return new NewDeducteeEntry
+            {
+                BRANCHID = SessionHelper.Current.SelectedBranchID,
+                FORMTYPE = (int)page._formType,
+                QUARTER = (int)page._quarter,
+                SERIALNO = deducteeSNo++,
+                DEDUCTEEID = page.GetNullableValue(-1),
+                EMPLOYEEID = 0,
+                NAME = c.deductee.NAME.Trim(),
+                FATHERNAME = "",
+                ADDRESS1 = "",
+                ADDRESS2 = "",
+                ADDRESS3 = "",
+                CITY = "",
+                STATEID = stateID,
+                PINCODE = "",
+                RESIDENTIALSTATUSID = 1,
+                DEDUCTEETYPEID = 1,
+                EMAIL = "",
+                PHONE = "",
+                PAN = c.deductee.PAN.Trim(),
+                PANREFERENCE = c.deductee.PANREFERENCE.Trim(),
+                ERRORPAN = c.deductee.PAN.Trim(),
+                ERRORPANREFERENCE = c.deductee.PANREFERENCE.Trim(),
+                DEDUCTEECODE = c.deductee.DEDUCTEECODE,
+                ISSENIORCITIZEN = 0,
+                ISACTIVE = 1,
+                STATUS = 1,
+                PANFLAG = c.deductee.PANFLAG,
+                PANCOUNTER = c.deductee.PANCOUNTER
+            };
         }
 
         /// <summary>
         /// Like CreateNewDeductee but also stamps the financial year span, 1 April of FinYear to 31
         /// March of the next year; FinYear must parse as an integer.
         /// </summary>
-        public ac<int, int, int, int, int?, int, string, string, string, string, string, string, int, string, int, int, string, DateTime, DateTime, string, string, string, string, string, string, int, int, int?, char, int> CreateDeducteeRecord(t<string, string, int, string, char, int> deductee, eReturnDeductees existing)
+        public DeducteeEntry CreateDeducteeRecord(TradDeducteeNorms deductee, eReturnDeductees existing)
         {
-            return new ac<int, int, int, int, int?, int, string, string, string, string, string, string, int, string, int, int, string, DateTime, DateTime, string, string, string, string, string, string, int, int, int?, char, int>(
-                SessionHelper.Current.SelectedBranchID,
-                (int)page._formType,
-                (int)page._quarter,
-                deducteeSNo++,
-                page.GetNullableValue(-1),
-                0,
-                deductee.NAME.Trim(),
-                "", "", "", "", "",
-                stateID,
-                "",
-                0,
-                0,
-                "",
-                new DateTime(Convert.ToInt32(SessionHelper.Current.FinYear), 4, 1),
-                new DateTime(Convert.ToInt32(SessionHelper.Current.FinYear) + 1, 3, 31),
-                "",
-                "",
-                deductee.PAN.Trim(),
-                deductee.PANREFERENCE.Trim(),
-                deductee.PAN.Trim(),
-                deductee.PANREFERENCE.Trim(),
-                1,
-                1,
-                page.GetNullableInt(default(int?)),
-                deductee.PANFLAG,
-                deductee.PANCOUNTER);
+            return new DeducteeEntry
+            {
+                BranchID = SessionHelper.Current.SelectedBranchID,
+                FormType = (int)page._formType,
+                Quarter = (int)page._quarter,
+                DeducteeSNo = deducteeSNo++,
+                ReferenceID = page.GetNullableValue(-1),
+                Deductee = 0,
+                Name = deductee.NAME.Trim(),
+                FatherName = "",
+                Address1 = "",
+                Address2 = "",
+                Address3 = "",
+                Address4 = "",
+                StateCode = stateID,
+                CityCode = "",
+                EmployeeCode = 0,
+                EmpCategory = 0,
+                EmployeeNumber = "",
+                DateOfJoining = new DateTime(Convert.ToInt32(SessionHelper.Current.FinYear), 4, 1),
+                DateOfLeaving = new DateTime(Convert.ToInt32(SessionHelper.Current.FinYear) + 1, 3, 31),
+                MonthNoEntry = "",
+                QuarterNumberEntry = "",
+                PAN = deductee.PAN.Trim(),
+                PANReference = deductee.PANREFERENCE.Trim(),
+                ParentPAN = deductee.PAN.Trim(),
+                ParentPANReference = deductee.PANREFERENCE.Trim(),
+                InstrumentType = 1,
+                Cover206AB = 1,
+                ParentDeducteeCode = page.GetNullableInt(default(int?)),
+                PANFlag = deductee.PANFLAG,
+                CounterNumber = deductee.PANCOUNTER
+            };
         }
 
-        public ae<int, string> ParseDeducteeSection(string all)
+        public SectionEntry ParseDeducteeSection(string all)
         {
             string[] fields = all.Split('^');
             // Under the new file layout the section comes from field 33 of the deductee line;
             // otherwise the ID is left 0 and the challan line's section is used instead.
-            return new ae<int, string>(_newFVU ? page.GetSectionID(fields[33], (int)page._formType, true, sections) : 0, fields[3].Trim());
+            return new SectionEntry
+            {
+                SectionID = _newFVU ? page.GetSectionID(fields[33], (int)page._formType, true, sections) : 0,
+                ChallanReturnID = fields[3].Trim()
+            };
         }
 
         /// <summary>
         /// Splits one challan line into typed values; the line must have at least 40 caret fields
         /// under the new layout (37 otherwise) or indexing throws.
         /// </summary>
-        public ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> ParseChallanLine(af<string, IEnumerable<ae<int, string>>> c, ae<int, string> def)
+        public ChallanLine ParseChallanLine(ChallanGroup c, SectionEntry def)
         {
             string[] fields = c.lines.Split('^');
             string bookEntry = fields[36];
@@ -217,12 +232,13 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             string lastBankChallanNo = (bookEntry == "" || bookEntry == "N") ? fields[10] : "";
 
             // Book-entry voucher numbers fall back from fields 13/12 to fields 11/10 when empty;
-            // with a blank flag no fallback is made and an empty last voucher becomes "0".
+            // with a blank flag no fallback is made and an empty last voucher becomes "0"; a bank
+            // challan ("N") takes its bank challan number from field 11.
             string transferVoucherNo;
             if (bookEntry == "")
                 transferVoucherNo = fields[13];
             else
-                transferVoucherNo = bookEntry == "Y" ? (fields[13] != "" ? fields[13] : fields[11]) : "";
+                transferVoucherNo = bookEntry == "Y" ? (fields[13] != "" ? fields[13] : fields[11]) : fields[11];
 
             string lastTransferVoucherNo;
             if (bookEntry == "")
@@ -250,18 +266,43 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             // entry.
             string tvReceiptNo = bookEntry == "Y" ? FrameworkCommon.ConvertToString(fields[15]) : "";
 
-            return new ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string>(
-                sectionId, incomeTax, surcharge, educationCess, interest, penalty, others, challanTotal, depositTotal,
-                paidDate, challanEReturnId, bsrCode, linkedCount, nilChallan, updatedChallan, modeOfPayment,
-                bankChallanNo, lastBankChallanNo, transferVoucherNo, lastTransferVoucherNo,
-                chequeNo, expectedId, editMode, pendingAmount, fee, minorHead, tvReceiptNo);
+            return new ChallanLine
+            {
+                SECTIONID = sectionId,
+                INCOMETAX = incomeTax,
+                SURCHARGE = surcharge,
+                EDUCATIONCESS = educationCess,
+                INTEREST = interest,
+                PENALTY = penalty,
+                OTHERS = others,
+                CHALLANTOTAL = challanTotal,
+                PENDINGAMOUNT = depositTotal,
+                CHALLANPAIDDATE = paidDate,
+                CHALLANERETURNID = challanEReturnId,
+                LINKEDCOUNT = bsrCode,
+                CHALLANEDITMODE = linkedCount,
+                ISNILCHALLAN = nilChallan,
+                ISUPDATEDCHALLAN = updatedChallan,
+                MODEOFPAYMENT = modeOfPayment,
+                ADMISSIONADVISENO = bankChallanNo,
+                ADMISSIONADVISEDATE = lastBankChallanNo,
+                BANKCHALLANO = transferVoucherNo,
+                COLCALSLNO = lastTransferVoucherNo,
+                BOOKIDENTIFICATIONNUMBER = chequeNo,
+                EXPECTEDID = expectedId,
+                TRNVOUCHERNO = editMode,
+                CHEQUENO = pendingAmount,
+                FEE = fee,
+                MINORHEAD = minorHead,
+                TVRECEIPTNUMBER = tvReceiptNo
+            };
         }
 
         /// <summary>
         /// Section ID is zeroed under the new layout in every projection below, so challans are
         /// compared regardless of section when sections live on deductees.
         /// </summary>
-        public challan ToChallan(ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> lines)
+        public challan ToChallan(ChallanLine lines)
         {
             return new challan
             {
@@ -325,134 +366,245 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             };
         }
 
-        public ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string> ToChallanSummary(ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> lines)
+        public ChallanSummary ToChallanSummary(ChallanLine lines)
         {
-            return new ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                lines.CHALLANERETURNID, _newFVU ? 0 : lines.SECTIONID, lines.INCOMETAX, lines.SURCHARGE, lines.EDUCATIONCESS, lines.INTEREST, 0d, lines.OTHERS, lines.CHALLANTOTAL,
-                lines.CHALLANPAIDDATE, lines.TRNVOUCHERNO, lines.BANKCHALLANO, lines.TVRECEIPTNUMBER);
+            return new ChallanSummary
+            {
+                EReturnID = lines.CHALLANERETURNID,
+                SectionID = _newFVU ? 0 : lines.SECTIONID,
+                IncomeTax = lines.INCOMETAX,
+                Surcharge = lines.SURCHARGE,
+                EducationCess = lines.EDUCATIONCESS,
+                Interest = lines.INTEREST,
+                Penalty = 0d,
+                Others = lines.OTHERS,
+                TotalChallanAmount = lines.CHALLANTOTAL,
+                ChallanPaidDate = lines.CHALLANPAIDDATE,
+                TransferVoucherNumber = lines.TRNVOUCHERNO,
+                BankChallanNumber = lines.BANKCHALLANO,
+                TVReceiptNo = lines.TVRECEIPTNUMBER
+            };
         }
 
-        public ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string> ExistingChallanSummary(challan exist)
+        public ChallanSummary ExistingChallanSummary(challan exist)
         {
-            return new ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                exist.eReturnID, _newFVU ? 0 : exist.SECTIONID, exist.INCOMETAX, exist.SURCHARGE, exist.EDUCATIONCESS, exist.INTEREST, exist.PENALTY, exist.OTHERS, exist.CHALLANTOTAL,
-                exist.CHALLANPAIDDATE, exist.TRNVOUCHERNO, exist.BANKCHALLANNO != "" ? exist.BANKCHALLANNO.PadLeft(5, '0') : string.Empty, exist.TVReceiptNo);
+            return new ChallanSummary
+            {
+                EReturnID = exist.eReturnID,
+                SectionID = _newFVU ? 0 : exist.SECTIONID,
+                IncomeTax = exist.INCOMETAX,
+                Surcharge = exist.SURCHARGE,
+                EducationCess = exist.EDUCATIONCESS,
+                Interest = exist.INTEREST,
+                Penalty = exist.PENALTY,
+                Others = exist.OTHERS,
+                TotalChallanAmount = exist.CHALLANTOTAL,
+                ChallanPaidDate = exist.CHALLANPAIDDATE,
+                TransferVoucherNumber = exist.TRNVOUCHERNO,
+                BankChallanNumber = exist.BANKCHALLANNO != "" ? exist.BANKCHALLANNO.PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = exist.TVReceiptNo
+            };
         }
 
-        public ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string> MatchedChallanSummary(ai<ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string>, challan> c)
+        public ChallanSummary MatchedChallanSummary(LineMatch c)
         {
             challan exist = c.exist;
-            return new ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                exist.eReturnID, _newFVU ? 0 : exist.SECTIONID, exist.INCOMETAX, exist.SURCHARGE, exist.EDUCATIONCESS, exist.INTEREST, exist.PENALTY, exist.OTHERS, exist.CHALLANTOTAL,
-                exist.CHALLANPAIDDATE, exist.TRNVOUCHERNO, exist.BANKCHALLANNO != "" ? exist.BANKCHALLANNO.PadLeft(5, '0') : string.Empty, exist.TVReceiptNo);
+            return new ChallanSummary
+            {
+                EReturnID = exist.eReturnID,
+                SectionID = _newFVU ? 0 : exist.SECTIONID,
+                IncomeTax = exist.INCOMETAX,
+                Surcharge = exist.SURCHARGE,
+                EducationCess = exist.EDUCATIONCESS,
+                Interest = exist.INTEREST,
+                Penalty = exist.PENALTY,
+                Others = exist.OTHERS,
+                TotalChallanAmount = exist.CHALLANTOTAL,
+                ChallanPaidDate = exist.CHALLANPAIDDATE,
+                TransferVoucherNumber = exist.TRNVOUCHERNO,
+                BankChallanNumber = exist.BANKCHALLANNO != "" ? exist.BANKCHALLANNO.PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = exist.TVReceiptNo
+            };
         }
 
-        public ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string> SavedChallanSummary(Challan chall)
+        public ChallanSummary SavedChallanSummary(Challan chall)
         {
-            return new ah<int, int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                chall.EReturnID, _newFVU ? 0 : chall.SectionID, chall.IncomeTax, chall.Surcharge, chall.EducationCess, chall.Interest, chall.Penalty, chall.Others, chall.TotalChallanAmount,
-                chall.ChallanPaidDate,
-                chall.TransferVoucherNumber == "0" ? "" : chall.TransferVoucherNumber,
-                chall.BankChallanNumber != "" ? chall.BankChallanNumber.PadLeft(5, '0') : string.Empty,
-                chall.TVReceiptNo == "0" ? "" : chall.TVReceiptNo);
+            return new ChallanSummary
+            {
+                EReturnID = chall.EReturnID,
+                SectionID = _newFVU ? 0 : chall.SectionID,
+                IncomeTax = chall.IncomeTax,
+                Surcharge = chall.Surcharge,
+                EducationCess = chall.EducationCess,
+                Interest = chall.Interest,
+                Penalty = chall.Penalty,
+                Others = chall.Others,
+                TotalChallanAmount = chall.TotalChallanAmount,
+                ChallanPaidDate = chall.ChallanPaidDate,
+                TransferVoucherNumber = chall.TransferVoucherNumber == "0" ? "" : chall.TransferVoucherNumber,
+                BankChallanNumber = chall.BankChallanNumber != "" ? chall.BankChallanNumber.PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = chall.TVReceiptNo == "0" ? "" : chall.TVReceiptNo
+            };
         }
 
         /// <summary>
         /// Builds the save row: current and previous values are filled from the same parsed
         /// figures, and the bank ID is 0 when no bank matched.
         /// </summary>
-        public al<int, int, int, int, int, int, double, double, double, double, double, double, double, double, int, string, string, int, ModeOfPayment, string, string, string, string, int, int, DateTime, DateTime, DateTime?, int, double, DateTime?, string, string, string, int, int?, int, string, double, double, double> CreateChallanSaveRow(ca<bz<ai<ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string>, challan>, Challan>, IEnumerable<Bank>> c, Bank subbank)
+        public ChallanEntry CreateChallanSaveRow(BankMatch c, Bank subbank)
         {
-            Challan chall = c.bzs.chall;
-            var lines = c.bzs.bzr.lines;
+            Challan chall = c.challanMatch.chall;
+            var lines = c.challanMatch.lineMatch.lines;
             int bankId = subbank != null ? subbank.BankId : 0;
 
-            return new al<int, int, int, int, int, int, double, double, double, double, double, double, double, double, int, string, string, int, ModeOfPayment, string, string, string, string, int, int, DateTime, DateTime, DateTime?, int, double, DateTime?, string, string, string, int, int?, int, string, double, double, double>(
-                SessionHelper.Current.SelectedBranchID,
-                (int)page._formType,
-                (int)page._quarter,
-                chall.ChallanSerialNo,
-                chall.ChallanID,
-                chall.SectionID,
-                lines.INCOMETAX,
-                lines.SURCHARGE,
-                lines.EDUCATIONCESS,
-                lines.INTEREST,
-                0d,
-                lines.OTHERS,
-                lines.CHALLANTOTAL,
-                lines.CHALLANTOTAL,
-                lines.CHALLANERETURNID,
-                lines.LINKEDCOUNT,
-                lines.ISNILCHALLAN,
-                lines.ISUPDATEDCHALLAN,
-                lines.MODEOFPAYMENT,
-                lines.BANKCHALLANO,
-                lines.BANKCHALLANO,
-                lines.TRNVOUCHERNO,
-                lines.TRNVOUCHERNO,
-                bankId,
-                bankId,
-                lines.CHALLANPAIDDATE,
-                lines.CHALLANPAIDDATE,
-                page.GetNullableDate(currentDate, currentDate),
-                0,
-                lines.CHEQUENO,
-                page.GetNullableDate(currentDate, currentDate),
-                "",
-                "",
-                lines.TVRECEIPTNUMBER,
-                1,
-                page.GetNullableInt(default(int?)),
-                lines.EXPECTEDID,
-                lines.CHALLANEDITMODE,
-                lines.PENDINGAMOUNT,
-                _newFVU ? lines.FEE : 0d,
-                _newFVU ? lines.MINORHEAD : 0d);
+            return new ChallanEntry
+            {
+                BranchID = SessionHelper.Current.SelectedBranchID,
+                FormType = (int)page._formType,
+                Quarter = (int)page._quarter,
+                ChallanSerialNo = chall.ChallanSerialNo,
+                ChallanID = chall.ChallanID,
+                SectionID = chall.SectionID,
+                IncomeTax = lines.INCOMETAX,
+                Surcharge = lines.SURCHARGE,
+                EducationCess = lines.EDUCATIONCESS,
+                Interest = lines.INTEREST,
+                Penalty = 0d,
+                Others = lines.OTHERS,
+                TotalChallanAmount = lines.CHALLANTOTAL,
+                TotalDeposited = lines.CHALLANTOTAL,
+                EReturnID = lines.CHALLANERETURNID,
+                LinkedCount = lines.LINKEDCOUNT,
+                IsNilChallan = lines.ISNILCHALLAN,
+                IsUpdatedChallan = lines.ISUPDATEDCHALLAN,
+                ModeOfPayment = lines.MODEOFPAYMENT,
+                AdmissionAdviseNo = lines.BANKCHALLANO,
+                BankChallanNo = lines.BANKCHALLANO,
+                TransferVoucherNumber = lines.TRNVOUCHERNO,
+                TransferVoucherNo = lines.TRNVOUCHERNO,
+                BankCode = bankId,
+                BankBranch = bankId,
+                AdmissionAdviceDate = lines.CHALLANPAIDDATE,
+                ChallanPaidDate = lines.CHALLANPAIDDATE,
+                ChallanDate = page.GetNullableDate(currentDate, currentDate),
+                ChallanDateN1 = 0,
+                ChequeNo = lines.CHEQUENO,
+                ChequeDate = page.GetNullableDate(currentDate, currentDate),
+                BSRCode = "",
+                BranchBSRCode = "",
+                TVReceiptNo = lines.TVRECEIPTNUMBER,
+                BankNameChallanClause = 1,
+                ChallanStatusID = page.GetNullableInt(default(int?)),
+                ExpectedID = lines.EXPECTEDID,
+                ChallanEditMode = lines.CHALLANEDITMODE,
+                PendingAmount = lines.PENDINGAMOUNT,
+                Fee = _newFVU ? lines.FEE : 0d,
+                MinorHead = _newFVU ? lines.MINORHEAD : 0d
+            };
         }
 
-        public am<int, double, double, double, double, double, double, double, DateTime, string, string, string> ToChallanComparison(ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> lines)
+        public ChallanAmounts ToChallanComparison(ChallanLine lines)
         {
             // The comparison form drops the voucher number from parsed lines, so challans
             // differing only in voucher still match.
-            return new am<int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                _newFVU ? 0 : lines.SECTIONID, lines.INCOMETAX, lines.SURCHARGE, lines.EDUCATIONCESS, lines.INTEREST, 0d, lines.OTHERS, lines.CHALLANTOTAL,
-                lines.CHALLANPAIDDATE, "", lines.BANKCHALLANO.Trim().Length > 0 ? lines.BANKCHALLANO.Trim().PadLeft(5, '0') : string.Empty, lines.TVRECEIPTNUMBER);
+            return new ChallanAmounts
+            {
+                SectionID = _newFVU ? 0 : lines.SECTIONID,
+                IncomeTax = lines.INCOMETAX,
+                Surcharge = lines.SURCHARGE,
+                EducationCess = lines.EDUCATIONCESS,
+                Interest = lines.INTEREST,
+                Penalty = 0d,
+                Others = lines.OTHERS,
+                TotalChallanAmount = lines.CHALLANTOTAL,
+                ChallanPaidDate = lines.CHALLANPAIDDATE,
+                TransferVoucherNumber = "",
+                BankChallanNumber = lines.BANKCHALLANO.Trim().Length > 0 ? lines.BANKCHALLANO.Trim().PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = lines.TVRECEIPTNUMBER
+            };
         }
 
-        public am<int, double, double, double, double, double, double, double, DateTime, string, string, string> RemainingChallanComparison(challan remain)
+        public ChallanAmounts RemainingChallanComparison(challan remain)
         {
-            return new am<int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                _newFVU ? 0 : remain.SECTIONID, remain.INCOMETAX, remain.SURCHARGE, remain.EDUCATIONCESS, remain.INTEREST, remain.PENALTY, remain.OTHERS, remain.CHALLANTOTAL,
-                remain.CHALLANPAIDDATE, remain.TRNVOUCHERNO, remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty, remain.TVReceiptNo);
+            return new ChallanAmounts
+            {
+                SectionID = _newFVU ? 0 : remain.SECTIONID,
+                IncomeTax = remain.INCOMETAX,
+                Surcharge = remain.SURCHARGE,
+                EducationCess = remain.EDUCATIONCESS,
+                Interest = remain.INTEREST,
+                Penalty = remain.PENALTY,
+                Others = remain.OTHERS,
+                TotalChallanAmount = remain.CHALLANTOTAL,
+                ChallanPaidDate = remain.CHALLANPAIDDATE,
+                TransferVoucherNumber = remain.TRNVOUCHERNO,
+                BankChallanNumber = remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = remain.TVReceiptNo
+            };
         }
 
         /// <summary>
         /// Amounts come from the parsed line while date, voucher and bank number come from the
         /// existing challan, so a match keeps stored identifiers.
         /// </summary>
-        public am<int, double, double, double, double, double, double, double, DateTime, string, string, string> MergedChallanComparison(ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> lines, challan remain)
+        public ChallanAmounts MergedChallanComparison(ChallanLine lines, challan remain)
         {
-            return new am<int, double, double, double, double, double, double, double, DateTime, string, string, string>(
-                _newFVU ? 0 : lines.SECTIONID, lines.INCOMETAX, lines.SURCHARGE, lines.EDUCATIONCESS, lines.INTEREST, 0d, lines.OTHERS, lines.CHALLANTOTAL,
-                remain.CHALLANPAIDDATE, remain.TRNVOUCHERNO, remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty, lines.TVRECEIPTNUMBER);
+            return new ChallanAmounts
+            {
+                SectionID = _newFVU ? 0 : lines.SECTIONID,
+                IncomeTax = lines.INCOMETAX,
+                Surcharge = lines.SURCHARGE,
+                EducationCess = lines.EDUCATIONCESS,
+                Interest = lines.INTEREST,
+                Penalty = 0d,
+                Others = lines.OTHERS,
+                TotalChallanAmount = lines.CHALLANTOTAL,
+                ChallanPaidDate = remain.CHALLANPAIDDATE,
+                TransferVoucherNumber = remain.TRNVOUCHERNO,
+                BankChallanNumber = remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty,
+                TVReceiptNo = lines.TVRECEIPTNUMBER
+            };
         }
 
         /// <summary>
         /// Keys include the eReturn ID but not the receipt number, unlike the comparison form.
         /// </summary>
-        public an<int, int, double, double, double, double, double, double, double, DateTime, string, string> ToChallanKey(ag<int, double, double, double, double, double, double, double, double, DateTime, int, string, string, string, int, ModeOfPayment, string, string, string, string, double, int, string, double, double, double, string> lines)
+        public ChallanReturnKey ToChallanKey(ChallanLine lines)
         {
-            return new an<int, int, double, double, double, double, double, double, double, DateTime, string, string>(
-                lines.CHALLANERETURNID, _newFVU ? 0 : lines.SECTIONID, lines.INCOMETAX, lines.SURCHARGE, lines.EDUCATIONCESS, lines.INTEREST, 0d, lines.OTHERS, lines.CHALLANTOTAL,
-                lines.CHALLANPAIDDATE, lines.TRNVOUCHERNO, lines.BANKCHALLANO.Trim().Length > 0 ? lines.BANKCHALLANO.Trim().PadLeft(5, '0') : string.Empty);
+            return new ChallanReturnKey
+            {
+                EReturnID = lines.CHALLANERETURNID,
+                SectionID = _newFVU ? 0 : lines.SECTIONID,
+                IncomeTax = lines.INCOMETAX,
+                Surcharge = lines.SURCHARGE,
+                EducationCess = lines.EDUCATIONCESS,
+                Interest = lines.INTEREST,
+                Penalty = 0d,
+                Others = lines.OTHERS,
+                TotalChallanAmount = lines.CHALLANTOTAL,
+                ChallanPaidDate = lines.CHALLANPAIDDATE,
+                TransferVoucherNumber = lines.TRNVOUCHERNO,
+                BankChallanNumber = lines.BANKCHALLANO.Trim().Length > 0 ? lines.BANKCHALLANO.Trim().PadLeft(5, '0') : string.Empty
+            };
         }
 
-        public an<int, int, double, double, double, double, double, double, double, DateTime, string, string> RemainingChallanKey(challan remain)
+        public ChallanReturnKey RemainingChallanKey(challan remain)
         {
-            return new an<int, int, double, double, double, double, double, double, double, DateTime, string, string>(
-                remain.eReturnID, _newFVU ? 0 : remain.SECTIONID, remain.INCOMETAX, remain.SURCHARGE, remain.EDUCATIONCESS, remain.INTEREST, remain.PENALTY, remain.OTHERS, remain.CHALLANTOTAL,
-                remain.CHALLANPAIDDATE, remain.TRNVOUCHERNO, remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty);
+            return new ChallanReturnKey
+            {
+                EReturnID = remain.eReturnID,
+                SectionID = _newFVU ? 0 : remain.SECTIONID,
+                IncomeTax = remain.INCOMETAX,
+                Surcharge = remain.SURCHARGE,
+                EducationCess = remain.EDUCATIONCESS,
+                Interest = remain.INTEREST,
+                Penalty = remain.PENALTY,
+                Others = remain.OTHERS,
+                TotalChallanAmount = remain.CHALLANTOTAL,
+                ChallanPaidDate = remain.CHALLANPAIDDATE,
+                TransferVoucherNumber = remain.TRNVOUCHERNO,
+                BankChallanNumber = remain.BANKCHALLANNO.Trim().Length > 0 ? remain.BANKCHALLANNO.Trim().PadLeft(5, '0') : string.Empty
+            };
         }
 
         /// <summary>
@@ -467,7 +619,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             result.NAME = fields[12].Trim().ToUpper();
             result.PAN = fields[9].Trim().ToUpper();
             // Form 24Q lines carry no deductee code, so it is stored as 0.
-            result.DEDUCTEECODE = page._formType != FormType.Form24Q ? FrameworkCommon.ConvertToInt(fields[7]) : 0;
+            result.DEDUCTEECODE = page._formType != FormType.Form24 ? FrameworkCommon.ConvertToInt(fields[7]) : 0;
             result.PANREFERENCE = fields[11].Trim().ToUpper();
             // Deductees tied to a nil challan number get challan ID 0 so they are not linked to a
             // deposit.

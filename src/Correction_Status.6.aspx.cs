@@ -43,7 +43,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             }
             else
             {
-                string tmpFolder = BusinessFacade.Instance.GetTempFolder("FVU", (Jalsano.TDS.BusinessObjects.FVU.FormType)_formType, _quarter);
+                string tmpFolder = BusinessFacade.Instance.GetTempFolder("FVU", (FormType)_formType, _quarter);
                 if (!Directory.Exists(tmpFolder))
                     Directory.CreateDirectory(tmpFolder);
                 File.Copy(ePath, tmpFolder + "AckCorrection.zip", true);
@@ -126,22 +126,22 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             if (num == 0)
                                 _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
-                            while ((_stream.ReadLine()) != null)
+                            while (_stream.Peek() >= 0)
                             {
                                 string[] line1 = _stream.ReadLine().Split(',');
-                                if (line1[0] != "BH")
+                                if (line1[0] != "BH" && line1[0] != "HD")
                                 {
                                     path1 = tmpFolder + "PV08352" + line1[1].Replace("\"", "") + ".txt";
                                     path2 = tmpFolder + "PV08352";
                                     string fvu = path2 + "\\PV08352" + line1[1].Replace("\"", "") + ".txt";
                                     string AckFVU = rFile.FileName;
-                                    bool returnVal = BusinessFacade.Instance.UploadCorrectionStatus(currentUser.BranchId, SessionHelper.Current.SelectedAccountId, currentUser.UserRoleId, fvu, tmpFolder, txtCorrectionTokenNo.Text.Trim(), AckFVU);
+                                    bool returnVal = BusinessFacade.Instance.UploadCorrectionStatus(currentUser.BranchId, SessionHelper.Current.SelectedBranchID, currentUser.UserRoleId, fvu, tmpFolder, txtCorrectionTokenNo.Text.Trim(), AckFVU);
                                     if (returnVal)
                                     {
-                                        _hashtable[1] = string.Format("Correction Statement Acknowledgement ({0}) remaining Amount($Descr(ConstName, PAYMMODE, 1, '')/ $Descr(ConstName, BANKCHALLKEYS, 1, '')) uploaded successfully.", ((Jalsano.TDS.BusinessObjects.FVU.FormType)_formType).ToString());
+                                        _hashtable[1] = string.Format("Correction Statement Acknowledgement ({0}) remaining Amount($Descr(ConstName, PAYMMODE, 1, '')/ $Descr(ConstName, BANKCHALLKEYS, 1, '')) uploaded successfully.", ((FormType)_formType).ToString());
                                         _hashtable[1] = _hashtable[1].ToString().Replace("$Descr(ConstName, PAYMMODE, 1, '')", App.GetString("PAYMMODE"));
                                         //Challan Number
-                                        if (_formType == FormType.Form26Q)
+                                        if (_formType == FormType.Form26)
                                             _hashtable[1] = _hashtable[1].ToString().Replace("$Descr(ConstName, BANKCHALLKEYS, 1, '')", App.GetString("BANKCHALLKEYS"));
                                         else
                                             _hashtable[1] = _hashtable[1].ToString().Replace("$Descr(ConstName, BANKCHALLKEYS, 1, '')", App.GetString("BANKCHALLKEYS"));
@@ -186,7 +186,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             if (!UserHasPermission((int)Permission.Permission_Write))
                 return;
 
-            bool _newFVU = BusinessFacade.Instance.IsNewFVU(SessionHelper.Current.SelectedAccountId);
+            bool _newFVU = BusinessFacade.Instance.IsNewFVU(SessionHelper.Current.SelectedBranchID);
             iErrorDescription = string.Empty;
             iRecordCount = 0;
 
@@ -215,7 +215,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
             if (Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")) > 0)
             {
-                var res = (new JalsanoTDSEntities()).SaveTanShortDigits(SessionHelper.Current.SelectedAccountId, Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")));
+                var res = (new JalsanoTDSEntities()).SaveTanShortDigits(SessionHelper.Current.SelectedBranchID, Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")));
                 BusinessFacade.Instance.tanSDigLastDigits = SessionHelper.Current.TanSDigitsLastDigits = Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS"));
             }
 
@@ -299,24 +299,24 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                            ,
                              DisplayStatus = 1
                            ,
-                             CorrChallanSrNo = GetNullableInt()
+                             CorrChallanSrNo = GetNullableInt(null)
                            ,
-                             DeducteeChallanSrNo = GetNullableInt()
+                             DeducteeChallanSrNo = GetNullableInt(null)
                            ,
                              LowerDednCertNo = _newFVU ? c.remain.Split('^')[34].Trim() : string.Empty
                            ,
-                             IsPANVerified = _newFVU && _formType == FormType.Form26Q ? ((c.remain.Split('^')[35].Trim().Length > 0) ? System.Convert.ToChar(c.remain.Split('^')[35].Trim()) : ' ') : ' '
+                             IsPANVerified = _newFVU && _formType == FormType.Form26 ? ((c.remain.Split('^')[35].Trim().Length > 0) ? System.Convert.ToChar(c.remain.Split('^')[35].Trim()) : ' ') : ' '
                            ,
-                             PANVerificationID = _newFVU && _formType == FormType.Form26Q ? c.remain.Split('^')[37].Trim() : string.Empty
+                             PANVerificationID = _newFVU && _formType == FormType.Form26 ? c.remain.Split('^')[37].Trim() : string.Empty
                            ,
-                             PANReasonCode = _newFVU && _formType == FormType.Form26Q ? Common.ConvertToInt(c.remain.Split('^')[36].Trim()) : -1
+                             PANReasonCode = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split('^')[36].Trim()) : -1
                            ,
-                             AmendedRecordNo = _newFVU && _formType == FormType.Form26Q ? Common.ConvertToInt(c.remain.Split('^')[38].Trim()) : -1
+                             AmendedRecordNo = _newFVU && _formType == FormType.Form26 ? Common.ConvertToInt(c.remain.Split('^')[38].Trim()) : -1
                            ,
-                             AdjustAmount = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26Q ? c.remain.Split('^')[39].Trim() : string.Empty,
-                             TaxRefNumber = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26Q ? c.remain.Split('^')[40].Trim() : string.Empty,
-                             StatementReceivedFromAOandDdate = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26Q ? c.remain.Split('^')[41].Trim() : string.Empty,
-                             AssesseLastFiledItr = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26Q ? c.remain.Split('^')[42].Trim() : string.Empty
+                             AdjustAmount = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split('^')[39].Trim() : string.Empty,
+                             TaxRefNumber = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split('^')[40].Trim() : string.Empty,
+                             StatementReceivedFromAOandDdate = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split('^')[41].Trim() : string.Empty,
+                             AssesseLastFiledItr = Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016 && _formType == FormType.Form26 ? c.remain.Split('^')[42].Trim() : string.Empty
                          }
                     ).Select(c => new
                     {
@@ -394,7 +394,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         try
         {
             DataSet ds;
-            ds = BusinessFacade.Instance.GetUploadedCorrFile(SessionHelper.Current.SelectedAccountId, (int)_formType, (int)_quarter);
+            ds = BusinessFacade.Instance.GetUploadedCorrFile(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
             if (ds != null)
             {
                 DataTable dt = ds.Tables[0];
@@ -409,7 +409,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     MemoryStream fvu;
                     StringBuilder picStr = new StringBuilder();
                     string s = "";
-                    s = "HD,\"FVU5.38\",\"" + _formType.ToString().Replace("Form", "") + "\",\"C\",";
+                    s = "HD,\"FVU5.38\",\"" + _formType.ToString().Replace("Form", "") + "Q\",\"C\",";
                     s = s + "\"" + string.Format("{0:ddMMyyyy}", DateTime.Now) + "\",";
                     s = s + "\"" + string.Format("{0:hhmmss}", DateTime.Now) + "\",";
                     s = s + "\"" + ds.Tables[1].Rows[0]["TanNumber"].ToString() + "\",";
@@ -424,18 +424,19 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     dv = dt.DefaultView;
                     dv.Sort = "BATCHNO ASC";
                     DataTable sortedDT;
-                    if (_formType == FormType.Form26Q)
+                    if (_formType == FormType.Form26)
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT", "DEDUCTEETYPE");
                     }
                     else
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE");
                     }
 
                     int claimedReliefCleared = 0;
                     foreach (DataRow dr in sortedDT.Rows)
                     {
+                        if (sortedDT.AsEnumerable().First(r => r["KEYCOMB"].ToString() == dr["KEYCOMB"].ToString()) != dr) continue;
                         picStr.Append("BH,");
                         int totalRecords = 0;
                         totalRecords = dr["BATCHNO"].ToString() == "0" ? 0 : Convert.ToInt32(dr["BATCHNO"]) - 1;
@@ -504,7 +505,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             cr["ProcessedFlag"] = (rows["CHALSRNO"].ToString() == "0") ? 'N' : 'Y';
                             cr["LowerDednCertNumber"] = rows["LOWERCERT"];
                             cr["LowerDednReceivedFlag"] = (rows["LOWERDEDNRECEIVED"].ToString() == "Y") ? 0 : 1;
-                            if (_formType == FormType.Form26Q)
+                            if (_formType == FormType.Form26)
                             {
                                 cr["PanVerifyFlag"] = (rows["PANVERIFY"] == null || rows["PANVERIFY"].ToString() == "") ? " " : rows["PANVERIFY"];
                                 cr["VerifyingAocaCode"] = rows["PANVID"];
@@ -575,7 +576,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         objLogDetail.LogStatusId = (int)LogStatus.Deleted;
         objLogDetail.CreatedDate = DateTime.Now;
         objLogDetailCollection.Add(objLogDetail);
-        BusinessFacade.Instance.DeleteCorrectionData(SessionHelper.Current.SelectedAccountId, GetSelectedBranch(), (int)_formType, (int)_quarter, Convert.ToInt32(currentUser.UserRoleId), objLogDetailCollection);
+        BusinessFacade.Instance.DeleteCorrectionData(SessionHelper.Current.SelectedBranchID, GetSelectedBranch(), (int)_formType, (int)_quarter, Convert.ToInt32(currentUser.UserRoleId), objLogDetailCollection);
         WriteMessage("Data deleted", true, MessageType.Information);
 
     }
@@ -614,7 +615,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         string[] array = eventArgument.Split('#');
         if (array.Length == 2 && array[0] == "C")
         {
-            PageBindDT objPageBindDT = BusinessFacade.Instance.BindDataTable(SessionHelper.Current.SelectedAccountId, Convert.ToString(array[1]), (int)currentUser.TanType, (int)currentUser.QuarterId);
+            PageBindDT objPageBindDT = BusinessFacade.Instance.BindDataTable(SessionHelper.Current.SelectedBranchID, Convert.ToString(array[1]), (int)currentUser.TanType, (int)currentUser.QuarterId);
             if (objPageBindDT.ErrorMsg != "")
                 return objPageBindDT.ErrorMsg;
             else

@@ -3,7 +3,7 @@ using System.Web;
 /// <summary>
 /// What the sign-in puts into the session for the signed-in user.
 /// </summary>
-public class SessionHelper
+public partial class SessionHelper
 {
     public static SessionHelper Current
     {

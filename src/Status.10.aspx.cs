@@ -37,7 +37,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         _deduction.NAME = rows.Split('^')[12].Trim();
         _deduction.PAN = rows.Split('^')[9].Trim().ToUpper();
         // 24Q has no deductee code, so 0 is stored whatever field 7 holds.
-        _deduction.DEDUCTEECODE = (_formType == Jalsano.Framework.FormType._24Q) ? 0 : Jalsano.Framework.Common.ConvertToInt(rows.Split('^')[7]);
+        _deduction.DEDUCTEECODE = (_formType == Jalsano.Framework.FormType.Form24) ? 0 : Jalsano.Framework.Common.ConvertToInt(rows.Split('^')[7]);
         _deduction.PANREFERENCE = rows.Split('^')[11].Trim().ToUpper();
         // Challan serials listed in NilChallanNos map to 0, so those deductions link to no
         // challan.
@@ -99,7 +99,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         _deduction.NAME = c.rows.Split('^')[12].Trim();
         _deduction.PAN = c.rows.Split('^')[9].Trim().ToUpper();
         // The deductee code comes from the stored record, not the statement; 24Q always uses 0.
-        _deduction.DEDUCTEECODE = (_formType == Jalsano.Framework.FormType._24Q) ? 0 : exist.DEDUCTEECODE;
+        _deduction.DEDUCTEECODE = (_formType == Jalsano.Framework.FormType.Form24) ? 0 : exist.DEDUCTEECODE;
         _deduction.PANREFERENCE = c.rows.Split('^')[11].Trim().ToUpper();
         _deduction.CHALLANERETURNID = ((NilChallanNos.Contains(c.rows.Split('^')[3])) ? 0 : (Common.ConvertToInt(c.rows.Split('^')[3])));
         _deduction.ERETURNID = Common.ConvertToInt(c.rows.Split('^')[4]);
@@ -123,7 +123,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     {
         string challanname = c.ded.Split('^')[12].Trim();
         string challanpan = c.ded.Split('^')[9].Trim().ToUpper();
-        int deducteecode = ((_formType == FormType._24Q) ? 0 : (Common.ConvertToInt(c.ded.Split('^').GetValue(7))));
+        int deducteecode = ((_formType == FormType.Form24) ? 0 : (Common.ConvertToInt(c.ded.Split('^').GetValue(7))));
         string challanrefpan = c.ded.Split('^')[11].Trim().ToUpper();
         int challslno = ((NilChallanNos.Contains(c.ded.Split('^')[3])) ? 0 : (Common.ConvertToInt(c.ded.Split('^')[3])));
         int deducteslno = Common.ConvertToInt(c.ded.Split('^')[4]);

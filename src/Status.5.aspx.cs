@@ -7,15 +7,11 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Jalsano.TDS.BusinessLayer.Facade;
-using Jalsano.TDS.DataLayer.Data;
-using Jalsano.TDS.DataLayer.DataAccess;
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.TDS.Facade;
 using Jalsano.Framework;
 using Jalsano.TDS.DataLayer.DataObjects;
 using System.Reflection;
-using tiff;
-using tds;
 using System.Web.Services;
 using System.Collections;
 
@@ -63,8 +59,10 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     private static DataTable ToNullDataTable<T>(IEnumerable<T> items)
     {
-        var tb = new DataTable(typeof(T).Name);
-        PropertyInfo[] props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+        // Rows typed only as object (or dynamic) take their columns from the first row's type.
+        Type type = typeof(T) == typeof(object) && items.Any() ? items.First().GetType() : typeof(T);
+        var tb = new DataTable(type.Name);
+        PropertyInfo[] props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
         foreach (var prop in props)
         {
@@ -168,8 +166,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         // A placeholder bank with an empty code lets records with an empty bank-code field still
         // join, giving BankId -1.
         Banks.Add(new Bank() { BankId = -1, BankCode = "" });
-        // serialNo is handed out counting down by serialNo-- as rows are enumerated, and only for
-        // matched rows whose ChallanSerialNo is 0. The values are fixed once by the ToList below.
+        // serialNo is handed out counting up from the highest stored one by ++serialNo as rows are
+        // enumerated, and only for matched rows whose ChallanSerialNo is 0. The values are fixed
+        // once by the ToList below.
         // A row whose BANKCHALLANNO is "-1" gets serial 0 instead.
         int serialNo = new CorrectionFacade().GetCorrChallanSNo(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
 
@@ -226,7 +225,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     SelectedBranchID = SessionHelper.Current.SelectedBranchID,
                                     Form = (int)_formType,
                                     Quater = (int)_quarter,
-                                    ChallanSerialNo = (remaining.BANKCHALLANNO == "-1") ? 0 : remaining.ChallanSerialNo == 0 ? serialNo-- : remaining.ChallanSerialNo,
+                                    ChallanSerialNo = (remaining.BANKCHALLANNO == "-1") ? 0 : remaining.ChallanSerialNo == 0 ? ++serialNo : remaining.ChallanSerialNo,
                                     ChallanID = remaining.CHALLANID,
                                     SectionID = section.SectionId,
                                     INCOMETAX = remain.Split('^')[21] == "" ? 0 : Convert.ToDouble(remain.Split('^')[21]),
@@ -258,7 +257,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     MODIFIEDBY = "",
                                     REMARKS = "",
                                     SMUFINO = 1,
-                                    CONNO = GetNullableInt(),
+                                    CONNO = GetNullableInt(null),
                                     M = Convert.ToInt32(remain.Split('^')[7]),
                                     Name = remain.Split('^')[8],
                                     IncomenTaxDemand = remain.Split('^')[37] == "" ? 0 : Convert.ToDouble((remain.Split('^')[37])),
@@ -369,7 +368,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     MODIFIEDBY = "",
                                     REMARKS = "",
                                     SMUFINO = 1,
-                                    CONNO = GetNullableInt(),
+                                    CONNO = GetNullableInt(null),
                                     M = exist.Split('^')[7] == "" ? 0 : Convert.ToInt32(exist.Split('^')[7]),
                                     Name = exist.Split('^')[8],
                                     IncomenTaxDemand = exist.Split('^')[37] == "" ? 0 : Convert.ToDouble((exist.Split('^')[37])),

@@ -3,14 +3,12 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Jalsano.TDS.BusinessObjects.Facade;
 using Jalsano.Utility;
 using Jalsano.Security;
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.Framework;
 using Jalsano.TDS.BusinessObjects.EReturn;
 using Jalsano.TDS.BusinessObjects.Company;
-using FVUMgrDLL;
 using System.Data;
 using System.Xml.Linq;
 using System.Data.OleDb;
@@ -18,10 +16,9 @@ using System.IO;
 using System.Xml.Xsl;
 using System.Configuration;
 using Jalsano.TDS.FileProcessing;
-using Jalsano.Framework.Messaging.Email;
-using NSDL_WebServiceProvider;
-using Jalsano.TDS.Company;
 
+namespace Jalsano.TDS.Portal
+{
 public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventHandler
 {
 
@@ -240,7 +237,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                             if (AckType == "IDS")
                             {
                                 if (!IsPostBack)
-                                    lbl_BatchName.Text = "IDS Acknowledgement generation for " + SelBatchId +
+                                    lbl_BatchName.Text = "IDS Acknowledgement generation for " + SelBatchIdAcknowledgement +
                                                          " batch is Processing";
                                 // The two status types passed here, 108 and 109, are the only
                                 // difference between the IDS and CHUP acknowledgements. Any other
@@ -252,7 +249,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                             else if (AckType == "CHUP")
                             {
                                 if (!IsPostBack)
-                                    lbl_BatchName.Text = "CHUP Acknowledgement generation for " + SelBatchId +
+                                    lbl_BatchName.Text = "CHUP Acknowledgement generation for " + SelBatchIdAcknowledgement +
                                                          " batch is Processing";
                                 GenerateAcknowledgementForPanCorrection(SessionHelper.Current.SelectedBranchID,
                                     Convert.ToInt32(SelBatchIdAcknowledgement), (BatchStatusTypes)109);
@@ -329,43 +326,43 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 bool isDeductorFile = SessionHelper.Current.IsRetFillingForDeductorType;
                 FormType formTypeRetFilling = (FormType)0;
                 // A form outside these four leaves the type as 0, and a quarter outside Q1 to Q4
-                // stays None. Those values are passed on to the generator as they are.
-                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F24Q)
+                // stays All. Those values are passed on to the generator as they are.
+                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form24)
                 {
-                    formTypeRetFilling = FormType.F24Q;
+                    formTypeRetFilling = FormType.Form24;
                     // isKB is static, so the value set here is shared by every request in the
                     // application domain.
                     isKB = SessionHelper.Current.TDSReturnFilingCriteria.IsKeralaBuilding;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F26Q)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form26)
                 {
-                    formTypeRetFilling = FormType.F26Q;
+                    formTypeRetFilling = FormType.Form26;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F27Q)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form27)
                 {
-                    formTypeRetFilling = FormType.F27Q;
+                    formTypeRetFilling = FormType.Form27;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F27E)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form27E)
                 {
-                    formTypeRetFilling = FormType.F27E;
+                    formTypeRetFilling = FormType.Form27E;
                 }
 
-                Quarter quarterRetFilling = Quarter.None;
-                if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Q1)
+                Quarter quarterRetFilling = Quarter.All;
+                if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Quarter1)
                 {
-                    quarterRetFilling = Quarter.Q1;
+                    quarterRetFilling = Quarter.Quarter1;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Q2)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Quarter2)
                 {
-                    quarterRetFilling = Quarter.Q2;
+                    quarterRetFilling = Quarter.Quarter2;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Q3)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Quarter3)
                 {
-                    quarterRetFilling = Quarter.Q3;
+                    quarterRetFilling = Quarter.Quarter3;
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Q4)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Quarter4)
                 {
-                    quarterRetFilling = Quarter.Q4;
+                    quarterRetFilling = Quarter.Quarter4;
                 }
 
 
@@ -425,7 +422,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             {
                 // Form 24Q in Q4 goes on to the Form 27Q eligibility page. No save delegate is
                 // stored on that path.
-                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F24Q && SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Q4)
+                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form24 && SessionHelper.Current.TDSReturnFilingCriteria.Quarter == Quarter.Quarter4)
                 {
                     string UrlString = ConfigurationSettings.AppSettings.Get("PortalName").ToString() + "Form27Q/Form27Q_Eligible.aspx";
                     InitializeCallBack(TriggerRedirect, UrlString);
@@ -613,7 +610,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             pFileGenerator.Generate();
             if (SessionHelper.Current.TDSReturnFilingCriteria != null)
             {
-                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F24Q)
+                if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form24)
                 {
                     // For 24Q, batches with status 148, 152 or 155 skip saving the acknowledgement
                     // number and resetting the transaction type. All other statuses do both.
@@ -625,7 +622,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                         SessionHelper.FacadeLayer.BatchesLayer.BulkUpdateBatchTransactionType(SessionHelper.Current.TDSReturnFilingCriteria.BatchID, 0);
                     }
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F26Q || SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F27Q)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form26 || SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form27)
                 {
 
                     SessionHelper.FacadeLayer.BatchesLayer.SaveRetFillingACKnum(SessionHelper.Current.TDSReturnFilingCriteria.BatchID, SessionHelper.Current.TDSReturnFilingCriteria.Form, SessionHelper.Current.TDSReturnFilingCriteria.Quarter, SessionHelper.Current.ACKNum);
@@ -633,7 +630,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
 
 
                 }
-                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == Form.F27E)
+                else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form27E)
                 {
                     SessionHelper.FacadeLayer.BatchesLayer.SaveRetFillingACKnum(SessionHelper.Current.TDSReturnFilingCriteria.BatchID, SessionHelper.Current.TDSReturnFilingCriteria.Form, SessionHelper.Current.TDSReturnFilingCriteria.Quarter, SessionHelper.Current.ACKNum);
                     SessionHelper.FacadeLayer.BatchesLayer.BulkUpdateBatchTransactionType(SessionHelper.Current.TDSReturnFilingCriteria.BatchID, 0);
@@ -657,7 +654,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         pFileProcessingParams.returnFile = false;
         pFileProcessingParams.OnlyChallanFile = false;
         pFileProcessingParams.BatchStatusType = batchStatusTypeAcknowledgement;
-        pFileProcessingParams.Quater = Quarter.None;
+        pFileProcessingParams.Quater = Quarter.All;
 
         FileProcessing.PanCorrectionAcknowledgement plk = new FileProcessing.PanCorrectionAcknowledgement(pFileProcessingParams);
         plk.SubscribeStatusUpdate(this);
@@ -787,4 +784,5 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         
         
     }
+}
 }

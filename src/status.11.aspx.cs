@@ -32,6 +32,8 @@ public struct challan
     public string TRNVOUCHERNO { get; set; }
     public DateTime CHALLANPAIDDATE { get; set; }
     public string TVReceiptNo { get; set; }
+    public int ChallanSerialNo { get; set; }
+    public int CHALLANID { get; set; }
 
     /// <summary>
     /// Struct parameters are boxed for ReferenceEquals, so neither early check ever matches;
@@ -163,7 +165,7 @@ public partial class Correction_Status : BasePage, IRequiresSessionState, ICallb
     /// </summary>
     private sealed class BankCodeMatch
     {
-        public dh<int, string> item;
+        public dynamic item;
 
         /// <summary>
         /// True only when the bank's BankCode equals the held item's BSRCODE; item must be assigned

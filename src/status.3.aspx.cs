@@ -6,16 +6,12 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Jalsano.Framework;
-using Jalsano.Security.BusinessLayer;
-using Jalsano.WebLicense.BusinessLayer;
 using System.IO;
 using System.Collections.Generic;
 using System.Transactions;
 using Jalsano.TDS.BusinessLayer.Facade;
 using Jalsano.TDS.BusinessObjects;
 using Jalsano.TDS.BusinessObjects.EReturn;
-using Jalsano.TDS.BusinessObjects.ControlBlock;
-using Jalsano.TDS.BusinessObjects.Validation;
 
 public partial class Correction_Status : BasePage
 {
@@ -54,7 +50,7 @@ public partial class Correction_Status : BasePage
                 batchHeader.LinkedChallans = new List<eReturnChallan>();
                 // The salary detail list is created only for 24Q in Q4, decided by the page's own
                 // form type and quarter rather than by the values in the file.
-                if (this._formType == Jalsano.Framework.FormType.TDSEmployee && this._quarter == Jalsano.Framework.Quarter.Q4)
+                if (this._formType == Jalsano.Framework.FormType.Form24 && this._quarter == Jalsano.Framework.Quarter.Quarter4)
                     batchHeader.SalaryDetails = new List<eReturnSalaryDetail>();
 
                 // Field 0 is the record number, with quotes stripped above. It is stored here only
@@ -64,7 +60,7 @@ public partial class Correction_Status : BasePage
                 batchHeader.BatchNumber = Convert.ToInt32(objectListRow[i]); i++;
                 batchHeader.ChallanCount = Convert.ToInt32(objectListRow[i]); i++;
                 // Any form number other than "24Q" or "26Q" is treated as the contractor form.
-                batchHeader.FormNumber = objectListRow[i] == "24Q" ? FormType.TDSEmployee : (objectListRow[i] == "26Q" ? FormType.TDSNonSalaries : FormType.TDSContractor);
+                batchHeader.FormNumber = objectListRow[i] == "24Q" ? FormType.Form24 : (objectListRow[i] == "26Q" ? FormType.Form26 : FormType.Form27);
                 i++;
                 batchHeader.TransactionType = objectListRow[i]; i++;
                 batchHeader.BatchUpdationIndicator = objectListRow[i]; i++;
@@ -91,7 +87,7 @@ public partial class Correction_Status : BasePage
                 batchHeader.FinancialYear = Convert.ToInt32(objectListRow[i].Substring(0, 4));
                 i++;
                 // Any value other than "Q1", "Q2" or "Q3", including an empty one, is taken as Q4.
-                batchHeader.Period = objectListRow[i] == "Q1" ? Quarter.Q1 : (objectListRow[i] == "Q2" ? Quarter.Q2 : (objectListRow[i] == "Q3" ? Quarter.Q3 : Quarter.Q4));
+                batchHeader.Period = objectListRow[i] == "Q1" ? Quarter.Quarter1 : (objectListRow[i] == "Q2" ? Quarter.Quarter2 : (objectListRow[i] == "Q3" ? Quarter.Quarter3 : Quarter.Quarter4));
                 i++;
                 batchHeader.DeductorName = objectListRow[i]; i++;
                 batchHeader.DeductorBranch = objectListRow[i];

@@ -5,18 +5,14 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Jalsano.klive.DataObjects.CorrectionTDS;
 using Jalsano.Framework;
-using Jalsano.Security.BusinessObjects;
-using Jalsano.klive.BusinessObjects;
-using Jalsano.TDS.DataObjects;
 using Jalsano.TDS.BusinessObjects;
 
-public partial class Correction_Status : Jalsano.TDS.DataObjects.BasePage, System.Web.UI.ICallbackEventHandler
+public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventHandler
 {
     /// <summary>
     /// Copies an existing deduction field by field into a new object. When the form type is
-    /// Form15CA, DEDUCTEECODE is set to 0. Every other value is carried over unchanged.
+    /// Form24, DEDUCTEECODE is set to 0. Every other value is carried over unchanged.
     /// </summary>
     private deduction ToDeduction(deduction exist)
     {
@@ -24,7 +20,7 @@ public partial class Correction_Status : Jalsano.TDS.DataObjects.BasePage, Syste
         {
             NAME = exist.NAME,
             PAN = exist.PAN,
-            DEDUCTEECODE = (_formType == FormType.Form15CA) ? 0 : exist.DEDUCTEECODE,
+            DEDUCTEECODE = (_formType == FormType.Form24) ? 0 : exist.DEDUCTEECODE,
             PANREFERENCE = exist.PANREFERENCE,
             SECTIONID = exist.SECTIONID,
             CHALLANERETURNID = exist.CHALLANERETURNID,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Jalsano.Framework;
 using Jalsano.TDS.BusinessObjects;
+using EReturn = Jalsano.TDS.BusinessObjects.EReturn;
 
 public partial class Correction_Status : BasePage, System.Web.SessionState.IRequiresSessionState, System.Web.UI.ICallbackEventHandler
 {
@@ -359,7 +360,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             if (bookEntry == "" || bookEntry == "Y")
                 modeOfPayment = ModeOfPayment.BookEntry;
             else if (parts[35] != "0" && parts[35] != "")
-                modeOfPayment = ModeOfPayment.Bank;
+                modeOfPayment = ModeOfPayment.Cheque;
             else
                 modeOfPayment = ModeOfPayment.Cash;
 
@@ -367,11 +368,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
             // The column holding the bank challan number depends on the book-entry flag. Empty
             // takes field 13. "Y" takes field 13, or field 11 when 13 is blank. Any other flag
-            // gives an empty number.
+            // (a bank challan) takes field 11, the bank challan number.
             if (bookEntry == "")
                 bankChallanNo = parts[13];
             else
-                bankChallanNo = bookEntry == "Y" ? (parts[13] != "" ? parts[13] : parts[11]) : "";
+                bankChallanNo = bookEntry == "Y" ? (parts[13] != "" ? parts[13] : parts[11]) : parts[11];
 
             string colCalSlNo;
 
@@ -744,7 +745,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             result.PAN = parts[9].Trim().ToUpper();
             // Form24Q rows always get deductee code 0, both here and in both deductee key
             // builders, so the code never separates Form24Q deductees.
-            result.DEDUCTEECODE = page._formType != Jalsano.Framework.FormType.Form24Q ? Common.ConvertToInt(parts[7]) : 0;
+            result.DEDUCTEECODE = page._formType != Jalsano.Framework.FormType.Form24 ? Common.ConvertToInt(parts[7]) : 0;
             result.PANREFERENCE = parts[11].Trim().ToUpper();
             // The challan number is compared untrimmed against the nil list. A match sets the
             // challan return ID to 0, which ties the deductee to no challan.
@@ -780,7 +781,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             {
                 NAME = parts[12].Trim(),
                 PAN = parts[9].Trim().ToUpper(),
-                DEDUCTEECODE = page._formType == Jalsano.Framework.FormType.Form24Q ? 0 : Common.ConvertToInt(parts[7]),
+                DEDUCTEECODE = page._formType == Jalsano.Framework.FormType.Form24 ? 0 : Common.ConvertToInt(parts[7]),
                 PANREFERENCE = parts[11].Trim().ToUpper(),
                 SECTIONID = page.GetSectionID(_newFVU ? parts[33] : c.challans.Split('^')[20], (int)page._formType, false, sections),
                 CHALLANERETURNID = !NilChallanNos.Contains(parts[3]) ? Common.ConvertToInt(parts[3]) : 0,
@@ -806,7 +807,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             {
                 NAME = exist.NAME,
                 PAN = exist.PAN,
-                DEDUCTEECODE = page._formType != Jalsano.Framework.FormType.Form24Q ? exist.DEDUCTEECODE : 0,
+                DEDUCTEECODE = page._formType != Jalsano.Framework.FormType.Form24 ? exist.DEDUCTEECODE : 0,
                 PANREFERENCE = exist.PANREFERENCE,
                 SECTIONID = exist.SECTIONID,
                 CHALLANERETURNID = exist.CHALLANERETURNID,

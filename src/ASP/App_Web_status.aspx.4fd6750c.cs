@@ -1,4 +1,3 @@
-namespace ASP {
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -11,10 +10,8 @@ namespace ASP {
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
-    using ASP;
     using Jalsano.Framework;
     using Jalsano.Security;
-    using Jalsano.TDS.BusinessLayer;
     using Jalsano.TDS.BusinessLayer.Facade;
     using Jalsano.TDS.BusinessObjects;
     using Jalsano.TDS.DataLayer.DataObjects;
@@ -82,13 +79,13 @@ namespace ASP {
                             '^'})[12].Trim(), 
                     PAN = c.remain.Split(new char[] {
                             '^'})[9].Trim().ToUpper(), 
-                    Code = ((_formType != FormType.Form24Q) ? Convert.ToInt32(c.remain.Split(new char[] {
+                    Code = ((_formType != FormType.Form24) ? Convert.ToInt32(c.remain.Split(new char[] {
                             '^'})[7]) : 0), 
                     PANRef = c.remain.Split(new char[] {
                             '^'})[11].Trim().ToUpper()}, deductee => new { 
                     Name = deductee.Field<string>("NAME").Trim(), 
                     PAN = deductee.Field<string>("PAN").Trim().ToUpper(), 
-                    Code = ((_formType != FormType.Form24Q) ? deductee.Field<int>("CODE") : 0), 
+                    Code = ((_formType != FormType.Form24) ? deductee.Field<int>("CODE") : 0), 
                     PANRef = deductee.Field<string>("PANREFERENCE").Trim().ToUpper()}, (c, deductee) => new { 
                     c = c, 
                     deductee = deductee}).Join(deductionList.AsEnumerable(), c => new { 
@@ -96,7 +93,7 @@ namespace ASP {
                             '^'})[12].Trim() : ""), 
                     DedPan = (!dontMatchNamepan ? c.c.remain.Split(new char[] {
                             '^'})[9].Trim().ToUpper() : ""), 
-                    DedCode = (!dontMatchNamepan ? ((_formType == FormType.Form24Q) ? 0 : Convert.ToInt32(c.c.remain.Split(new char[] {
+                    DedCode = (!dontMatchNamepan ? ((_formType == FormType.Form24) ? 0 : Convert.ToInt32(c.c.remain.Split(new char[] {
                             '^'})[7])) : 0), 
                     DedPRef = (!dontMatchNamepan ? c.c.remain.Split(new char[] {
                             '^'})[11].Trim().ToUpper() : ""), 
@@ -125,7 +122,7 @@ namespace ASP {
                             '^'})[22].Substring(0, 2))) : currentDate)}, (ded => new { 
                     DedName = (!dontMatchNamepan ? ded.DeducteeName.Trim() : ""), 
                     DedPan = (!dontMatchNamepan ? ded.DeducteePAN.Trim().ToUpper() : ""), 
-                    DedCode = (!dontMatchNamepan ? ((_formType != FormType.Form24Q) ? ded.DeducteeCode : 0) : 0), 
+                    DedCode = (!dontMatchNamepan ? ((_formType != FormType.Form24) ? ded.DeducteeCode : 0) : 0), 
                     DedPRef = (!dontMatchNamepan ? ded.DeducteePANReference.Trim().ToUpper() : ""), 
                     CSrNo = ded.ChallanSrNo, 
                     ReturnID = (ShouldMatch ? ded.EReturnID : 0), 
@@ -207,22 +204,22 @@ namespace ASP {
                     AssesFormId = GetNullableInt(null), 
                     AlterDeducteePan = (_newFVU ? c.c.remain.Split(new char[] {
                             '^'})[34].Trim() : string.Empty), 
-                    AlterDeducteePanRef = ((_newFVU && (_formType == FormType.Form27Q)) ? ((c.c.remain.Split(new char[] {
+                    AlterDeducteePanRef = ((_newFVU && (_formType == FormType.Form27)) ? ((c.c.remain.Split(new char[] {
                             '^'})[35].Trim().Length > 0) ? System.Convert.ToChar(c.c.remain.Split(new char[] {
                             '^'})[35].Trim()) : ' ') : ' '), 
-                    AlterDeducteeName = ((_newFVU && (_formType == FormType.Form27Q)) ? c.c.remain.Split(new char[] {
+                    AlterDeducteeName = ((_newFVU && (_formType == FormType.Form27)) ? c.c.remain.Split(new char[] {
                             '^'})[37].Trim() : string.Empty), 
-                    AlterDeducteeType = ((_newFVU && (_formType == FormType.Form27Q)) ? Common.ConvertToInt(c.c.remain.Split(new char[] {
+                    AlterDeducteeType = ((_newFVU && (_formType == FormType.Form27)) ? Common.ConvertToInt(c.c.remain.Split(new char[] {
                             '^'})[36].Trim()) : -1), 
-                    AlterDeducteeStatu = ((_newFVU && (_formType == FormType.Form27Q)) ? Common.ConvertToInt(c.c.remain.Split(new char[] {
+                    AlterDeducteeStatu = ((_newFVU && (_formType == FormType.Form27)) ? Common.ConvertToInt(c.c.remain.Split(new char[] {
                             '^'})[38].Trim()) : -1), 
-                    countryPaidTax = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27Q)) ? c.c.remain.Split(new char[] {
+                    countryPaidTax = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27)) ? c.c.remain.Split(new char[] {
                             '^'})[39].Trim() : string.Empty, 
-                    countryTaxReason = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27Q)) ? c.c.remain.Split(new char[] {
+                    countryTaxReason = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27)) ? c.c.remain.Split(new char[] {
                             '^'})[40].Trim() : string.Empty, 
-                    countryRemittance = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27Q)) ? c.c.remain.Split(new char[] {
+                    countryRemittance = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27)) ? c.c.remain.Split(new char[] {
                             '^'})[41].Trim() : string.Empty, 
-                    agreementCountry = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27Q)) ? c.c.remain.Split(new char[] {
+                    agreementCountry = ((Common.ConvertToInt(SessionHelper.Current.FinYear) >= 2016) && (_formType == FormType.Form27)) ? c.c.remain.Split(new char[] {
                             '^'})[42].Trim() : string.Empty}).ToList();
             // The anonymous rows are turned into a table whose columns follow the property order
             // above. That order has to line up with what the bulk insert expects for
@@ -245,4 +242,3 @@ namespace ASP {
             }
         }
     }
-}

@@ -6,7 +6,7 @@ namespace Jalsano.Framework
     /// <summary>
     /// Tolerant converters: a value that cannot be read gives 0, "" or DefaultDate.
     /// </summary>
-    public static class Common
+    public static partial class Common
     {
         public static readonly DateTime DefaultDate = new DateTime(1900, 1, 1);
 

@@ -48,13 +48,13 @@ namespace Jalsano.TDS.BusinessLayer.Facade
             {
                 acknowledgement.AckID, acknowledgement.BranchID, acknowledgement.FormID, acknowledgement.QuarterID, acknowledgement.RRNO,
                 acknowledgement.RRDate, acknowledgement.EReturnGeneratedDate, acknowledgement.IsUploaded, acknowledgement.IsValid,
-                acknowledgement.IsRequestActive, acknowledgement.IsNillReturn
+                acknowledgement.IsRequestActive, acknowledgement.IsNillReturn, acknowledgement.FinYear == 0 ? null : (object)acknowledgement.FinYear
             };
             if (acknowledgement.AckID < 1)
             {
                 DB.ExecuteNonQuery(
-                    "INSERT INTO ACKNOWLEDGEMENT (BRANCHID, FORMID, QUARTERID, RRNO, RRDATE, ERETURNGENERATEDDATE, ISUPLOADED, ISVALID, ISREQUESTACTIVE, ISNILLRETURN) "
-                    + "VALUES (@p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)", values);
+                    "INSERT INTO ACKNOWLEDGEMENT (BRANCHID, FORMID, QUARTERID, RRNO, RRDATE, ERETURNGENERATEDDATE, ISUPLOADED, ISVALID, ISREQUESTACTIVE, ISNILLRETURN, FINYEAR) "
+                    + "VALUES (@p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)", values);
             }
             else
             {

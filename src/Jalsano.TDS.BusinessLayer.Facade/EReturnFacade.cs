@@ -34,5 +34,14 @@ namespace Jalsano.TDS.BusinessLayer.Facade
                 DateFiled = CorrectionFacade.ToDate(row["DATEFILED"])
             };
         }
+
+        /// <summary>
+        /// Sets whether the e-returns of the branch are generated without the PAN-less
+        /// deductions; true when it was saved.
+        /// </summary>
+        public bool UpdateIsExcludePAN(int branchID, bool isExcludePAN)
+        {
+            return DB.ExecuteNonQuery("INSERT OR REPLACE INTO BRANCHEXCLUDEPAN (BRANCHID, ISEXCLUDEPAN) VALUES (@p0, @p1)", branchID, isExcludePAN) > 0;
+        }
     }
 }

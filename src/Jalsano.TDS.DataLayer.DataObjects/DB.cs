@@ -11,7 +11,8 @@ namespace Jalsano.TDS.DataLayer.DataObjects
 {
     /// <summary>
     /// The site's database (SQLite). The schema in App_Data/schema.sql is applied on first use.
-    /// Statements take their values as parameters @p0, @p1, ... in the order given.
+    /// Statements take their values as parameters @p0, @p1, ... in the order given; enums are
+    /// stored as numbers, characters as text.
     /// </summary>
     public static class DB
     {
@@ -67,6 +68,10 @@ namespace Jalsano.TDS.DataLayer.DataObjects
                 if (value is Enum)
                 {
                     value = Convert.ToInt32(value);
+                }
+                else if (value is char)
+                {
+                    value = value.ToString();
                 }
                 command.Parameters.AddWithValue("@p" + i, value ?? DBNull.Value);
             }

@@ -154,6 +154,37 @@
     </table>
 </asp:Panel>
 <%-- Data entry (begin) --%>
+<%@ Register Src="~/UserControls/DealCheck.ascx" TagPrefix="uc" TagName="DealCheck" %>
+<%@ Register Src="~/UserControls/DeductorDeducteeDetails.ascx" TagPrefix="uc" TagName="DeductorDeducteeDetails" %>
+<asp:Panel ID="pnlDataEntry" runat="server">
+    <fieldset>
+        <legend>Correction statement acknowledgement</legend>
+        <table>
+            <tr><td>Token number:</td><td><asp:TextBox ID="txtCorrectionTokenNo" runat="server" /></td></tr>
+            <tr><td>Acknowledgement file path (.zip):</td><td><asp:TextBox ID="txtFilePath" runat="server" /></td></tr>
+            <tr><td>Acknowledgement file:</td><td><asp:FileUpload ID="rFile" runat="server" /></td></tr>
+            <tr><td>Number of records:</td><td><asp:TextBox ID="txtCorrectionMonths" runat="server" /></td></tr>
+            <tr><td colspan="2"><asp:Button ID="btnSave" runat="server" Text="Upload Acknowledgement" OnClick="btnSave_Click" OnInit="DataEntryPostBackControl_Init" /></td></tr>
+        </table>
+        <uc:DealCheck ID="ucDealCheck" runat="server" />
+    </fieldset>
+    <fieldset>
+        <legend>Correction data</legend>
+        <table>
+            <tr><td>Data file (.txt):</td><td><asp:FileUpload ID="fuTextData" runat="server" /></td></tr>
+            <tr><td colspan="2">
+                <asp:Button ID="btnAddData" runat="server" Text="Import Data" OnClick="btnAddData_Click" OnInit="DataEntryPostBackControl_Init" />
+                <asp:Button ID="btnView" runat="server" Text="Download Correction File" OnClick="btnView_Click" OnInit="DataEntryPostBackControl_Init" />
+                <asp:Button ID="btnDelete" runat="server" Text="Delete Data" OnClick="btnDelete_Click" OnClientClick="return confirm('Delete the imported correction data?');" />
+            </td></tr>
+        </table>
+    </fieldset>
+    <fieldset>
+        <legend>Challans and deductees from TRACES</legend>
+        <uc:DeductorDeducteeDetails ID="deductorDeducteeDetails" runat="server" />
+        <asp:Button ID="btnNext" runat="server" Text="Download Challans and Deductees" OnClick="btnNext_Click" />
+    </fieldset>
+</asp:Panel>
 <%-- Data entry (end) --%>
 </ContentTemplate>
 </asp:UpdatePanel>

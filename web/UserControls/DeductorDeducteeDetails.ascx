@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="UserControls_DeductorDeducteeDetails" %>
+<asp:Label ID="lblDownload" runat="server" />
