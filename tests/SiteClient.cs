@@ -10,8 +10,9 @@ namespace Tests
 {
     /// <summary>
     /// Drives the correction page over HTTP as a browser does. The licence refuses every feature, so
-    /// it begins behind the licence check: a first postback with the hidden fields a GET would set,
-    /// then postbacks that carry the page's inputs (view state and event validation included).
+    /// it begins behind the licence check: a first postback gives the page's view state and event
+    /// validation, and the later postbacks carry the page's inputs with the hidden fields a GET
+    /// would have set.
     /// </summary>
     public class SiteClient : IDisposable
     {
@@ -46,15 +47,10 @@ namespace Tests
         public void Open(string form, string quarter, string finYear = "2019", string reviseNumber = "1")
         {
             Url = "/Correction/Status.aspx?FormType=" + form + "&QuarterSelected=" + quarter;
-            fields = new Dictionary<string, string>
-            {
-                { "__EVENTTARGET", "" },
-                { "__EVENTARGUMENT", "" },
-                { "ctl00$MainContent$hdnFinYear", finYear },
-                { "ctl00$MainContent$hdnReviseNumber", reviseNumber },
-                { "ctl00$MainContent$hdnNoOfDays", "0" }
-            };
+            fields = new Dictionary<string, string> { { "__EVENTTARGET", "" }, { "__EVENTARGUMENT", "" } };
             Post(new Dictionary<string, string>());
+            fields["ctl00$MainContent$hdnFinYear"] = finYear;
+            fields["ctl00$MainContent$hdnReviseNumber"] = reviseNumber;
         }
 
         /// <summary>
