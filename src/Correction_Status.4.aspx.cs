@@ -142,12 +142,13 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     {
         // PANFLAG and PANCOUNTER are not copied, so a deductee built here has default values for
         // them whatever the file held.
+        IGrouping<dynamic, TradDeducteeNorms> g = c.g;
         return new TradDeducteeNorms
         {
-            NAME = c.g.Key.NAME,
-            PAN = c.g.Key.PAN,
-            DEDUCTEECODE = c.g.Key.DEDUCTEECODE,
-            PANREFERENCE = c.g.Key.PANREFERENCE,
+            NAME = g.Key.NAME,
+            PAN = g.Key.PAN,
+            DEDUCTEECODE = g.Key.DEDUCTEECODE,
+            PANREFERENCE = g.Key.PANREFERENCE,
             Sno = c.Sno
         };
     }
