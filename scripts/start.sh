@@ -12,7 +12,7 @@ mkdir -p "$run"
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 
 # Build the site and the stand-in servers.
-for project in Site.csproj stubs/CsiStandIn/CsiStandIn.csproj stubs/TracesStandIn/TracesStandIn.csproj; do
+for project in Site.csproj stubs/CsiStandIn/CsiStandIn.csproj stubs/TracesStandIn/TracesStandIn.csproj stubs/QueueService/QueueService.csproj; do
     dotnet build "$root/$project" -nologo -v q >"$run/build.log" 2>&1 || { cat "$run/build.log"; exit 1; }
 done
 
@@ -23,6 +23,11 @@ echo $! >"$run/csi.pid"
 nohup mono "$root/stubs/TracesStandIn/bin/TracesStandIn.exe" $traces_port "$root/stubs/TracesStandIn/data" >"$run/traces.log" 2>&1 &
 echo $! >"$run/traces.pid"
 mkdir -p "$root/web/UserFiles"
+# The correction queue service serves the queues <MSMQCorrName>51 and 52 under web/App_Data/Queues
+# (MessageQueueFolder); the page sends to them when web.config has MSMQCorrName.
+nohup mono "$root/stubs/QueueService/bin/QueueService.exe" "$root/web/App_Data/Queues" "${MSMQ_CORR_NAME:-TDSCorrection}" 2 \
+    >"$run/queue.log" 2>&1 &
+echo $! >"$run/queue.pid"
 
 export MONO_IOMAP=all
 cd "$root/web"

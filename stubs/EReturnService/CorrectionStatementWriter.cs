@@ -68,7 +68,7 @@ public static class CorrectionStatementWriter
         bh[6] = Text(deductor["BATCHUPDATIONINDICATOR"]);
         string[] columns =
         {
-            "ORIGINALRRRNO", "PREVIOUSRRRNO", "RRRNO", "RRRDATE", "LASTTAN", "TAN", null, "PAN", "ASSESMENTYEAR", "FINANCIALYEAR", null,
+            "ORIGINALRRRNO", "PREVIOUSRRRNO", "RRRNO", "RRRDATE", "LASTTAN", "TAN", null, "PAN", null, null, null,
             "DEDUCTORNAME", "DEDUCTORBRANCH", "ADDRESS1", "ADDRESS2", "ADDRESS3", "ADDRESS4", "ADDRESS5", "STATEID", "PINCODE", "EMAILADDRESS",
             "STDCODE", "PHONENUMBER", "ADDRESSCHANGE", "DEDUCTORTYPE", "RPNAME", "RPDESIGNATION", "RPADDRESS1", "RPADDRESS2", "RPADDRESS3",
             "RPADDRESS4", "RPADDRESS5", "RPSTATEID", "RPPINCODE", "RPEMAILADDRESS", "RPMOBILENUMBER", "RPSTDCODE", "RPPHONENUMBER", "RPADDRESSCHANGE"
@@ -80,6 +80,8 @@ public static class CorrectionStatementWriter
                 bh[7 + i] = Text(deductor[columns[i]]);
             }
         }
+        bh[15] = (financialYear + 1) + ((financialYear + 2) % 100).ToString("00");
+        bh[16] = financialYear + ((financialYear + 1) % 100).ToString("00");
         bh[17] = "Q" + (int)quarter;
         bh[30] = Flag(deductor["ADDRESSCHANGE"]);
         bh[45] = Flag(deductor["RPADDRESSCHANGE"]);
@@ -112,7 +114,6 @@ public static class CorrectionStatementWriter
             cd[6] = Status(challan["CORRECTIONSTATUS"]) == CorrectionStatus.Regular ? Text(challan["ISUPDATEDCHALLAN"]) : "1";
             cd[8] = Text(challan["TRNVOUCHERNO"]);
             cd[11] = Text(challan["BANKCHALLANO"]);
-            cd[13] = Text(challan["CORRTRNVOUCHERNO"]);
             cd[15] = Text(challan["BSRCODE"]).Length > 0 ? Text(challan["BSRCODE"]) : Text(challan["LINKEDCOUNT"]);
             cd[17] = Date(challan["CHALLANPAIDDATE"]);
             cd[20] = Text(challan["TAXNAME"]);
