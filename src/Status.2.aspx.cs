@@ -242,7 +242,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             ScriptManager.RegisterStartupScript(basepage, basepage.GetType(), "OpenReport", "window.open('../ReportViewer/ReportViewer.aspx?rpt=" +
                 BasePage.Encrypt_Query_String_Others("Correction", rptqueryString, false) +
                 "&FormNo=" + BasePage.Encrypt_Query_String_Others(_formType.ToString(), rptqueryString, false) + 
-                "&quarterID= " + BasePage.Encrypt_Query_String_Others(Convert.ToInt16(_quarter).ToString(), rptqueryString, false) + "','Reports');", true);
+                "&quarterID=" + BasePage.Encrypt_Query_String_Others(Convert.ToInt16(_quarter).ToString(), rptqueryString, false) + "','Reports');", true);
         }
     }
 

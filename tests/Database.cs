@@ -56,12 +56,19 @@ namespace Tests
         }
 
         /// <summary>
-        /// The original statement of the form and quarter as filed: its deductor and acknowledgement.
+        /// The original statement of the form and quarter as filed (its deductor and
+        /// acknowledgement), with no correction begun.
         /// </summary>
         public static void FileOriginalStatement(int formID, int quarterID, string tan = "MUMA12345B", string rrNo = "123456789012345")
         {
-            Execute("DELETE FROM DEDUCTOR WHERE BRANCHID = 1 AND FORMID = @p0 AND QUARTERID = @p1", formID, quarterID);
-            Execute("DELETE FROM ACKNOWLEDGEMENT WHERE BRANCHID = 1 AND FORMID = @p0 AND QUARTERID = @p1", formID, quarterID);
+            foreach (string table in new[] { "DEDUCTOR", "ACKNOWLEDGEMENT", "CORRECTIONDETAILS", "CORRDEDUCTOR", "FORM27A" })
+            {
+                Execute("DELETE FROM " + table + " WHERE BRANCHID = 1 AND FORMID = @p0 AND QUARTERID = @p1", formID, quarterID);
+            }
+            foreach (string table in new[] { "CORRCHALLANDETAIL", "CORRDEDUCTEEDETAIL", "CORRDEDUCTIONDETAIL", "CORRSALARYDETAIL" })
+            {
+                Execute("DELETE FROM " + table + " WHERE BRANCHID = 1 AND FORMTYPE = @p0 AND QUARTER = @p1", formID, quarterID);
+            }
             Execute("INSERT INTO DEDUCTOR (BRANCHID, FORMID, QUARTERID, TAN, DEDUCTORNAME, ORIGINALRRRNO) VALUES (1, @p0, @p1, @p2, 'ACME TRADERS PRIVATE LIMITED', @p3)",
                 formID, quarterID, tan, rrNo);
             Execute("INSERT INTO ACKNOWLEDGEMENT (BRANCHID, FORMID, QUARTERID, FINYEAR, RRNO, ISUPLOADED, ISVALID) VALUES (1, @p0, @p1, 2019, @p2, 1, 1)",

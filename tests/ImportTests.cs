@@ -20,7 +20,6 @@ namespace Tests
         {
             var site = new SiteClient();
             site.Open(form, quarter);
-            Database.Execute("DELETE FROM CORRECTIONDETAILS WHERE BRANCHID = 1 AND FORMID = @p0 AND QUARTERID = @p1", formID, quarterID);
             Database.FileOriginalStatement(formID, quarterID);
             return site;
         }

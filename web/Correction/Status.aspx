@@ -72,7 +72,9 @@
     <tr id="rowUpload" runat="server">
         <td>Consolidated file (.tds or .zip):</td>
         <td colspan="3"><asp:FileUpload ID="fupCorrection" runat="server" /></td>
-        <td>
+    </tr>
+    <tr>
+        <td colspan="5">
             <asp:Button ID="btnUpload" runat="server" Text="Upload" OnClick="btnUpload_Click" />
             <asp:LinkButton ID="lnkErrors" runat="server" Visible="false" OnClick="lnkErrors_Click">View Error(s)</asp:LinkButton>
         </td>
