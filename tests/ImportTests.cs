@@ -91,6 +91,9 @@ namespace Tests
                 Assert.Contains("BSR Code (9999999) Doesn't Exists.", report);
                 Assert.Contains("<td>6</td>", report);
                 Assert.Equal(0, Database.Query("SELECT * FROM CORRCHALLANDETAIL WHERE BRANCHID = 1 AND FORMTYPE = 27 AND QUARTER = 1").Rows.Count);
+
+                site.Click("lnkErrors");
+                Assert.Matches(@"window\.open\('\.\./ReportViewer/ReportViewer\.aspx\?rpt=[\w.-]+&FormNo=[\w.-]+&quarterID=[\w.-]+','Reports'\)", site.Html);
             }
         }
 

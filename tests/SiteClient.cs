@@ -46,7 +46,15 @@ namespace Tests
         /// </summary>
         public void Open(string form, string quarter, string finYear = "2019", string reviseNumber = "1")
         {
-            Url = "/Correction/Status.aspx?FormType=" + form + "&QuarterSelected=" + quarter;
+            OpenAt("/Correction/Status.aspx?FormType=" + form + "&QuarterSelected=" + quarter, finYear, reviseNumber);
+        }
+
+        /// <summary>
+        /// Opens the correction page at the address (its query names the form and quarter).
+        /// </summary>
+        public void OpenAt(string url, string finYear = "2019", string reviseNumber = "1")
+        {
+            Url = url;
             fields = new Dictionary<string, string> { { "__EVENTTARGET", "" }, { "__EVENTARGUMENT", "" } };
             Post(new Dictionary<string, string>());
             fields["ctl00$MainContent$hdnFinYear"] = finYear;
@@ -87,6 +95,20 @@ namespace Tests
             string name = "ctl00$MainContent$" + buttonId;
             all[name] = Field(name) ?? buttonId;
             return Post(all, files);
+        }
+
+        /// <summary>
+        /// Sends a page callback (the client's CallServer) and gives the answer.
+        /// </summary>
+        public string Callback(string argument)
+        {
+            var content = new FormUrlEncodedContent(fields.Concat(new Dictionary<string, string>
+            {
+                { "__CALLBACKID", "__Page" },
+                { "__CALLBACKPARAM", argument }
+            }));
+            Response = client.PostAsync(Url, content).Result;
+            return Response.Content.ReadAsStringAsync().Result;
         }
 
         public string Field(string name)
