@@ -46,6 +46,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 string tmpFolder = BusinessFacade.Instance.GetTempFolder("FVU", (FormType)_formType, _quarter);
                 if (!Directory.Exists(tmpFolder))
                     Directory.CreateDirectory(tmpFolder);
+                foreach (string stale in Directory.GetFiles(tmpFolder, "*.txt"))
+                    File.Delete(stale);
                 File.Copy(ePath, tmpFolder + "AckCorrection.zip", true);
                 using (ZipFile zip = ZipFile.Read(tmpFolder + "AckCorrection.zip"))
                 {

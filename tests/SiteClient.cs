@@ -137,6 +137,22 @@ namespace Tests
             return match.Success ? match.Groups[1].Value : null;
         }
 
+        /// <summary>
+        /// Sends a page callback with the argument and the page's current inputs; gives the answer.
+        /// </summary>
+        public string Callback(string argument)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var pair in fields.Concat(new Dictionary<string, string> { { "__CALLBACKID", "__Page" }, { "__CALLBACKPARAM", argument } }))
+            {
+                content.Add(new StringContent(pair.Value ?? ""), pair.Key);
+            }
+            // The answer is "<length>|<event validation>" and then the result.
+            string answer = client.PostAsync(Url, content).Result.Content.ReadAsStringAsync().Result;
+            int bar = answer.IndexOf('|');
+            return answer.Substring(bar + 1 + int.Parse(answer.Substring(0, bar)));
+        }
+
         public void Dispose()
         {
             client.Dispose();
