@@ -30,11 +30,11 @@ namespace Tests
                 Database.FileOriginalStatement(26, 2);
                 site.Click("btnPreview", Form27A("CD", "2", "MUMBAI", "15/06/2020"));
                 Assert.Matches(@"window\.open\('\.\./ReportViewer/ReportViewer\.aspx\?rpt=[\w.-]+&FormNo=[\w.-]+&quarterID=[\w.-]+&CorrCount=[\w.-]+','Reports'\)", site.Html);
-                Assert.EndsWith("CD|2|MUMBAI|15/06/2020", site.Callback("Form27A"));
+                Assert.Equal("CD|2|MUMBAI|15/06/2020", site.Callback("Form27A"));
 
                 // A date that is not one is stored as no date, and the callback leaves it out.
                 site.Click("btnPreview", Form27A("DVD", "1", "PUNE", ""));
-                Assert.EndsWith("DVD|1|PUNE|", site.Callback("Form27A"));
+                Assert.Equal("DVD|1|PUNE|", site.Callback("Form27A"));
             }
         }
 
@@ -80,7 +80,7 @@ namespace Tests
             using (var site = new SiteClient())
             {
                 site.OpenAt("/Correction/Status.aspx" + deductorQuery);
-                Assert.EndsWith("CD|3|CHENNAI|01/07/2020", site.Callback("Form27A"));
+                Assert.Equal("CD|3|CHENNAI|01/07/2020", site.Callback("Form27A"));
             }
         }
 

@@ -97,20 +97,6 @@ namespace Tests
             return Post(all, files);
         }
 
-        /// <summary>
-        /// Sends a page callback (the client's CallServer) and gives the answer.
-        /// </summary>
-        public string Callback(string argument)
-        {
-            var content = new FormUrlEncodedContent(fields.Concat(new Dictionary<string, string>
-            {
-                { "__CALLBACKID", "__Page" },
-                { "__CALLBACKPARAM", argument }
-            }));
-            Response = client.PostAsync(Url, content).Result;
-            return Response.Content.ReadAsStringAsync().Result;
-        }
-
         public string Field(string name)
         {
             string value;
@@ -157,6 +143,22 @@ namespace Tests
         {
             Match match = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             return match.Success ? match.Groups[1].Value : null;
+        }
+
+        /// <summary>
+        /// Sends a page callback with the argument and the page's current inputs; gives the answer.
+        /// </summary>
+        public string Callback(string argument)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var pair in fields.Concat(new Dictionary<string, string> { { "__CALLBACKID", "__Page" }, { "__CALLBACKPARAM", argument } }))
+            {
+                content.Add(new StringContent(pair.Value ?? ""), pair.Key);
+            }
+            // The answer is "<length>|<event validation>" and then the result.
+            string answer = client.PostAsync(Url, content).Result.Content.ReadAsStringAsync().Result;
+            int bar = answer.IndexOf('|');
+            return answer.Substring(bar + 1 + int.Parse(answer.Substring(0, bar)));
         }
 
         public void Dispose()
