@@ -109,6 +109,12 @@ namespace Tests
                 }
                 site.Click("btnCorrectioneReturn");
                 Assert.Contains("Cancellation of statement is not allowed.", site.Alerts());
+
+                // A nil return (no deductions) has no PAN update.
+                Assert.Contains("btnPANUpdate", site.Html);
+                Database.Execute("DELETE FROM CORRDEDUCTIONDETAIL WHERE branchID = 1 AND formType = 27 AND quarter = 3");
+                site.Post(new Dictionary<string, string>());
+                Assert.DoesNotContain("btnPANUpdate", site.Html);
             }
         }
     }
