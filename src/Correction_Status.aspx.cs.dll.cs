@@ -477,6 +477,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                     filePath = savedFile;
                     WriteLogFile("*******File Path********" + filePath, logPath);
                     postbackVar = lines;
+                    // The age checked is this file's, which its validation below sets; the value
+                    // left by an earlier file does not count.
+                    hdnNoOfDays.Value = "0";
                     if (Convert.ToInt16(hdnNoOfDays.Value) >= 3)
                     {
                         WriteLogFile("*******No of Days********" + hdnNoOfDays.Value, logPath);

@@ -61,7 +61,7 @@ namespace Tests
         /// </summary>
         public static void FileOriginalStatement(int formID, int quarterID, string tan = "MUMA12345B", string rrNo = "123456789012345")
         {
-            foreach (string table in new[] { "DEDUCTOR", "ACKNOWLEDGEMENT", "CORRECTIONDETAILS", "CORRDEDUCTOR", "FORM27A" })
+            foreach (string table in new[] { "DEDUCTOR", "ACKNOWLEDGEMENT", "ACKNOWLEDGEMENTDETAILS", "CORRECTIONDETAILS", "CORRDEDUCTOR", "FORM27A" })
             {
                 Execute("DELETE FROM " + table + " WHERE BRANCHID = 1 AND FORMID = @p0 AND QUARTERID = @p1", formID, quarterID);
             }

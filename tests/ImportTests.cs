@@ -76,6 +76,29 @@ namespace Tests
         }
 
         [Fact]
+        public void OldFileAsksFirstAndALaterFreshFileDoesNot()
+        {
+            using (var site = OpenFiled("Form26", "Quarter4", 26, 4))
+            {
+                TdsFile file = TdsFile.TwoChallans();
+                file.Quarter = "Q4";
+                file.FileDate = DateTime.Today.AddDays(-10);
+                site.Click("btnUpload", null, Upload("statement.tds", file.Bytes()));
+                Assert.Contains("ShowConfirmForFile();", site.Html);
+                Assert.Equal("10", site.Field("ctl00$MainContent$hdnNoOfDays"));
+
+                site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "doPostBack" } });
+                Assert.Contains("Data Imported Successfully", site.Alerts());
+
+                site.Click("btnStart");
+                file.FileDate = DateTime.Today;
+                site.Click("btnUpload", null, Upload("statement.tds", file.Bytes()));
+                Assert.DoesNotContain("ShowConfirmForFile();", site.Html);
+                Assert.Contains("Data Imported Successfully", site.Alerts());
+            }
+        }
+
+        [Fact]
         public void UnknownBsrCodeGivesTheErrorReport()
         {
             using (var site = OpenFiled("Form27", "Quarter1", 27, 1))
@@ -113,6 +136,30 @@ namespace Tests
                 site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "postback" } });
                 Assert.Contains("Data Imported Successfully", site.Alerts());
                 Assert.Equal("DELB54321C", Database.Query("SELECT TAN FROM CORRDEDUCTOR WHERE BRANCHID = 1 AND FORMID = 27 AND QUARTERID = 2").Rows[0][0]);
+            }
+        }
+
+        [Fact]
+        public void UsedRRNumberAndThenOtherTanPromptInTurn()
+        {
+            using (var site = OpenFiled("Form27", "Quarter1", 27, 1))
+            {
+                Database.Execute("INSERT INTO ACKNOWLEDGEMENTDETAILS (BRANCHID, FORMID, QUARTERID, FINYEAR, REVISENUMBER, REVRRNO) VALUES (1, 27, 1, 2019, 1, '999999999999999')");
+                TdsFile file = TdsFile.TwoChallans();
+                file.Form = "27Q";
+                file.Quarter = "Q1";
+                file.PreviousRRNo = "999999999999999";
+                file.Tan = "DELB54321C";
+                site.Click("btnUpload", null, Upload("statement.tds", file.Bytes()));
+                Assert.Contains("ShowConfirmForRRNo();", site.Html);
+
+                site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "ReviseRRNo" } });
+                Assert.Contains("ShowConfirmForTAN();", site.Html);
+                Assert.Equal(0, Database.Query("SELECT * FROM CORRCHALLANDETAIL WHERE BRANCHID = 1 AND FORMTYPE = 27 AND QUARTER = 1").Rows.Count);
+
+                site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "TAN" } });
+                Assert.Contains("Data Imported Successfully", site.Alerts());
+                Assert.Equal(2, Database.Query("SELECT * FROM CORRCHALLANDETAIL WHERE BRANCHID = 1 AND FORMTYPE = 27 AND QUARTER = 1").Rows.Count);
             }
         }
 
