@@ -78,9 +78,30 @@ namespace Tests
             }
         }
 
-        private static bool Active()
+        [Fact]
+        public void RejectedStatementShowsTheErrorLink()
         {
-            return Database.Query("SELECT * FROM ACKNOWLEDGEMENT WHERE BRANCHID = 1 AND FORMID = 24 AND QUARTERID = 3 AND ISREQUESTACTIVE = 1").Rows.Count > 0;
+            using (var site = GenerationTests.CorrectionWithAddedChallan("Form24", "Quarter2", 24, 2, file =>
+            {
+                file.Challans.ForEach(c => c.Section = "92B");
+                file.Challans[2].Deductions[0].Pan = "DDD4444";
+            }))
+            {
+                site.Click("btnCorrectioneReturn", null, Csi());
+                Assert.Contains("Correction e-Return request has been accepted.", site.Alerts()[0]);
+                for (int i = 0; i < 60 && Active(2); i++)
+                {
+                    Thread.Sleep(500);
+                }
+                site.Click("btnGetFiles");
+                Assert.Contains("C24Q202err.html", site.Html);
+                Assert.DoesNotContain("Download FVU File", site.Html);
+            }
+        }
+
+        private static bool Active(int quarter = 3)
+        {
+            return Database.Query("SELECT * FROM ACKNOWLEDGEMENT WHERE BRANCHID = 1 AND FORMID = 24 AND QUARTERID = @p0 AND ISREQUESTACTIVE = 1", quarter).Rows.Count > 0;
         }
     }
 }
