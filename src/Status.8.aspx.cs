@@ -111,6 +111,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                             {
                                 Session["IdsBatchID"] = SelBatchId;
                                 BatchStatus.Current.IDSStatus = 2;
+                                GenerateIds(SessionHelper.Current.SelectedBranchID, Convert.ToInt32(SelBatchId));
                             }
 
                         }

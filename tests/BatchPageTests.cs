@@ -69,6 +69,20 @@ namespace Tests
         }
 
         [Fact]
+        public void IdsWritesTheBatchRecordsAndAnswersDone()
+        {
+            PanBatch(9103);
+            BatchClient.DeleteGenerated("PanCorrection", "IDS_9103.txt");
+            using (var site = new BatchClient())
+            {
+                Assert.Equal(HttpStatusCode.OK, StartPan(site, "IDS=1", "numchup", "9103"));
+                Assert.Equal(new[] { "DD^1^ABCPX1111A^ABCPX1111B^RAVI", "DD^2^ABCPX2222A^ABCPX2222C^SITA", "TR^2" },
+                    BatchClient.Generated("PanCorrection", "IDS_9103.txt").Skip(1));
+                Assert.Equal(new[] { "1", "redirect", "/Portal/Correction/UploadValidation.aspx" }, site.Poll().Take(3));
+            }
+        }
+
+        [Fact]
         public void ChupInArea78GeneratesNothingAndAnswersSlot11Two()
         {
             PanBatch(9102, "78");
