@@ -52,6 +52,7 @@ http {
     server {
         listen 127.0.0.1:$port;
         root $root/web;
+        location ~* ^/app_data/ { deny all; }
         location / {
             index Default.aspx;
             fastcgi_pass 127.0.0.1:$fcgi_port;

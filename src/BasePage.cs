@@ -76,6 +76,11 @@ public partial class BasePage : Page, ICallbackEventHandler
         {
             return null;
         }
+        catch (ArgumentException)
+        {
+            // Mono's decryptor throws this for a cipher that is not a whole number of blocks.
+            return null;
+        }
     }
 
     /// <summary>

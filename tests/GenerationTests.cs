@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
 
 namespace Tests
@@ -77,7 +79,12 @@ namespace Tests
                 string statement = System.IO.File.ReadAllText(Path.Combine(folder, "C26Q102.txt"));
                 Assert.Contains("^DD^1^3^", statement);
                 Assert.Contains("^DDDPD4444D^", statement);
-                Assert.True(System.IO.File.Exists(Path.Combine(folder, "C26Q102.fvu")));
+                Assert.Contains("^94C^", statement);
+                Assert.DoesNotContain("^194C^", statement);
+                // The FVU link, resolved from the page as a browser does (its '\' read as '/').
+                string link = HttpUtility.HtmlDecode(Regex.Match(site.Html, "hlnkDownloadFvu\" href=\"([^\"]*)\"").Groups[1].Value);
+                site.Get(new Uri(new Uri(new Uri(SiteClient.BaseUrl), site.Url), link.Replace('\\', '/')).PathAndQuery);
+                Assert.Equal(System.IO.File.ReadAllBytes(Path.Combine(folder, "C26Q102.fvu")), site.Response.Content.ReadAsByteArrayAsync().Result);
                 Assert.Contains("<td>CD</td><td>3</td><td>2800.00</td>", System.IO.File.ReadAllText(Path.Combine(folder, "C26Q102.html")));
                 Assert.True(System.IO.File.Exists(Path.Combine(folder, "27A_MUMA12345B_26Q_Q1_201920_02.pdf")));
             }

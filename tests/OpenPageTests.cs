@@ -13,6 +13,7 @@ namespace Tests
                 var response = site.Get("/Correction/Status.aspx?FormType=Form26&QuarterSelected=Quarter2");
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.EndsWith("/Shared/Home.aspx", response.Headers.Location.ToString());
+                Assert.Equal(HttpStatusCode.Forbidden, site.Get("/App_Data/tds.db").StatusCode);
             }
         }
 

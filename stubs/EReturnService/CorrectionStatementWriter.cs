@@ -29,11 +29,11 @@ public static class CorrectionStatementWriter
             object[] key = { branchID, (int)form, (int)quarter };
             DataTable deductor = Read(connection, "SELECT * FROM CORRDEDUCTOR WHERE BRANCHID = @p0 AND FORMID = @p1 AND QUARTERID = @p2 ORDER BY CORRECTIONSTATUS DESC LIMIT 1", key);
             DataTable challans = Read(connection, "SELECT c.*, b.BSRCODE, s.TAXNAME FROM CORRCHALLANDETAIL c LEFT JOIN BANK b ON b.BANKID = c.BANKID "
-                + "LEFT JOIN (SELECT SECTIONID, FORMID, MIN(TAXNAME) AS TAXNAME FROM TAXSECTIONS GROUP BY SECTIONID, FORMID) s ON s.SECTIONID = c.SECTIONID AND s.FORMID = c.FORMTYPE "
+                + "LEFT JOIN (SELECT SECTIONID, FORMID, TAXNAME, MIN(LENGTH(TAXNAME)) FROM TAXSECTIONS GROUP BY SECTIONID, FORMID) s ON s.SECTIONID = c.SECTIONID AND s.FORMID = c.FORMTYPE "
                 + "WHERE c.BRANCHID = @p0 AND c.FORMTYPE = @p1 AND c.QUARTER = @p2 ORDER BY c.CHALLANERETURNID", key);
             DataTable deductions = Read(connection, "SELECT d.*, e.NAME, e.PAN, e.PANREFERENCE, e.DEDUCTEECODE, e.PANFLAG, e.PANCOUNTER, s.TAXNAME "
                 + "FROM CORRDEDUCTIONDETAIL d LEFT JOIN CORRDEDUCTEEDETAIL e ON e.BRANCHID = d.branchID AND e.FORMTYPE = d.formType AND e.QUARTER = d.quarter "
-                + "AND e.SERIALNO = d.deducteeSerialNo LEFT JOIN (SELECT SECTIONID, FORMID, MIN(TAXNAME) AS TAXNAME FROM TAXSECTIONS GROUP BY SECTIONID, FORMID) s "
+                + "AND e.SERIALNO = d.deducteeSerialNo LEFT JOIN (SELECT SECTIONID, FORMID, TAXNAME, MIN(LENGTH(TAXNAME)) FROM TAXSECTIONS GROUP BY SECTIONID, FORMID) s "
                 + "ON s.SECTIONID = d.sectionID AND s.FORMID = d.formType WHERE d.branchID = @p0 AND d.formType = @p1 AND d.quarter = @p2 ORDER BY d.challanNo, d.ereturnID", key);
             DataTable salaries = Read(connection, "SELECT * FROM CORRSALARYDETAIL WHERE BRANCHID = @p0 AND FORMTYPE = @p1 AND QUARTER = @p2 ORDER BY SERIALNO", key);
             if (deductor.Rows.Count == 0)
