@@ -449,7 +449,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                 "&TAN_TO_DT_YY=" + stryear + "&" + "HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + strday +
                                 "&HIDDEN_TAN_TO_DT_MM=" + strmonth + "&HIDDEN_TAN_TO_DT_YY=" + "&appUser=T&submit=Download Challan file&appUser=T";
 
-                    var cinFile = lastpath + "\\" + ((FormType)_formType).ToString() + "Q" + (int)_quarter + ".csi";
+                    var cinFile = lastpath + "\\UP" + ((FormType)_formType).ToString() + "Q" + (int)_quarter + ".csi";
                     using (var client = new WebClient())
                     {
                         try

@@ -99,6 +99,28 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void DownloadedChallanFileNamesTheDeductor()
+        {
+            using (var site = GenerationTests.CorrectionWithAddedChallan("Form24", "Quarter1", 24, 1, file =>
+            {
+                file.DeductorName = "ACME";
+                file.Challans.ForEach(c => c.Section = "92B");
+            }))
+            {
+                site.Click("btnCorrectioneReturn", new Dictionary<string, string> { { "ctl00$MainContent$chkCIN", "on" } });
+                Assert.Contains("Correction e-Return request has been accepted.", site.Alerts()[0]);
+                for (int i = 0; i < 60 && Active(1); i++)
+                {
+                    Thread.Sleep(500);
+                }
+                Assert.Equal("ACME TRADERS PRIVATE LIMITED",
+                    Database.Query("SELECT DEDUCTORNAME FROM CORRDEDUCTOR WHERE BRANCHID = 1 AND FORMID = 24 AND QUARTERID = 1 AND CORRECTIONSTATUS <> 0").Rows[0][0]);
+                string folder = Path.Combine(Database.Root, "web", "UserFiles", "2019-20", "1", "Correction", "Form24", "Q1");
+                Assert.Contains("^ACME TRADERS PRIVATE LIMITED^", File.ReadAllLines(Path.Combine(folder, "C24Q102.txt"))[1]);
+            }
+        }
+
         private static bool Active(int quarter = 3)
         {
             return Database.Query("SELECT * FROM ACKNOWLEDGEMENT WHERE BRANCHID = 1 AND FORMID = 24 AND QUARTERID = @p0 AND ISREQUESTACTIVE = 1", quarter).Rows.Count > 0;
