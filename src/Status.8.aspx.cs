@@ -262,14 +262,14 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
 
                     if (kEYDATA.Key == "EXPORTERRLOG")
                     {
-                        // The job runs unless both ids are null. It always uses SelBatchId, and
-                        // Convert.ToInt32 turns a null string into 0.
+                        // The job runs unless both ids are null. It uses SelBatchId, or the
+                        // acknowledgement batch id when only that one is given.
                         if (!(SelBatchIdAcknowledgement == null && SelBatchId == null))
                         {
                             if (!IsPostBack)
-                                lbl_BatchName.Text = "Error Log generation for " + SelBatchId +
+                                lbl_BatchName.Text = "Error Log generation for " + (SelBatchId ?? SelBatchIdAcknowledgement) +
                                                      " batch is Processing";
-                            ErrLog(Convert.ToInt32(SelBatchId));
+                            ErrLog(Convert.ToInt32(SelBatchId ?? SelBatchIdAcknowledgement));
                         }
 
                     }
@@ -331,8 +331,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form24)
                 {
                     formTypeRetFilling = FormType.Form24;
-                    // isKB is static, so the value set here is shared by every request in the
-                    // application domain.
+                    // isKB belongs to this request's page instance.
                     isKB = SessionHelper.Current.TDSReturnFilingCriteria.IsKeralaBuilding;
                 }
                 else if (SessionHelper.Current.TDSReturnFilingCriteria.Form == FormType.Form26)
@@ -552,14 +551,13 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         SessionHelper.Current.CreationDate = null;
     }
     /// <summary>
-    /// These fields are static, so one value is shared by every request and every user in the
-    /// application domain. A value set during one user's request can still be seen during another
-    /// user's request.
+    /// These fields belong to the page instance, so a value set during one user's request is not
+    /// seen during another user's request.
     /// </summary>
-    private static bool isUbi = false;
-    private static bool IsServiceEnable = false;
-    private static bool IsCorrectionStarted = false;
-    private static bool isKB = false;
+    private bool isUbi = false;
+    private bool IsServiceEnable = false;
+    private bool IsCorrectionStarted = false;
+    private bool isKB = false;
 
     public void GenerateIds(int branchId, int batchId)
     {
@@ -683,13 +681,13 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             ftpHelper ftpH = new ftpHelper();
             // The two digits at index 3 and 4 of the year's text select the file layout, so
             // "ABC22X" gives 22. A shorter string, or one whose characters there are not digits,
-            // throws; the catch below swallows that and CXML stays empty.
+            // throws; the catch below logs that and throws it on.
             int HHHH = Convert.ToInt32(instance.Year.ToString().Substring(3, 2));
             // Years up to 19 read an already local file with no download. 20 and 21 use the _2_1
             // settings. 22 and every later year use the _2_2 settings, so a new layout needs its
             // own branch here.
             if (HHHH <= 19)
-            { CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_0_ForRecipe"] + batch.NEWFILEPATH)).ReadToEnd(); }
+            { CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_0_ForRecipe"] + batch.NEWFILEPATH)); }
                 else if (HHHH == 20||HHHH==21)
                 {
                     ftpHelper ftpHelp = new ftpHelper();
@@ -699,7 +697,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                     bool result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_1_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH);
                     if (result == false)
                         result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH);
-                    CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH)).ReadToEnd();
+                    CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH));
                 }
                 else if (HHHH == 22)
                 {
@@ -707,7 +705,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                     bool result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH);
                     if (result == false)
                         result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH);
-                    CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH)).ReadToEnd();
+                    CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH));
                 }
                 else
                 {
@@ -715,12 +713,13 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                         bool result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH);
                         if (result == false)
                             result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH);
-                        CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH)).ReadToEnd();
+                        CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH));
                    }
             }
             catch (Exception ex)
             {
                 Logger.Debug(ex);
+                throw;
             }
             
         }
@@ -731,7 +730,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             ftpHelper ftpH = new ftpHelper();
             int HHHH = Convert.ToInt32(instance.Year.ToString().Substring(3, 2));
             if (HHHH <= 19)
-            { CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath"] + batch.NEWFILEPATH)).ReadToEnd(); }
+            { CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath"] + batch.NEWFILEPATH)); }
             else if (HHHH == 20 || HHHH==21)
             {
 
@@ -740,14 +739,14 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 bool result = ftpH.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_1"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH);
                         if (result == false)
                             result = ftpH.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH);
-                  CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH)).ReadToEnd();
+                  CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH));
             }
                 else if (HHHH == 22)
                 {
                     bool result = ftpH.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH);
                         if (result == false)
                             result = ftpH.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH);
-                 CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH)).ReadToEnd();
+                 CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH));
            }
             else
             {
@@ -755,18 +754,18 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 bool result = ftpH.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH);
                         if (result == false)
                             result = ftpH.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH);
-                 CXML = File.OpenText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH)).ReadToEnd();
+                 CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH));
             }
             }
             catch (Exception ex)
             {
                 Logger.Debug(ex);
+                throw;
             }
            
         }
-        // This parse sits outside both try blocks. If the download or the read failed above, CXML
-        // is still "" and XDocument.Parse throws here, so the failure surfaces at this point and
-        // not where it happened.
+        // This parse sits outside both try blocks. A failed download or read above has already
+        // been thrown on, so the parse runs on the file's text.
         var mainXML = XDocument.Parse(CXML);
         var SectionXML = mainXML.Descendants("SectionFinAmt");
         // This takes the DSTRC_NOD text of the first SUMRY element. If there is no SUMRY element,

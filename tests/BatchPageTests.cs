@@ -140,6 +140,22 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// With only the acknowledgement batch id, the error log is that batch's.
+        /// </summary>
+        [Fact]
+        public void ErrorLogOfTheAcknowledgementBatchAlone()
+        {
+            PanBatch(9109);
+            using (var site = new BatchClient())
+            {
+                StartPan(site, "ACK=1;EXPORTERRLOG=1", "numchupacknowledgement", "9109", "AckType", "IDS");
+                Assert.Equal("Error Log generation for 9109 batch is Processing", site.Text("lbl_BatchName"));
+                string[] poll = site.Poll();
+                Assert.Equal(new[] { "2", "", "E1 bad PAN#E2 bad name", "0", "9109" }, poll.Skip(8));
+            }
+        }
+
         [Fact]
         public void DonShowsTheNilChallanAndSendsStartSms()
         {
