@@ -163,7 +163,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         var SalBal = GrossSalAsPerTDS - TDSDed1;
         var TDSDedSurchg = salary.Split('^')[17].Trim() != "" ? Convert.ToDouble(salary.Split('^')[17].Trim()) : 0.0;
         var TDSDedEdu = salary.Split('^')[18].Trim() != "" ? Convert.ToDecimal(salary.Split('^')[18].Trim()) : Convert.ToDecimal(0.0);
-        var TDSDedHe = salary.Split('^')[18].Trim() != "" ? Convert.ToDouble(salary.Split('^')[18].Trim()) : 0.0;
+        var TDSDedHe = salary.Split('^')[19].Trim() != "" ? Convert.ToDouble(salary.Split('^')[19].Trim()) : 0.0;
         var InDed1 = salary.Split('^')[21].Trim() != "" ? Convert.ToDouble(salary.Split('^')[21].Trim()) : 0.0;
         var InDed2 = salary.Split('^')[22].Trim() != "" ? Convert.ToDouble(salary.Split('^')[22].Trim()) : 0.0;
         var InDed3 = salary.Split('^')[23].Trim() != "" ? Convert.ToDouble(salary.Split('^')[23].Trim()) : 0.0;
@@ -178,9 +178,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         // of the session financial year. A non-empty value that is shorter or not numeric throws,
         // and so does an impossible date such as "31022017".
         DateTime TDSDedDt = salary.Split('^')[10] != "" ? new DateTime(Convert.ToInt32(salary.Split('^')[10].Substring(4)), Convert.ToInt32(salary.Split('^')[10].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[10].Substring(0, 2))) : new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear), 4, 1);
-        // Uses the same ddMMyyyy layout and the same 1 April fallback as field 10, read from field
-        // 11.
-        DateTime DeductionDate = salary.Split('^')[11] != "" ? new DateTime(Convert.ToInt32(salary.Split('^')[11].Substring(4)), Convert.ToInt32(salary.Split('^')[11].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[11].Substring(0, 2))) : new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear), 4, 1);
+        // Uses the same ddMMyyyy layout as field 10, read from field 11. An empty field falls back
+        // to 31 March after the session financial year, the end of the year.
+        DateTime DeductionDate = salary.Split('^')[11] != "" ? new DateTime(Convert.ToInt32(salary.Split('^')[11].Substring(4)), Convert.ToInt32(salary.Split('^')[11].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[11].Substring(0, 2))) : new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear) + 1, 3, 31);
         // Convert.ToChar on a string needs exactly one character. A longer field 30 throws, and an
         // empty one becomes a space.
         var DedctrType = salary.Split('^')[30] != "" ? Convert.ToChar(salary.Split('^')[30]) : Convert.ToChar(' ');

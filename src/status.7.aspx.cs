@@ -288,10 +288,10 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         decimal IncomeSalaryTotal2 = IncomeSalaryTotal - IncomeSalaryTotal1;
 
         double DeductionSalarySec16IA = (salary.Split('^')[17].Trim() != "") ? Convert.ToDouble(salary.Split('^')[17].Trim()) : 0;
-        // Field 18 is read twice, once as decimal here and once as double on the next line. Both
-        // get the same value, 0 when empty.
+        // Field 18 is read as decimal here and field 19 as double on the next line, each 0 when
+        // empty.
         decimal DeductionSalarySec16IAEntertainmentAllow = (salary.Split('^')[18].Trim() != "") ? Convert.ToDecimal(salary.Split('^')[18].Trim()) : Convert.ToDecimal(0);
-        double DeductionSalarySec16IB = (salary.Split('^')[18].Trim() != "") ? Convert.ToDouble(salary.Split('^')[18].Trim()) : 0;
+        double DeductionSalarySec16IB = (salary.Split('^')[19].Trim() != "") ? Convert.ToDouble(salary.Split('^')[19].Trim()) : 0;
 
         double HousepropertyIncome = (salary.Split('^')[21].Trim() != "") ? Convert.ToDouble(salary.Split('^')[21].Trim()) : 0;
 
@@ -316,9 +316,9 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         // back to 1 April of the session FinYear. A value shorter than 5 characters, or an
         // impossible day or month, throws.
         DateTime datefrom = (salary.Split('^')[10] == "") ? new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear), 4, 1) : new DateTime(Convert.ToInt32(salary.Split('^')[10].Substring(4)), Convert.ToInt32(salary.Split('^')[10].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[10].Substring(0, 2)));
-        // This uses the same ddMMyyyy layout as field 10. An empty field also falls back to 1
-        // April of FinYear, the same default as the start date.
-        DateTime dateto = (salary.Split('^')[11] == "") ? new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear), 4, 1) : new DateTime(Convert.ToInt32(salary.Split('^')[11].Substring(4)), Convert.ToInt32(salary.Split('^')[11].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[11].Substring(0, 2)));
+        // This uses the same ddMMyyyy layout as field 10. An empty field falls back to 31 March
+        // after FinYear, the end of the year.
+        DateTime dateto = (salary.Split('^')[11] == "") ? new DateTime(Convert.ToInt16(SessionHelper.Current.FinYear) + 1, 3, 31) : new DateTime(Convert.ToInt32(salary.Split('^')[11].Substring(4)), Convert.ToInt32(salary.Split('^')[11].Substring(2, 2)), Convert.ToInt32(salary.Split('^')[11].Substring(0, 2)));
         // Convert.ToChar(string) needs exactly one character and throws otherwise. An empty field
         // becomes a space character.
         char revisedstatus = (salary.Split('^')[30] == "") ? Convert.ToChar(' ') : Convert.ToChar(salary.Split('^')[30]);
