@@ -43,7 +43,7 @@ public partial class Correction_Status : BasePage
         {
             case "BH":
                 objectListRow[0] = objectListRow[0].Replace('"', ' ').Trim();
-                if (objectListRow[1].Length == 69) LinkChallan = true;
+                if (objectListRow.Length >= 69) LinkChallan = true;
 
 
                 batchHeader = new eReturnBatchHeader();
@@ -190,7 +190,7 @@ public partial class Correction_Status : BasePage
                     batchHeader.GovtAddAIN = objectListRow[i]; i++;
                 }
 
-                if (objectListRow[1].Length == 70)
+                if (objectListRow.Length >= 70)
                 {
                     batchHeader.GSTIN = objectListRow[i];
                     i++;
