@@ -381,7 +381,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 TotalChallanAmount = lines.CHALLANTOTAL,
                 ChallanPaidDate = lines.CHALLANPAIDDATE,
                 TransferVoucherNumber = lines.TRNVOUCHERNO,
-                BankChallanNumber = lines.BANKCHALLANO,
+                BankChallanNumber = lines.BANKCHALLANO != "" ? lines.BANKCHALLANO.PadLeft(5, '0') : string.Empty,
                 TVReceiptNo = lines.TVRECEIPTNUMBER
             };
         }
@@ -478,7 +478,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 IsNilChallan = lines.ISNILCHALLAN,
                 IsUpdatedChallan = lines.ISUPDATEDCHALLAN,
                 ModeOfPayment = lines.MODEOFPAYMENT,
-                AdmissionAdviseNo = lines.BANKCHALLANO,
+                AdmissionAdviseNo = lines.ADMISSIONADVISENO,
                 BankChallanNo = lines.BANKCHALLANO,
                 TransferVoucherNumber = lines.TRNVOUCHERNO,
                 TransferVoucherNo = lines.TRNVOUCHERNO,

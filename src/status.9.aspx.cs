@@ -486,8 +486,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         }
 
         /// <summary>
-        /// This builds a summary key from a file line. The bank challan number stays unpadded here,
-        /// unlike the stored-side summaries.
+        /// This builds a summary key from a file line. The bank challan number is padded to five
+        /// digits, as in the stored-side summaries.
         /// </summary>
         public ChallanSummary SummaryFromLine(ChallanLine lines)
         {
@@ -504,7 +504,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 TotalChallanAmount = lines.CHALLANTOTAL,
                 ChallanPaidDate = lines.CHALLANPAIDDATE,
                 TransferVoucherNumber = lines.TRNVOUCHERNO,
-                BankChallanNumber = lines.BANKCHALLANO,
+                BankChallanNumber = lines.BANKCHALLANO != "" ? lines.BANKCHALLANO.PadLeft(5, '0') : string.Empty,
                 TVReceiptNo = lines.TVRECEIPTNUMBER
             };
         }
@@ -601,7 +601,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 IsNilChallan = lines.ISNILCHALLAN,
                 IsUpdatedChallan = lines.ISUPDATEDCHALLAN,
                 ModeOfPayment = lines.MODEOFPAYMENT,
-                AdmissionAdviseNo = lines.BANKCHALLANO,
+                AdmissionAdviseNo = lines.ADMISSIONADVISENO,
                 BankChallanNo = lines.BANKCHALLANO,
                 TransferVoucherNumber = lines.TRNVOUCHERNO,
                 TransferVoucherNo = lines.TRNVOUCHERNO,
