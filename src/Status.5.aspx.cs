@@ -219,9 +219,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                 join bank in Banks on remain.Split('^')[15] equals bank.BankCode
                                 select new
                                 {
-                                    // On this path STATUS comes from field 34, while
-                                    // GetChallanList reads field 35. Field 35 also decides between
-                                    // Challan and E_Banking.
+                                    // STATUS comes from field 35, as in GetChallanList. Field 35
+                                    // also decides between Challan and E_Banking.
                                     SelectedBranchID = SessionHelper.Current.SelectedBranchID,
                                     Form = (int)_formType,
                                     Quater = (int)_quarter,
@@ -251,14 +250,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     CHALLANPAIDDATE = new DateTime(Convert.ToInt32(remain.Split('^')[17].Substring(4)), Convert.ToInt32(remain.Split('^')[17].Substring(2, 2)), Convert.ToInt32(remain.Split('^')[17].Substring(0, 2))),
                                     CREATEDDATE = GetNullableDate(currentDate, currentDate),
                                     CREATEDBY = 0,
-                                    STATUS = remain.Split('^')[34],
+                                    STATUS = remain.Split('^')[35],
                                     LASTMODIFIEDBY = GetNullableDate(currentDate, currentDate),
                                     BSRCODE1 = "",
                                     MODIFIEDBY = "",
                                     REMARKS = "",
                                     SMUFINO = 1,
                                     CONNO = GetNullableInt(null),
-                                    M = Convert.ToInt32(remain.Split('^')[7]),
+                                    M = remain.Split('^')[7] == "" ? 0 : Convert.ToInt32(remain.Split('^')[7]),
                                     Name = remain.Split('^')[8],
                                     IncomenTaxDemand = remain.Split('^')[37] == "" ? 0 : Convert.ToDouble((remain.Split('^')[37])),
                                     SurchargeDemand = Common.ConvertToDouble(remain.Split('^')[38]),
