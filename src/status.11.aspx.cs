@@ -122,7 +122,7 @@ public struct deduction
         }
 
         // Return true if the fields match.
-        return ((NAME.Equals(deduction.NAME)) & (PAN.Equals(deduction.PAN))
+        return ((string.Equals(NAME, deduction.NAME)) & (string.Equals(PAN, deduction.PAN))
             & (DEDUCTEECODE.Equals(deduction.DEDUCTEECODE)) & (SECTIONID.Equals(deduction.SECTIONID))
             & (INCOMETAX.Equals(deduction.INCOMETAX)) & (SURCHARGE.Equals(deduction.SURCHARGE))
             & (EDUCATIONCESS.Equals(deduction.EDUCATIONCESS)) & (PAYMENTMADE.Equals(deduction.PAYMENTMADE))
@@ -136,10 +136,9 @@ public struct deduction
     /// </summary>
     public override int GetHashCode()
     {
-        // Throws NullReferenceException when NAME or PAN is null, unlike the null guards in
-        // challan.
-        int hashNAME = NAME.GetHashCode();
-        int hashPAN = PAN.GetHashCode();
+        // A null NAME or PAN contributes 0, as the null strings do in challan.
+        int hashNAME = NAME == null ? 0 : NAME.GetHashCode();
+        int hashPAN = PAN == null ? 0 : PAN.GetHashCode();
         int hashDEDUCTEECODE = DEDUCTEECODE.GetHashCode();
         int hashCHALLANRETURNID = CHALLANERETURNID.GetHashCode();
         int hashERETURNID = ERETURNID.GetHashCode();
