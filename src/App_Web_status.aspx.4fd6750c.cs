@@ -73,7 +73,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                              {
                                  Name = deductee.Field<string>("NAME").Trim().ToUpper(),
                                  PAN = deductee.Field<string>("PAN").Trim().ToUpper(),
-                                 DeducteeCode = deductee.Field<int>("CODE"),
+                                 DeducteeCode = (_formType == FormType.Form24) ? 0 : deductee.Field<int>("CODE"),
                                  PanRef = deductee.Field<string>("PANREFERENCE").Trim().ToUpper(),
 
                              }
@@ -475,7 +475,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             }
         }
         catch (Exception)
-        { }
+        {
+            ShowAlertMessage("Deductor name could not be updated from the CSI file");
+        }
     }
 
     #region "Callback Function"

@@ -33,13 +33,13 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                };
     }
 
-    private static eReturnDeductees Traditional_eReturnDeducteeSelector(DataRow deductee)
+    private eReturnDeductees Traditional_eReturnDeducteeSelector(DataRow deductee)
     {
         return new eReturnDeductees
         {
             DeducteeName = deductee.Field<string>("NAME").Trim().ToUpper(),
             PAN = deductee.Field<string>("PAN").Trim().ToUpper(),
-            DeducteeCode = deductee.Field<int>("CODE"),
+            DeducteeCode = _formType != FormType.Form24 ? deductee.Field<int>("CODE") : 0,
             PanReference = deductee.Field<string>("PANREFERENCE").Trim().ToUpper()
         };
     }
@@ -75,10 +75,8 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         }
         string _pr = lines.Split('^')[11].Trim().ToUpper();
         char _panFlag;
-        // Field 30 is compared before trimming, so a value of only spaces passes this test, trims
-        // to an empty string, and Convert.ToChar then throws because it needs exactly one
-        // character.
-        if (lines.Split('^')[30] != "")
+        // A field 30 of only spaces counts as empty.
+        if (lines.Split('^')[30].Trim() != "")
         { _panFlag = Convert.ToChar(lines.Split('^')[30].Trim()); }
         else { _panFlag = Convert.ToChar(' '); }
 
@@ -111,7 +109,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         int _deducteeCode = 0;
         string _pr = lines.Split('^')[7].Trim().ToUpper();
         char _panFlag;
-        if (lines.Split('^')[30] != "")
+        if (lines.Split('^')[30].Trim() != "")
         { _panFlag = Convert.ToChar(lines.Split('^')[30].Trim()); }
         else { _panFlag = Convert.ToChar(' '); }
 

@@ -348,7 +348,11 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                         if (CheckExtension(Path.GetFullPath(folder + "\\" + fupCorrection.FileName).ToString(), "tds", out tdsFileName))
                         {
                             string password = string.Empty;
-                            new AcknowledgementFacade().GetLatestAckno(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
+                            System.Data.DataTable latestAck = new AcknowledgementFacade().GetLatestAckno(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
+                            if (latestAck != null)
+                            {
+                                password = latestAck.Rows[0][0].ToString();
+                            }
                             if (!UnZipFiles(folder + "\\" + fupCorrection.FileName, folder + "\\", password, false))
                             {
                                 ShowAlertMessage("Invalid Password");
@@ -462,7 +466,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                         File.Delete(savedFile);
                         return;
                     }
-                    if (lines.Length > 2 && lines[2] == "<SAMSTART>")
+                    if (lines.Length > 2 && lines[2].TrimEnd('\r') == "<SAMSTART>")
                     {
                         ShowAlertMessage("Invalid File.");
                         return;

@@ -58,6 +58,37 @@ namespace Tests
                 site.Click("btnUpload", null, Upload("statement.zip", zip.ToArray()));
                 Assert.Contains("Data Imported Successfully", site.Alerts());
                 Assert.Equal(3, Database.Query("SELECT * FROM CORRDEDUCTIONDETAIL WHERE branchID = 1 AND formType = 26 AND quarter = 3").Rows.Count);
+
+                // A zip locked with the acknowledgement number, its .tds named apart from the zip.
+                site.Click("btnStart");
+                zip = new MemoryStream();
+                using (var archive = new Ionic.Zip.ZipFile())
+                {
+                    archive.Password = "123456789012345";
+                    archive.AddEntry("C26Q3.tds", file.Bytes());
+                    archive.Save(zip);
+                }
+                site.Click("btnUpload", null, Upload("statement.q3.zip", zip.ToArray()));
+                Assert.Contains("Data Imported Successfully", site.Alerts());
+                Assert.Equal(3, Database.Query("SELECT * FROM CORRDEDUCTIONDETAIL WHERE branchID = 1 AND formType = 26 AND quarter = 3").Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void Form24EmployeeRegisteredWithACodeKeepsItsDeduction()
+        {
+            using (var site = OpenFiled("Form24", "Quarter2", 24, 2))
+            {
+                // Form 24Q carries no deductee code, so the code the employee is registered with does not count.
+                Database.Execute("INSERT INTO CORRDEDUCTEEDETAIL (BRANCHID, FORMTYPE, QUARTER, SERIALNO, NAME, PAN, DEDUCTEECODE) VALUES (1, 24, 2, 1, 'RAVI KUMAR', 'AAAPA1111A', 1)");
+                TdsFile file = TdsFile.TwoChallans();
+                file.Form = "24Q";
+                file.Challans.ForEach(c => c.Section = "92B");
+                site.Click("btnUpload", null, Upload("statement.tds", file.Bytes()));
+                Assert.Contains("Data Imported Successfully", site.Alerts());
+                Assert.Equal(3, Database.Query("SELECT * FROM CORRDEDUCTEEDETAIL WHERE BRANCHID = 1 AND FORMTYPE = 24 AND QUARTER = 2").Rows.Count);
+                DataTable deductions = Database.Query("SELECT deducteeSerialNo FROM CORRDEDUCTIONDETAIL WHERE branchID = 1 AND formType = 24 AND quarter = 2 AND paymentAmount > 100000");
+                Assert.Equal(new[] { 1L }, deductions.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["deducteeSerialNo"])));
             }
         }
 
