@@ -161,13 +161,15 @@
                             '^'})[13].Trim() : "0"), 
                     IncomeTaxSurchargeStatus = 0, 
                     IncomeTaxEducationStatus = 0, 
-                    EducationCess = Convert.ToDecimal(c.c.remain.Split(new char[] {
-                            '^'})[14]), 
+                    EducationCess = Convert.ToDecimal((c.c.remain.Split(new char[] {
+                            '^'})[14].Trim() != string.Empty) ? c.c.remain.Split(new char[] {
+                            '^'})[14].Trim() : "0"), 
                     SurchargeEducationStatus = 0, 
                     SurchargeStatus = 0, 
                     CessSurchargeStatus = 0, 
-                    CessSurcharge = Convert.ToDecimal(c.c.remain.Split(new char[] {
-                            '^'})[15]), 
+                    CessSurcharge = Convert.ToDecimal((c.c.remain.Split(new char[] {
+                            '^'})[15].Trim() != string.Empty) ? c.c.remain.Split(new char[] {
+                            '^'})[15].Trim() : "0"), 
                     TaxDeducted = 0, 
                     FlagPayment = 1, 
                     TDSONpAYMENT = Convert.ToDecimal((c.c.remain.Split(new char[] {
@@ -177,8 +179,9 @@
                             '^'})[16].Trim() != string.Empty) ? c.c.remain.Split(new char[] {
                             '^'})[16].Trim() : "0"), 
                     PenaltyAmount = 0, 
-                    PenaltyDate = ((Convert.ToDecimal(c.c.remain.Split(new char[] {
-                            '^'})[13].Trim()) > 0) ? ((DateTime?)(((c.c.remain.Split(new char[] {
+                    PenaltyDate = ((Convert.ToDecimal((c.c.remain.Split(new char[] {
+                            '^'})[13].Trim() != string.Empty) ? c.c.remain.Split(new char[] {
+                            '^'})[13].Trim() : "0") > 0) ? ((DateTime?)(((c.c.remain.Split(new char[] {
                             '^'})[23].Trim() != "") ? new DateTime(System.Convert.ToInt32(c.c.remain.Split(new char[] {
                             '^'})[23].Substring(4)), System.Convert.ToInt32(c.c.remain.Split(new char[] {
                             '^'})[23].Substring(2, 2)), System.Convert.ToInt32(c.c.remain.Split(new char[] {
