@@ -655,13 +655,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// <returns></returns>
     private static SectionDetail MakeSalReturnKeyC(Salary rows)
     {
-        // Unlike the eReturnDeductees overload, this one upper-cases without trimming. A salary
-        // value with padding will therefore not equal a trimmed deductee value.
         return new SectionDetail()
         {
-            DeducteeName = rows.DeducteeName.ToUpper(),
-            PAN = rows.PAN.ToUpper(),
-            PANREFERENCE = rows.PANREFERENCE.ToUpper()
+            DeducteeName = rows.DeducteeName.Trim().ToUpper(),
+            PAN = rows.PAN.Trim().ToUpper(),
+            PANREFERENCE = rows.PANREFERENCE.Trim().ToUpper()
         };
     }
 
@@ -689,7 +687,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     {
         return new SectionDetail()
         {
-            DeducteeName = rows.DeducteeName,
+            DeducteeName = rows.DeducteeName.Trim(),
             PAN = rows.PAN.Trim().ToUpper(),
             PANREFERENCE = rows.PANREFERENCE.Trim().ToUpper()
         };
