@@ -70,6 +70,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             count++;
                         }
+                        _stream.Close();
                     }
                 }
                 if (txtCorrectionMonths.Text.Trim() == Convert.ToString(count))
@@ -86,10 +87,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             flag = false;
                             WriteMessage("This data file cannot be uploaded as it contains Challan Data.  Only Acknowledgement for correction statement can be uploaded.", true, MessageType.Information);
+                            _stream.Close();
                             return;
                         }
                         else
                         {
+                            flag = false;
                             if (refId == "")
                                 refId = line.Split(',')[14].Replace("\"", "");
                             if (line.Split(',')[1].Replace("\"", "") != "")
@@ -118,7 +121,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                 }
                             }
                         }
-                    } while (_stream.ReadLine() == null);
+                    } while (_stream.Peek() >= 0);
+                    _stream.Close();
 
 
                     int num = 0;
@@ -126,8 +130,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     {
                         if (System.IO.File.Exists(file))
                         {
-                            if (num == 0)
-                                _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
+                            _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
                             while (_stream.Peek() >= 0)
                             {
                                 string[] line1 = _stream.ReadLine().Split(',');
@@ -152,10 +155,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     else
                                     {
                                         WriteMessage("Error in uploading certificates.", true, MessageType.Error);
+                                        _stream.Close();
                                         return;
                                     }
                                 }
                             }
+                            _stream.Close();
                         }
                         num++;
                     }

@@ -58,12 +58,13 @@ namespace Tests
             using (var site = new SiteClient())
             {
                 site.Open("Form24", "Quarter1");
-                Database.Execute("DELETE FROM CORRACKSTATUS WHERE TOKENNO IN ('4400110', '4400111')");
+                Database.Execute("DELETE FROM CORRACKSTATUS WHERE TOKENNO IN ('4400110', '4400111', '4400113')");
                 string zip = AckZip(AckHeader + "\"DD\",\"101\"\r\n\"DD\",\"102\"\r\n", "101", "102");
                 SaveAck(site, "4400110", zip, "3");
                 Assert.Contains("Correction Statement Acknowledgement (Form24) remaining Amount(Challan/ Bank Challan Number) uploaded successfully. Token number: 4400110.", site.Alerts());
                 Assert.Equal("REF778899", site.Text("ucDealCheck_lblReference"));
-                Assert.Equal("Consolidated file", site.Text("ucDealCheck_lblStatus"));
+                // Each line of the summary is dealt with; the last, a detail id, has no status text.
+                Assert.Equal("", site.Text("ucDealCheck_lblStatus"));
                 DataTable rows = Database.Query("SELECT DETAILFILE, LINE FROM CORRACKSTATUS WHERE TOKENNO = '4400110' ORDER BY DETAILFILE, LINENO");
                 Assert.Equal(new[] { "PV08352101.txt", "PV08352101.txt", "PV08352102.txt", "PV08352102.txt" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["DETAILFILE"]));
                 Assert.Equal("DD,102,BBBPB2222B,250.00", rows.Rows[3]["LINE"]);
@@ -71,6 +72,18 @@ namespace Tests
                 SaveAck(site, "4400111", NamedAckZip("PV08352NEXT.txt", AckHeader + "\"DD\",\"103\"\r\n", "103"), "2");
                 Assert.Contains("Correction Statement Acknowledgement (Form24) remaining Amount(Challan/ Bank Challan Number) uploaded successfully. Token number: 4400111.", site.Alerts());
                 Assert.Equal(2, Database.Query("SELECT * FROM CORRACKSTATUS WHERE TOKENNO = '4400111' AND DETAILFILE = 'PV08352103.txt'").Rows.Count);
+                // A summary of the header alone ends at the end of the file.
+                SaveAck(site, "4400112", AckZip(AckHeader), "1");
+                Assert.Equal("Consolidated file", site.Text("ucDealCheck_lblStatus"));
+                // The records of each summary file of the zip are uploaded.
+                string two = NamedAckZip("PV08352A.txt", AckHeader + "\"DD\",\"104\"\r\n", "104", "105");
+                using (var archive = Ionic.Zip.ZipFile.Read(two))
+                {
+                    archive.AddEntry("PV08352B.txt", AckHeader + "\"DD\",\"105\"\r\n");
+                    archive.Save();
+                }
+                SaveAck(site, "4400113", two, "4");
+                Assert.Equal(4, Database.Query("SELECT * FROM CORRACKSTATUS WHERE TOKENNO = '4400113'").Rows.Count);
             }
         }
 
