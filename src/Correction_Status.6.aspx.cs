@@ -433,11 +433,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     DataTable sortedDT;
                     if (_formType == FormType.Form26)
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT", "DEDUCTEETYPE");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT", "DEDUCTEETYPE", "CLAIMEDRELIEF", "RELDEDNINCOME");
                     }
                     else
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE", "CLAIMEDRELIEF", "RELDEDNINCOME");
                     }
 
                     int claimedReliefCleared = 0;
@@ -458,7 +458,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             picStr.Append("\"" + totalRecords + "\",");
                         }
-                        picStr.Append(s + System.Environment.NewLine);
+                        picStr.Append(System.Environment.NewLine);
                         DataRow cr;
                         foreach (DataRow rows in dtnew)
                         {
@@ -473,15 +473,15 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             cr["SectionUnderWhichPaymentMade"] = rows["SECTIONCODE"];
                             cr["RemarksForRelief"] = 0;
                             if (rows["SECTIONCODE"].ToString() == "192A")
-                                if (dr["INCTAX"].Equals(System.DBNull.Value) || rows["INCTAX"].ToString() == "0")
+                                if (rows["INCTAX"].Equals(System.DBNull.Value) || rows["INCTAX"].ToString() == "0")
                                 {
                                     cr["TaxRelief"] = 0;
                                     cr["RelevantIncome"] = 0;
                                 }
                                 else
                                 {
-                                    cr["TaxRelief"] = claimedReliefCleared;
-                                    cr["RelevantIncome"] = claimedReliefCleared;
+                                    cr["TaxRelief"] = rows["CLAIMEDRELIEF"];
+                                    cr["RelevantIncome"] = rows["RELDEDNINCOME"];
                                 }
                             else
                             {

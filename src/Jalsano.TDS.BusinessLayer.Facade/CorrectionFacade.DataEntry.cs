@@ -85,7 +85,7 @@ namespace Jalsano.TDS.BusinessLayer.Facade
                 + "e.PANReasonCode AS PANREASONCODE, e.AmendedRecordNo AS AMENDEDRECORDNO, COALESCE(e.CorrChallanSrNo, c.CHALLANSRNO, 0) AS CHALSRNO, "
                 + "'' AS SPLRATES, COALESCE(e.LowerDednCertNo, '') AS LOWERCERT, CASE e.CorrectedLowerDednReceived WHEN 1 THEN 'Y' ELSE 'N' END AS LOWERDEDNRECEIVED, "
                 + "e.CorrectedLowerDednRate AS LOWDDEDNRATE, '' AS OTHERRATE, COALESCE(NULLIF(e.AdjustAmount, ''), 0) AS ADJUSTEDAMOUNT, "
-                + "COALESCE(d.DEDUCTEETYPE, '') AS DEDUCTEETYPE "
+                + "COALESCE(d.DEDUCTEETYPE, '') AS DEDUCTEETYPE, e.ClaimedRelief AS CLAIMEDRELIEF, e.RelDednIncome AS RELDEDNINCOME "
                 + "FROM CORRDATAENTRY e "
                 + "LEFT JOIN TRACESDEDUCTEE d ON d.BRANCHID = e.accountId AND d.FORMID = e.tanType AND d.QUARTERID = e.returnType AND d.DEDUCTEESERIALNO = e.DeducteeSerialNo "
                 + "LEFT JOIN TRACESDEDUCTEEASSOC a ON a.BRANCHID = e.accountId AND a.FORMID = e.tanType AND a.QUARTERID = e.returnType AND a.DEDUCTEESERIALNO = e.DeducteeSerialNo "
