@@ -70,6 +70,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             count++;
                         }
+                        _stream.Close();
                     }
                 }
                 if (txtCorrectionMonths.Text.Trim() == Convert.ToString(count))
@@ -86,10 +87,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             flag = false;
                             WriteMessage("This data file cannot be uploaded as it contains Challan Data.  Only Acknowledgement for correction statement can be uploaded.", true, MessageType.Information);
+                            _stream.Close();
                             return;
                         }
                         else
                         {
+                            flag = false;
                             if (refId == "")
                                 refId = line.Split(',')[14].Replace("\"", "");
                             if (line.Split(',')[1].Replace("\"", "") != "")
@@ -118,7 +121,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                 }
                             }
                         }
-                    } while (_stream.ReadLine() == null);
+                    } while (_stream.Peek() >= 0);
+                    _stream.Close();
 
 
                     int num = 0;
@@ -126,8 +130,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     {
                         if (System.IO.File.Exists(file))
                         {
-                            if (num == 0)
-                                _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
+                            _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
                             while (_stream.Peek() >= 0)
                             {
                                 string[] line1 = _stream.ReadLine().Split(',');
@@ -152,10 +155,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                     else
                                     {
                                         WriteMessage("Error in uploading certificates.", true, MessageType.Error);
+                                        _stream.Close();
                                         return;
                                     }
                                 }
                             }
+                            _stream.Close();
                         }
                         num++;
                     }
@@ -428,11 +433,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     DataTable sortedDT;
                     if (_formType == FormType.Form26)
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT", "DEDUCTEETYPE");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "ADJUSTEDAMOUNT", "DEDUCTEETYPE", "CLAIMEDRELIEF", "RELDEDNINCOME");
                     }
                     else
                     {
-                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE");
+                        sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE", "CLAIMEDRELIEF", "RELDEDNINCOME");
                     }
 
                     int claimedReliefCleared = 0;
@@ -453,7 +458,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         {
                             picStr.Append("\"" + totalRecords + "\",");
                         }
-                        picStr.Append(s + System.Environment.NewLine);
+                        picStr.Append(System.Environment.NewLine);
                         DataRow cr;
                         foreach (DataRow rows in dtnew)
                         {
@@ -468,15 +473,15 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             cr["SectionUnderWhichPaymentMade"] = rows["SECTIONCODE"];
                             cr["RemarksForRelief"] = 0;
                             if (rows["SECTIONCODE"].ToString() == "192A")
-                                if (dr["INCTAX"].Equals(System.DBNull.Value) || rows["INCTAX"].ToString() == "0")
+                                if (rows["INCTAX"].Equals(System.DBNull.Value) || rows["INCTAX"].ToString() == "0")
                                 {
                                     cr["TaxRelief"] = 0;
                                     cr["RelevantIncome"] = 0;
                                 }
                                 else
                                 {
-                                    cr["TaxRelief"] = claimedReliefCleared;
-                                    cr["RelevantIncome"] = claimedReliefCleared;
+                                    cr["TaxRelief"] = rows["CLAIMEDRELIEF"];
+                                    cr["RelevantIncome"] = rows["RELDEDNINCOME"];
                                 }
                             else
                             {
