@@ -69,9 +69,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             // The end of the challan search range is today when the year start plus 720 days is
             // still in the future. Otherwise it is the year start plus 720 days.
             tDate = (tDate.AddDays(720) > DateTime.Now) ? DateTime.Now : tDate.AddDays(720);
-            if (File.Exists(FolderPath + @"\*.csi"))
+            foreach (string csiFile in Directory.GetFiles(FolderPath, "*.csi"))
             {
-                File.Delete(FolderPath + @"\*.csi");
+                File.Delete(csiFile);
             }
             string toDay = tDate.ToString("ddMMyyyy");
             string toDayDay = toDay.Substring(0, 2);
@@ -115,9 +115,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             if (fileUpload.HasFile)
             {
                  WriteLogFile("Inside fileUpload.HasFile", logFilePath);
-                // The extension check is case-sensitive, so an upload ending in ".CSI" is
-                // rejected.
-                if (System.IO.Path.GetExtension(fileUpload.FileName).Equals(".csi"))
+                // The extension check ignores case, so an upload ending in ".CSI" is taken too.
+                if (System.IO.Path.GetExtension(fileUpload.FileName).Equals(".csi", StringComparison.OrdinalIgnoreCase))
                 {
                      WriteLogFile("Before fileUpload.SaveAs", logFilePath);
                     fileUpload.SaveAs(FolderPath + @"\UP" + _formType.ToString() + "Q" + (int)(_quarter) + ".csi");
@@ -167,7 +166,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         // Status file base name: "C", the form name without "Form", "Q", the quarter, and the
         // revise number padded to two digits. Example: Form26, quarter 2, revise 3 gives C26Q203.
         // The .txt, .err, .fvu, .html and .zip outputs are looked up by this name.
-        string inputExeStatFileName = "C" + _formType.ToString().Replace("Form", "").Trim() + "Q" + ((short)_quarter).ToString() + hdnReviseNumber.Value.PadLeft(2, '0');
+        string inputExeStatFileName = "C" + _formType.ToString().Replace("Form", "").Trim() + "Q" + ((short)_quarter).ToString() + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0');
 
         string password = r.GetRandomKey();
 
@@ -206,12 +205,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 // overwriting any earlier copy. The unsuffixed file is then deleted, so each
                 // revision keeps its own copy. Example: 27A_<TAN>_26Q_Q2_201920.pdf with revise 3
                 // becomes 27A_<TAN>_26Q_Q2_201920_03.pdf.
-                File.Copy(FolderPath + "/" + outputFileName, FolderPath + "/" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf", true);
+                File.Copy(FolderPath + "/" + outputFileName, FolderPath + "/" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf", true);
                 File.Delete(FolderPath + @"\" + outputFileName);
             }
-            if (File.Exists(FolderPath + @"\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf"))
+            if (File.Exists(FolderPath + @"\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf"))
             {
-                lnkForm27A.NavigateUrl = "~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf";
+                lnkForm27A.NavigateUrl = "~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf";
                 lnkForm27A.Text = "Form27A";
                 lnkForm27A.Visible = true;
             }
@@ -260,16 +259,17 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         string actfileName = fileInfo.Name;
                         ZipDest = actfilePath;
                         ZipPath = actfileName.Replace(".fvu", ".zip");
-                        var file = new Ionic.Zip.ZipFile();
-                        // The entry is added under an empty directory name, so the zip holds the
-                        // .fvu at its root.
-                        file.AddFile(actfilePath + @"\" + actfileName, "");
-                        if (File.Exists(ZipDest + @"\" + ZipPath))
+                        using (var file = new Ionic.Zip.ZipFile())
                         {
-                            File.Delete(ZipDest + @"\" + ZipPath);
+                            // The entry is added under an empty directory name, so the zip holds the
+                            // .fvu at its root.
+                            file.AddFile(actfilePath + @"\" + actfileName, "");
+                            if (File.Exists(ZipDest + @"\" + ZipPath))
+                            {
+                                File.Delete(ZipDest + @"\" + ZipPath);
+                            }
+                            file.Save(ZipDest + @"\" + ZipPath);
                         }
-                        file.Save(ZipDest + @"\" + ZipPath);
-                        file.Dispose();
                         hlnkDownloadFVUZip.NavigateUrl = "..\\Download\\Download.aspx?URL=" + BasePage.Encrypt_Query_String_Others("~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + ZipPath, password, false);
                         hlnkDownloadFVUZip.Text = "Download .ZIP FVU File";
 
@@ -287,7 +287,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     strMessagessage.Append("\\nCheck statistics report for the details.");
                 }
                 WriteLogFile("Before calling UpdateCorrectionDetails", logFilePath);
-                UpdateCorrectionDetails(true);
+                UpdateCorrectionDetails(File.Exists(FolderPath + @"\" + inputExeStatFileName + ".fvu"));
                 WriteLogFile("After calling UpdateCorrectionDetails", logFilePath);
 
 
@@ -340,7 +340,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         CreateFolder(FolderPath);
         FolderPath += @"\Q" + (int)(_quarter);
         CreateFolder(FolderPath);
-        string inputExeStatFileName = "C" + _formType.ToString().Replace("Form", "").Trim() + "Q" + ((short)_quarter).ToString() + hdnReviseNumber.Value.PadLeft(2, '0');
+        string inputExeStatFileName = "C" + _formType.ToString().Replace("Form", "").Trim() + "Q" + ((short)_quarter).ToString() + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0');
         bool CorrectionValid = false;
         hlnkDownloadFvu.Visible = false;
         hlnkDownloadFVUZip.Visible = false; 
@@ -350,12 +350,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         
         if (File.Exists(FolderPath + "/" + outputFileName))
         {
-            File.Copy(FolderPath + "/" + outputFileName, FolderPath + "/" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf", true);
+            File.Copy(FolderPath + "/" + outputFileName, FolderPath + "/" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf", true);
             File.Delete(FolderPath + @"\" + outputFileName);
         }
-        if (File.Exists(FolderPath + @"\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf"))
+        if (File.Exists(FolderPath + @"\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf"))
         {
-            lnkForm27A.NavigateUrl = "~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf";
+            lnkForm27A.NavigateUrl = "~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + outputFileName.Substring(0, outputFileName.IndexOf(".")) + "_" + Common.ConvertToInt(hdnReviseNumber.Value).ToString().PadLeft(2, '0') + ".pdf";
             lnkForm27A.Text = "Form27A";
             lnkForm27A.Visible = getFiles ? true : false;
         }
@@ -397,14 +397,15 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     string actfileName = fileInfo.Name;
                     ZipDest = actfilePath;
                     ZipPath = actfileName.Replace(".fvu", ".zip");
-                    var file = new Ionic.Zip.ZipFile();
-                    file.AddFile(actfilePath + @"\" + actfileName, "");
-                    if (File.Exists(ZipDest + @"\" + ZipPath))
+                    using (var file = new Ionic.Zip.ZipFile())
                     {
-                        File.Delete(ZipDest + @"\" + ZipPath);
+                        file.AddFile(actfilePath + @"\" + actfileName, "");
+                        if (File.Exists(ZipDest + @"\" + ZipPath))
+                        {
+                            File.Delete(ZipDest + @"\" + ZipPath);
+                        }
+                        file.Save(ZipDest + @"\" + ZipPath);
                     }
-                    file.Save(ZipDest + @"\" + ZipPath);
-                    file.Dispose();
                     hlnkDownloadFVUZip.NavigateUrl = "..\\Download\\Download.aspx?URL=" + BasePage.Encrypt_Query_String_Others("~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + ZipPath, password, false);
                     hlnkDownloadFVUZip.Text = "Download .ZIP FVU File";
 

@@ -275,7 +275,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         if (pdffilename.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !pdffilename.Contains("..") && File.Exists(lastpath + "\\" + pdffilename))
         {
-            System.Diagnostics.Process.Start(lastpath + "\\" + pdffilename);
+            Response.Redirect("../Download/Download.aspx?URL=" + BasePage.Encrypt_Query_String_Others("~\\UserFiles\\" + FinYear + "\\" + SessionHelper.Current.SelectedBranchID + "\\Correction\\" + _formType + "\\Q" + (int)_quarter + "\\" + pdffilename, r.GetRandomKey(), false));
         }
         else
         {
@@ -385,6 +385,10 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     messageQueue = new MessageQueue(queuePath + ctrQueue);
                     lstMessageCount.Add(messageQueue.GetAllMessages().Length);
                 }
+                else
+                {
+                    lstMessageCount.Add(int.MaxValue);
+                }
             }
             int Queueno = 0;
             if (lstMessageCount.Count > 0)
@@ -395,14 +399,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             queuePath = queuePath + (Queueno + 51);
             messageQueue = new MessageQueue(queuePath);
 
-            if (File.Exists(lastpath + "\\*.csi"))
+            foreach (string csiFile in Directory.GetFiles(lastpath, "*.csi"))
             {
-                File.Delete(lastpath + "\\*.csi");
+                File.Delete(csiFile);
             }
 
             if (fileUpload.HasFile == true)
             {
-                if (Path.GetExtension(fileUpload.FileName).Equals(".csi") == false)
+                if (Path.GetExtension(fileUpload.FileName).Equals(".csi", StringComparison.OrdinalIgnoreCase) == false)
                 {
                     ShowAlertMessage("Upload only .csi extension file");
                     return;
@@ -433,9 +437,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     var strDate = new DateTime(year1, Convert.ToInt32(month), Convert.ToInt32(day));
                     strDate = (strDate.AddDays(720) > DateTime.Now) ? DateTime.Now : strDate.AddDays(720);
 
-                    if (File.Exists(lastpath + "\\*.csi"))
+                    foreach (string csiFile in Directory.GetFiles(lastpath, "*.csi"))
                     {
-                        File.Delete(lastpath + "\\*.csi");
+                        File.Delete(csiFile);
                     }
 
 

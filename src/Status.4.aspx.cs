@@ -497,6 +497,11 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                 var acknowledgement =
                     new CorrectionFacade().GetAcknowledgementNoForCorr(SessionHelper.Current.SelectedBranchID,
                                                            (short)_formType, (short)_quarter, hdnFinYear.Value.ConvertToInt());
+                if (acknowledgement == null)
+                {
+                    Response.Redirect("~/Shared/Home.aspx?Er=" + (int)ErrorType.DATABASE_CONNECTION_ERROR);
+                    return;
+                }
                 hdnAckNo.Value = acknowledgement.RRNO;
             }
             else
@@ -571,7 +576,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     {
         hdnFiledDate.Value = (hdnFiledDate.Value != "")
             ? hdnFiledDate.Value :
-            DateTime.Now.ToString("dd/MM/yyyy");
+            DateTime.Now.ToString("ddMMyyyy");
 
         var eReturnCorrection = new CorrectionDetails();
         eReturnCorrection.BranchID = SessionHelper.Current.SelectedBranchID;
@@ -673,17 +678,18 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                     string zipNamed = fvuFileName.Replace(".fvu", ".zip");
                     pathDownload = pathDownload.Replace(".fvu", ".zip");
 
-                    ZipFile zip = new ZipFile();
-                    // The empty directory name stores the .fvu at the root of the archive.
-                    zip.AddFile(pathDownload + "\\" + fvuFileName, "");
-                    // Any earlier zip is removed first, so the download never serves an archive
-                    // built from an older .fvu.
-                    if (File.Exists(pathd + "\\" + zipNamed))
+                    using (ZipFile zip = new ZipFile())
                     {
-                        File.Delete(pathd + "\\" + zipNamed);
+                        // The empty directory name stores the .fvu at the root of the archive.
+                        zip.AddFile(pathDownload + "\\" + fvuFileName, "");
+                        // Any earlier zip is removed first, so the download never serves an archive
+                        // built from an older .fvu.
+                        if (File.Exists(pathd + "\\" + zipNamed))
+                        {
+                            File.Delete(pathd + "\\" + zipNamed);
+                        }
+                        zip.Save(pathd + "\\" + zipNamed);
                     }
-                    zip.Save(pathd + "\\" + zipNamed);
-                    zip.Dispose();
 
                     hlnkDownloadFVUZip.NavigateUrl = "..\\Download\\Download.aspx?URL=" + Encrypt_Query_String_Others(pathd + "\\" + zipNamed, currentKey, false);
                     hlnkDownloadFVUZip.Text = "Download .ZIP FVU File";
@@ -737,9 +743,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
     bool ValidateNumber(string input)
     {
-        // IsMatch succeeds if any single digit or space appears anywhere in the input, so "ab1"
-        // returns true and "" returns false.
-        Regex regx = new Regex("[0-9 ]");
+        // IsMatch succeeds only if the input is digits and spaces alone, so "ab1" and "" return
+        // false.
+        Regex regx = new Regex("^[0-9 ]+$");
         return regx.IsMatch(input);
     }
 

@@ -150,20 +150,20 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     FormType _formType;
 
     /// <summary>
-    /// Static fields belong to the type, not the page object, so one copy is shared by every
-    /// request and user in the application domain and outlives each request.
+    /// The uploaded file's lines and path are kept in the user's session, so the postback that
+    /// answers a prompt about the file reads this user's file.
     /// </summary>
-    static string[] postbackVar;
-    static int noOfDays;
-    static double tdsChallanTotal = 0;
-    static string filePath;
+    string[] postbackVar { get { return (string[])Session["postbackVar"]; } set { Session["postbackVar"] = value; } }
+    int noOfDays;
+    double tdsChallanTotal = 0;
+    string filePath { get { return (string)Session["filePath"]; } set { Session["filePath"] = value; } }
     /// <summary>
     /// Instance fields are rebuilt for each request, so anything needed on a later postback has to
     /// be stored elsewhere, such as the hidden fields above.
     /// </summary>
     private DateTime fileCreationDate;
     int deductionCount = 0;
-    static string message;
+    string message;
     int challanCount = 0;
     /// <summary>
     /// Set by the BSR-code check when it finds errors.
@@ -180,7 +180,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     /// <summary>
     /// These fields are static, so one value is shared by every request and every user in the
     /// application domain. A value set during one user's request can still be seen during another
-    /// user's request.
+    /// user's request. The form and quarter of the query string are the request's own.
     /// </summary>
     private static bool isUbi = false;
     private static bool IsServiceEnable = false;
@@ -188,8 +188,8 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     private static int spanReference = 0;
     private static int sPanBranchCode = 0;
     private static bool isKB = false;
-    private static string formType = "";
-    private static string quarter = "";
+    private string formType = "";
+    private string quarter = "";
 
     private string returnValue;
     #endregion

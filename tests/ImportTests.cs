@@ -133,6 +133,16 @@ namespace Tests
                 Assert.Equal("DELB54321C", site.Field("ctl00$MainContent$hdntdsTAN"));
                 Assert.Equal(0, Database.Query("SELECT * FROM CORRCHALLANDETAIL WHERE BRANCHID = 1 AND FORMTYPE = 27 AND QUARTER = 2").Rows.Count);
 
+                // Another user's upload before the answer leaves this user's file to it.
+                using (var other = OpenFiled("Form27", "Quarter3", 27, 3))
+                {
+                    TdsFile otherFile = TdsFile.TwoChallans();
+                    otherFile.Form = "27Q";
+                    otherFile.Quarter = "Q3";
+                    other.Click("btnUpload", null, Upload("statement.tds", otherFile.Bytes()));
+                    Assert.Contains("Data Imported Successfully", other.Alerts());
+                }
+
                 site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "postback" } });
                 Assert.Contains("Data Imported Successfully", site.Alerts());
                 Assert.Equal("DELB54321C", Database.Query("SELECT TAN FROM CORRDEDUCTOR WHERE BRANCHID = 1 AND FORMID = 27 AND QUARTERID = 2").Rows[0][0]);

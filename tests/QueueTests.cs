@@ -118,6 +118,8 @@ namespace Tests
                     Database.Query("SELECT DEDUCTORNAME FROM CORRDEDUCTOR WHERE BRANCHID = 1 AND FORMID = 24 AND QUARTERID = 1 AND CORRECTIONSTATUS <> 0").Rows[0][0]);
                 string folder = Path.Combine(Database.Root, "web", "UserFiles", "2019-20", "1", "Correction", "Form24", "Q1");
                 Assert.Contains("^ACME TRADERS PRIVATE LIMITED^", File.ReadAllLines(Path.Combine(folder, "C24Q102.txt"))[1]);
+                // The search covers the year's challans (July and August 2019).
+                Assert.Contains("^6390340^07082019^", File.ReadAllText(Path.Combine(folder, "UPForm24Q1.csi")));
             }
         }
 
