@@ -16,7 +16,7 @@ using System.Linq;
 public partial class Correction_Status : BasePage, ICallbackEventHandler
 {
     /// <summary>
-    /// This holds the row number from the most recent GetRowNo call; it is 0 before any call.
+    /// This holds the row number from the most recent GetSalaryRowNo call; it is 0 before any call.
     /// </summary>
     private int lastSalaryRowNo;
     private int lastrowno;
@@ -119,12 +119,12 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     /// This parses the deduction line in c.ded, not c.rows, including name and PAN, for comparison
     /// with ReturnDedData.
     /// </summary>
-    private object StaticCorrect(dynamic c)
+    private object ReturnDedLineData(dynamic c)
     {
-        string challanname = c.ded.Split('^')[12].Trim();
-        string challanpan = c.ded.Split('^')[9].Trim().ToUpper();
+        string name = c.ded.Split('^')[12].Trim();
+        string pan = c.ded.Split('^')[9].Trim().ToUpper();
         int deducteecode = ((_formType == FormType.Form24) ? 0 : (Common.ConvertToInt(c.ded.Split('^').GetValue(7))));
-        string challanrefpan = c.ded.Split('^')[11].Trim().ToUpper();
+        string panReference = c.ded.Split('^')[11].Trim().ToUpper();
         int challslno = ((NilChallanNos.Contains(c.ded.Split('^')[3])) ? 0 : (Common.ConvertToInt(c.ded.Split('^')[3])));
         int deducteslno = Common.ConvertToInt(c.ded.Split('^')[4]);
         int sectionid = GetSectionID(((_newFVU) ? (c.ded.Split('^')[33]) : (c.challans.Split('^')[20])), Convert.ToInt32(_formType), false, sections);
@@ -137,12 +137,12 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         DateTime? paymentdate =((c.ded.Split('^')[22]) != "") ? (new DateTime(Convert.ToInt32(c.ded.Split('^')[22].Substring(4)), Convert.ToInt32(c.ded.Split('^')[22].Substring(2, 2)), Convert.ToInt32(c.ded.Split('^')[22].Substring(0, 2)))) : GetNullableDate(currentDate, currentDate);
         // The property list must keep matching ReturnDedData in name, order and type so the two
         // can be compared.
-        return new { NAME = challanname, PAN = challanpan, DEDUCTEECODE = deducteecode, PANREFERENCE = challanrefpan, CHALLANERETURNID = challslno, ERETURNID = deducteslno, SECTIONID = sectionid, INCOMETAX = incometax, SURCHARGE = surcharge, EDUCATIONCESS = educationcess, PAYMENTMADE = paymentmade, TOTALDEDUCTED = totaldeducted, PAYMENTDATE = paymentdate };
+        return new { NAME = name, PAN = pan, DEDUCTEECODE = deducteecode, PANREFERENCE = panReference, CHALLANERETURNID = challslno, ERETURNID = deducteslno, SECTIONID = sectionid, INCOMETAX = incometax, SURCHARGE = surcharge, EDUCATIONCESS = educationcess, PAYMENTMADE = paymentmade, TOTALDEDUCTED = totaldeducted, PAYMENTDATE = paymentdate };
     }
 
     private object ReturnDedData(deduction remain)
     {
-        // This is the stored-side counterpart of StaticCorrect; keep the order NAME through
+        // This is the stored-side counterpart of ReturnDedLineData; keep the order NAME through
         // TOTALDEDUCTED, then PAYMENTDATE.
         return new { remain.NAME, remain.PAN, remain.DEDUCTEECODE, remain.PANREFERENCE, remain.CHALLANERETURNID, remain.ERETURNID, remain.SECTIONID, remain.INCOMETAX, remain.SURCHARGE, remain.EDUCATIONCESS, remain.PAYMENTMADE, remain.TOTALDEDUCTED, PAYMENTDATE = GetNullableDate((remain.PAYMENTDATE), currentDate) };
     }
@@ -150,7 +150,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     /// <summary>
     /// This parses c.rows into the amount-only shape used to compare against a stored deduction.
     /// </summary>
-    private object ReturnDedData123(dynamic c)
+    private object ReturnDedAmountData(dynamic c)
     {
         int section_id = GetSectionID(((_newFVU) ? (c.rows.Split('^')[33]) : (c.challans.Split('^')[20])), Convert.ToInt32(_formType), false, sections);
         int challanerid = ((NilChallanNos.Contains(c.rows.Split('^')[3])) ? 0 : (Common.ConvertToInt(c.rows.Split('^')[3])));
@@ -167,7 +167,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
     private object ReturnDedExistingData(deduction exist)
     {
-        // This is the stored-side counterpart of ReturnDedData123.
+        // This is the stored-side counterpart of ReturnDedAmountData.
         return new { exist.SECTIONID, exist.CHALLANERETURNID, exist.ERETURNID, exist.INCOMETAX, exist.SURCHARGE, exist.EDUCATIONCESS, exist.TOTALDEDUCTED, exist.PAYMENTMADE, PAYMENTDATE = (GetNullableDate((exist.PAYMENTDATE), currentDate)) };
     }
 
@@ -212,7 +212,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     #endregion
 
     #region "SalaryCorrection"
-    private object GetRowNo(string lines)
+    private object GetSalaryRowNo(string lines)
     {
         // Field 0 must be an integer row number. Blank or non-numeric text throws before
         // lastSalaryRowNo is updated.
@@ -222,7 +222,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         return new { rowno };
     }
 
-    private object GetRowNo2(string lines)
+    private object GetRowNo(string lines)
     {
         int rowno = Convert.ToInt32(lines.Split('^')[0].Trim());
         // This records the row in lastrowno, separate from the salary counter, so the two
@@ -234,9 +234,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
     #region "ChallanCorrection"
     /// <summary>
-    /// de may be null. The bank ids then become 0 rather than throwing.
+    /// bank may be null. The bank ids then become 0 rather than throwing.
     /// </summary>
-    private object GetBankChallanDetails(dynamic lines, Bank de)
+    private object GetBankChallanDetails(dynamic lines, Bank bank)
     {
         // The CORR fields start as copies of the originals, so an unchanged challan shows no
         // correction. TOTALDEPOSITED equals CHALLANTOTAL and PENALTY is always 0.
@@ -265,8 +265,8 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             CORRBANKCHALLANO = lines.BANKCHALLANO,
             TRNVOUCHERNO = lines.TRNVOUCHERNO,
             CORRTRNVOUCHERNO = lines.TRNVOUCHERNO,
-            BANKID = (de != null) ? de.BankId : 0,
-            CORRBANKID = (de != null) ? de.BankId : 0,
+            BANKID = (bank != null) ? bank.BankId : 0,
+            CORRBANKID = (bank != null) ? bank.BankId : 0,
             CHALLANPAIDDATE = lines.CHALLANPAIDDATE,
             CORRCHALLANPAIDDATE = lines.CHALLANPAIDDATE,
             ENTRYDATE = GetNullableDate(currentDate, currentDate),
@@ -288,7 +288,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     #endregion
     #region "BankCorrection"
     /// <summary>
-    /// This is the bank-correction form of StaticCorrect, without the name, PAN and code fields.
+    /// This is the bank-correction form of ReturnDedLineData, without the name, PAN and code fields.
     /// </summary>
     private object GetEachBankDetails(dynamic c)
     {
@@ -339,7 +339,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     /// <summary>
     /// The first item is the corrected deductee serial from c.salary.
     /// </summary>
-    private Tuple<int, double, double, double> YouAddSalary(dynamic c, string section16)
+    private Tuple<int, double, double, double> GetSalarySection16Amounts(dynamic c, string section16)
     {
         // section16 null gives three zero amounts. Otherwise field 5 is matched by SectionName. If
         // no name matches, FindIndex returns -1 and the indexer throws. The amount in field 6

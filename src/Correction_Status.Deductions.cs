@@ -159,7 +159,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         {
             // Both methods insert into the same table, so this property list and the one in
             // GetDeductionListForRemainingDeduction must keep the same names and order.
-            DataTable corrDeductionDetail = ToNullDataTable(corrDeduction) as DataTable;
+            DataTable corrDeductionDetail = ToNullDataTable(corrDeduction);
             WriteLogFile("*******Bulk Insert CORRDEDUCTIONDETAIL********", LogFilePath);
             // The whole result set is sent in a single bulk insert. Success or failure is written
             // to the log, and the outcome is returned to the caller.
@@ -286,7 +286,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         // This table goes to the same CORRDEDUCTIONDETAIL target as the rows built in
         // CreateDeductionListForOthers, so the two property lists must stay in step.
-        DataTable corrDeductionDetail = ToNullDataTable(corrDeduction) as DataTable;
+        DataTable corrDeductionDetail = ToNullDataTable(corrDeduction);
         WriteLogFile("*******Before Bulk Insert CORRDEDUCTIONDETAIL********", LogFilePath);
         if (DB.BulkInsert(corrDeductionDetail, "CORRDEDUCTIONDETAIL"))
         {

@@ -78,7 +78,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         // A field 30 of only spaces counts as empty.
         if (lines.Split('^')[30].Trim() != "")
         { _panFlag = Convert.ToChar(lines.Split('^')[30].Trim()); }
-        else { _panFlag = Convert.ToChar(' '); }
+        else { _panFlag = ' '; }
 
 
         int _panCounter;
@@ -111,7 +111,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         char _panFlag;
         if (lines.Split('^')[30].Trim() != "")
         { _panFlag = Convert.ToChar(lines.Split('^')[30].Trim()); }
-        else { _panFlag = Convert.ToChar(' '); }
+        else { _panFlag = ' '; }
 
         int _panCounter;
         if (lines.Split('^')[31] != "")
@@ -307,7 +307,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             IsLowerDeduction = 0,
             Deductee_Status_ID = 1,
             Record_Status_ID = 1,
-            ChallanErrorReturnID = (int?)GetNullableInt(null),
+            ChallanErrorReturnID = GetNullableInt(null),
             c.deductee.PANFLAG,
             c.deductee.PANCOUNTER
         };
@@ -349,7 +349,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             PANReference = ded.Field<string>("PANREFERENCE"),
             Deductee_Status_ID = 1,
             Record_Status_ID = 1,
-            ChallanErrorReturnID = (int?)GetNullableInt(null),
+            ChallanErrorReturnID = GetNullableInt(null),
             c.deductee.PANFLAG,
             c.deductee.PANCOUNTER
         };
@@ -385,7 +385,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     /// Returns only the file deductee, so the join's result is the file rows that have a stored
     /// match with the same name, PAN, code and reference.
     /// </summary>
-    private static dynamic Get_TemporaryDeducteeSelsect_Join_Select(TradDeducteeNorms deductee,
+    private static dynamic Get_MatchedFileDeductee(TradDeducteeNorms deductee,
                                                                          eReturnDeductees remaining)
     {
         return deductee;
@@ -413,7 +413,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         };
     }
 
-    private static dynamic Get_TemporaryDeducteeSelsect_Join_Select_2(TradDeducteeNorms deductee,
+    private static dynamic Get_DeducteeWithRemaining(TradDeducteeNorms deductee,
                                                                          eReturnDeductees remaining)
     {
         return new { deductee = deductee, remaining = remaining};
@@ -549,9 +549,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         return new { PAN = lines.PAN };
     }
 
-    private static bool PanPenaltyTakenFlag(string item)
+    private static bool IsNilChallanLine(string item)
     {
-        // Field 5 must be exactly "Y": lower case or padded values count as not taken.
+        // Field 5 must be exactly "Y": lower case or padded values count as not nil.
         return (item.Split('^')[5] == "Y");
     }
 

@@ -36,8 +36,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         int i = 0;
         // These lookups are loaded once per file and shared by all records. The section list
         // depends on the selected branch, form and quarter.
-        List<Jalsano.TDS.BusinessObjects.DeductorType> Deducttype = new DeductorFacade().GetDeductorType();
-        List<Jalsano.TDS.BusinessObjects.TaxSections> eroltypes = new DeductionFacade().GetTaxSections(SessionHelper.Current.SelectedBranchID, (int)this._formType, (int)this._quarter);
+        List<Jalsano.TDS.BusinessObjects.DeductorType> deductorTypes = new DeductorFacade().GetDeductorType();
+        List<Jalsano.TDS.BusinessObjects.TaxSections> taxSections = new DeductionFacade().GetTaxSections(SessionHelper.Current.SelectedBranchID, (int)this._formType, (int)this._quarter);
         List<Jalsano.TDS.BusinessObjects.Bank> BankList = new BankFacade().GetBanksDetail();
         #endregion
         for (i = 0; i < objectList.Length; i++)
@@ -53,7 +53,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         _fileHeader = new EReturn.eReturnFileHeader();
                         // FH dates are ddMMyyyy: characters 0-1 are the day, 2-3 the month and 4-7
                         // the year. A value that is shorter or not numeric throws here.
-                        this.fileCreationDate = new DateTime(Convert.ToInt32(_splitString[4].ToString().Substring(4, 4)), Convert.ToInt32(_splitString[4].ToString().Substring(2, 2)), Convert.ToInt32(_splitString[4].ToString().Substring(0, 2)));
+                        this.fileCreationDate = new DateTime(Convert.ToInt32(_splitString[4].Substring(4, 4)), Convert.ToInt32(_splitString[4].Substring(2, 2)), Convert.ToInt32(_splitString[4].Substring(0, 2)));
                         // The BH case does not reset _index; it relies on this reset. A BH line
                         // therefore has to follow an FH line, or its fields are read from wherever
                         // the previous record left off.
@@ -151,12 +151,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
                         // The deductor category code has to exist in the deductor type list. A
                         // missing code gives -1, and the lookup on the next line throws.
-                        _indexPos = Deducttype.FindIndex(item => item.CategoryCode == _bathHeader.DeductorType);
+                        _indexPos = deductorTypes.FindIndex(item => item.CategoryCode == _bathHeader.DeductorType);
 
-                        _bathHeader.DeductorTypeID = Deducttype[_indexPos].DeductorTypeID;
+                        _bathHeader.DeductorTypeID = deductorTypes[_indexPos].DeductorTypeID;
 
                         // Government deductor types get status 1 and all others get status 2.
-                        if(Deducttype[_indexPos].IsGovernment == true)
+                        if(deductorTypes[_indexPos].IsGovernment == true)
                             _bathHeader.StatusID = 1;
                         else
                             _bathHeader.StatusID = 2;
@@ -319,7 +319,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         _challan.SectionName = _splitString[_index];
                         // The section name has to match a TaxName loaded for this branch, form and
                         // quarter. Otherwise FindIndex returns -1 and the list indexer throws.
-                        _challan.SectionID = eroltypes[eroltypes.FindIndex(item => item.TaxName == _challan.SectionName)].SectionId;
+                        _challan.SectionID = taxSections[taxSections.FindIndex(item => item.TaxName == _challan.SectionName)].SectionId;
                         _index++;
                         _challan.IncomeTax = Convert.ToDouble(_splitString[_index] != string.Empty ? _splitString[_index] : "0");
                         _index++;

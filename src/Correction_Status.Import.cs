@@ -66,7 +66,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         List<string> cdLines = rows.Where(IsChallanRecord).ToList();
         List<string> ddLines = rows.Where(IsDeduction).ToList();
-        NilChallanNos = cdLines.Where(PanPenaltyTakenFlag).Select(item => item.Split('^')[3]).ToList();
+        NilChallanNos = cdLines.Where(IsNilChallanLine).Select(item => item.Split('^')[3]).ToList();
 
         // What the statement held before this import: a first import adds the statement as
         // filed, a later one adds corrections.
@@ -140,7 +140,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         List<eReturnDeductees> storedDeductees = new CorrectionFacade().GetCorrDeducteeDetail(branchID, formID, quarterID, IsNonemployee, false, string.Empty)
             .AsEnumerable().Select(Traditional_eReturnDeducteeSelector).ToList();
         List<TradDeducteeNorms> known = fileDeductees.Join<TradDeducteeNorms, eReturnDeductees, dynamic, TradDeducteeNorms>(storedDeductees,
-            Get_TemporaryDeducteeSelector_1, Get_EReturnDeducteeSelector_2, (deductee, remaining) => Get_TemporaryDeducteeSelsect_Join_Select(deductee, remaining)).ToList();
+            Get_TemporaryDeducteeSelector_1, Get_EReturnDeducteeSelector_2, (deductee, remaining) => Get_MatchedFileDeductee(deductee, remaining)).ToList();
 
         ChallanImportScope scope = new ChallanImportScope
         {
@@ -153,7 +153,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             _newFVU = _newFVU
         };
         List<NewDeducteeEntry> newDeductees = fileDeductees.Except(known)
-            .Select(deductee => (NewDeducteeEntry)scope.CreateNewDeductee(Get_TemporaryDeducteeSelsect_Join_Select_2(deductee, null), null)).ToList();
+            .Select(deductee => (NewDeducteeEntry)scope.CreateNewDeductee(Get_DeducteeWithRemaining(deductee, null), null)).ToList();
         deducteeSNo = scope.deducteeSNo;
         if (newDeductees.Count > 0 && !DB.BulkInsert(ToNullDataTable(newDeductees), "CORRDEDUCTEEDETAIL"))
         {
@@ -228,7 +228,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         // Lines with the amounts, challan and number of a stored deduction but another deductee
         // are written again under the stored serial number.
-        var changedPairs = otherPairs.Join(storedDeductions, pair => ReturnDedData123(new { rows = pair.ded, challans = pair.challans }),
+        var changedPairs = otherPairs.Join(storedDeductions, pair => ReturnDedAmountData(new { rows = pair.ded, challans = pair.challans }),
             stored => ReturnDedExistingData(ToDeduction(stored)), (pair, stored) => new { pair, stored }).ToList();
         List<Deduction> changedDeductions = changedPairs.Select(c => c.stored).Distinct().ToList();
         foreach (Deduction stored in changedDeductions)
