@@ -94,8 +94,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             return;
         }
 
-        value = new EReturnFacade().CheckForModeOfPayment(SessionHelper.Current.SelectedBranchID, Convert.ToInt32(_formType), Convert.ToInt32(_quarter), false);
-        if (chkCIN.Checked == false && fileUpload.HasFile == false && value == true)
+        isCsiFileRequired = new EReturnFacade().CheckForModeOfPayment(SessionHelper.Current.SelectedBranchID, Convert.ToInt32(_formType), Convert.ToInt32(_quarter), false);
+        if (chkCIN.Checked == false && fileUpload.HasFile == false && isCsiFileRequired == true)
         {
             ShowAlertMessage("Challans paid through Cheque/Cash/ePayment." + "\\n " + "Challan Input File is mandatory to validate.");
             hdnProcess.Value = "0";
@@ -177,7 +177,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         string lastpath = "";
 
         string ServPath = this.Server.MapPath("~");
-        int BranchID = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int BranchID = SessionHelper.Current.SelectedBranchID;
         int ifinyear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         string FinYear = Common.ConvertToString(ifinyear) + "-" + Common.ConvertToString(ifinyear + 1).Substring(2);
 
@@ -212,9 +212,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         formDetail.PlaceFiled = txtPlace.Text.Trim();
         formDetail.DateFiled = Common.ConvertToDateTime(txtDate.Text);
 
-        int strNoRows;
-        strNoRows = new CorrectionFacade().UpdateForm27ADetail(formDetail);
-        if (strNoRows > 0)
+        int updatedRows;
+        updatedRows = new CorrectionFacade().UpdateForm27ADetail(formDetail);
+        if (updatedRows > 0)
         {
             BasePage basepage = HttpContext.Current.Handler as BasePage;
             if (basepage != null)
@@ -253,7 +253,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         var TAN = new CorrectionFacade().GetCorrDeductorTAN(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
         var ServPath = this.Server.MapPath("~");
-        var BranchID = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        var BranchID = SessionHelper.Current.SelectedBranchID;
         var ifinyear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         var FinYear = Common.ConvertToString(ifinyear) + "-" + Common.ConvertToString(ifinyear + 1).Substring(2);
         var finstring = Common.ConvertToString(ifinyear) + Common.ConvertToString(ifinyear + 1).Substring(2);
@@ -271,7 +271,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         lastpath = lastpath + "\\Q" + (int)_quarter;
         CreateFolder(lastpath);
 
-        string pdffilename = "27A_" + TAN + "_" + ((FormType)_formType).ToString().Substring(4) + "Q_Q" + (int)_quarter + "_" + finstring + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf";
+        string pdffilename = "27A_" + TAN + "_" + _formType.ToString().Substring(4) + "Q_Q" + (int)_quarter + "_" + finstring + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf";
 
         if (pdffilename.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !pdffilename.Contains("..") && File.Exists(lastpath + "\\" + pdffilename))
         {
@@ -290,7 +290,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     {
         var TAN = new CorrectionFacade().GetCorrDeductorTAN(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
         var ServPath = this.Server.MapPath("~");
-        var BranchID = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        var BranchID = SessionHelper.Current.SelectedBranchID;
         var ifinyear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         var FinYear = Common.ConvertToString(ifinyear) + "-" + Common.ConvertToString(ifinyear + 1).Substring(2);
         var finstring = Common.ConvertToString(ifinyear) + Common.ConvertToString(ifinyear + 1).Substring(2);
@@ -305,10 +305,10 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         CreateFolder(lastpath);
 
-        string pdffilename = "27A_" + TAN + "_" + ((FormType)_formType).ToString().Substring(4) + "Q_Q" + (int)_quarter +
+        string pdffilename = "27A_" + TAN + "_" + _formType.ToString().Substring(4) + "Q_Q" + (int)_quarter +
                      "_" + finstring + "_" + hdnReviseNumber.Value.PadLeft(2, '0') + ".pdf";
 
-        string fvuFilePreText = "C" + ((FormType)_formType).ToString().Replace("Form", "").Trim() + "Q" + (int)_quarter +
+        string fvuFilePreText = "C" + _formType.ToString().Replace("Form", "").Trim() + "Q" + (int)_quarter +
                                 hdnReviseNumber.Value.PadLeft(2, '0');
         if (Directory.Exists(lastpath))
         {
@@ -336,7 +336,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     private void SendMessageToQueue()
     {
         string ServPath = this.Server.MapPath("~"); 
-        int BranchID = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int BranchID = SessionHelper.Current.SelectedBranchID;
         int ifinyear = Common.ConvertToInt(SessionHelper.Current.FinYear);
         string FinYear = Common.ConvertToString(ifinyear) + "-" + Common.ConvertToString(ifinyear + 1).Substring(2);
         string lastpath = "";
@@ -355,9 +355,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         MessageQueue messageQueue = null;
         Message message = null;
-        int _formtype = (int)_formType;
-        string _branchname = SessionHelper.Current.BranchName;
-        int _quarter1 = (int)_quarter;
+        int formId = (int)_formType;
+        string branchName = SessionHelper.Current.BranchName;
+        int quarterNo = (int)_quarter;
         string connString = ConfigurationManager.ConnectionStrings["System.Data.SqlClient"].ConnectionString;
         SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(connString);
         if (ConfigurationManager.AppSettings["ConnectionStringEncrypted"] != null)
@@ -371,8 +371,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                              ";Pwd=" + csb.Password + ";MultipleActiveResultSets=TRUE;initial catalog=" + csb.InitialCatalog;
             }
         }
-        string messageText = ServPath + "^" + BranchID + "^" + _formtype + "^" + _branchname + "^" + _quarter1 + "^" +
-                                   Convert.ToString(connString) + "^" + SessionHelper.Current.FinYear + "^" + hdnReviseNumber.Value;
+        string messageText = ServPath + "^" + BranchID + "^" + formId + "^" + branchName + "^" + quarterNo + "^" +
+                                   connString + "^" + SessionHelper.Current.FinYear + "^" + hdnReviseNumber.Value;
         string queuePath = ConfigurationManager.AppSettings["MSMQCorrName"];
         message = new Message(messageText);
         List<int> lstMessageCount = new List<int>();
@@ -390,13 +390,13 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     lstMessageCount.Add(int.MaxValue);
                 }
             }
-            int Queueno = 0;
+            int queueIndex = 0;
             if (lstMessageCount.Count > 0)
             {
-                Queueno = lstMessageCount.IndexOf(lstMessageCount.Min());
+                queueIndex = lstMessageCount.IndexOf(lstMessageCount.Min());
             }
 
-            queuePath = queuePath + (Queueno + 51);
+            queuePath = queuePath + (queueIndex + 51);
             messageQueue = new MessageQueue(queuePath);
 
             foreach (string csiFile in Directory.GetFiles(lastpath, "*.csi"))
@@ -413,7 +413,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 }
                 else
                 {
-                    fileUpload.SaveAs(lastpath + "\\UP" + ((FormType)_formType).ToString() + "Q" + (int)_quarter + ".csi");
+                    fileUpload.SaveAs(lastpath + "\\UP" + _formType.ToString() + "Q" + (int)_quarter + ".csi");
 
                     var c2Ch = new CorrectionFacade().GetC2ChallanDetails(BranchID, Convert.ToInt16(_formType), Convert.ToInt16(_quarter), ifinyear);
                     var c3Ch = new CorrectionFacade().GetC3ChallanDetails(BranchID, Convert.ToInt16(_formType), Convert.ToInt16(_quarter), ifinyear);
@@ -434,8 +434,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     var day = "01";
                     var year1 = Convert.ToInt32(SessionHelper.Current.FinYear);
                     var year2 = year1.ToString();
-                    var strDate = new DateTime(year1, Convert.ToInt32(month), Convert.ToInt32(day));
-                    strDate = (strDate.AddDays(720) > DateTime.Now) ? DateTime.Now : strDate.AddDays(720);
+                    var searchToDate = new DateTime(year1, Convert.ToInt32(month), Convert.ToInt32(day));
+                    searchToDate = (searchToDate.AddDays(720) > DateTime.Now) ? DateTime.Now : searchToDate.AddDays(720);
 
                     foreach (string csiFile in Directory.GetFiles(lastpath, "*.csi"))
                     {
@@ -443,22 +443,22 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     }
 
 
-                    var challandate = strDate.ToString("ddMMyyyy");
+                    var challandate = searchToDate.ToString("ddMMyyyy");
                     var strday = challandate.Substring(0, 2);
                     var strmonth = challandate.Substring(2, 2);
                     var stryear = challandate.Substring(4, 4);
-                    var strChallan = string.Empty;
-                    strChallan = ConfigurationManager.AppSettings["CsiSearchUrl"];
-                    strChallan += "TAN_NO=" + TAN + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year2 + "&TAN_TO_DT_DD=" + strday + "&TAN_TO_DT_MM=" + strmonth +
+                    var csiSearchUrl = string.Empty;
+                    csiSearchUrl = ConfigurationManager.AppSettings["CsiSearchUrl"];
+                    csiSearchUrl += "TAN_NO=" + TAN + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year2 + "&TAN_TO_DT_DD=" + strday + "&TAN_TO_DT_MM=" + strmonth +
                                 "&TAN_TO_DT_YY=" + stryear + "&" + "HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + strday +
                                 "&HIDDEN_TAN_TO_DT_MM=" + strmonth + "&HIDDEN_TAN_TO_DT_YY=" + "&appUser=T&submit=Download Challan file&appUser=T";
 
-                    var cinFile = lastpath + "\\UP" + ((FormType)_formType).ToString() + "Q" + (int)_quarter + ".csi";
+                    var cinFile = lastpath + "\\UP" + _formType.ToString() + "Q" + (int)_quarter + ".csi";
                     using (var client = new WebClient())
                     {
                         try
                         {
-                            client.DownloadFile(strChallan, cinFile);
+                            client.DownloadFile(csiSearchUrl, cinFile);
                         }
                         catch
                         {
@@ -500,7 +500,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
             messageQueue.Send(message);
 
-            int Count = GetMessagesCount(queuePath);
+            int messageCount = GetMessagesCount(queuePath);
 
             Acknowledgement acknow = new Acknowledgement();
             acknow.AckID = -2;
@@ -516,13 +516,13 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             new AcknowledgementFacade().SaveAcknowledgementDetail(acknow);
             Session["ClearAndStart"] = "0";
             ShowAlertMessage("Correction e-Return request has been accepted." + "\\n" +
-                 "It will take around " + (Count / 10 < 1 ? 1 : Math.Round(Convert.ToDouble(Count / 10))) + " minute(s) to process. " + "\\n" + "\\n"
+                 "It will take around " + (messageCount / 10 < 1 ? 1 : Math.Round(Convert.ToDouble(messageCount / 10))) + " minute(s) to process. " + "\\n" + "\\n"
                  + "You can wait for the process to complete or come back to this page later." + "\\n" + "\\n"
                  + @"Click on""Get Files"" button to view the Generated Files.");
         }
         catch (Exception ex)
         {
-            File.WriteAllText(lastpath + "\\log.txt", ex.Message.ToString());
+            File.WriteAllText(lastpath + "\\log.txt", ex.Message);
             ShowAlertMessage("e-Return failed.");
         }
     }

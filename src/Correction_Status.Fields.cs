@@ -169,7 +169,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     /// Set by the BSR-code check when it finds errors.
     /// </summary>
     private bool HasError = false;
-    private bool value = false;
+    private bool isCsiFileRequired = false;
     private int deductorStatus = 0;
 
     /// <summary>

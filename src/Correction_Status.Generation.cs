@@ -29,9 +29,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         logFilePath += "\\UserFiles\\LogFile_eReturn.txt";
         WriteLogFile("Starting of GenerateCorrectionReturn", logFilePath);
         string BasePath = Server.MapPath("~");
-        int BranchId = System.Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int BranchId = SessionHelper.Current.SelectedBranchID;
         int FinYearStart = Common.ConvertToInt(SessionHelper.Current.FinYear);
-        // A year start of 2019 gives the folder name "2019-20". Line 42 gives "201920", the form
+        // A year start of 2019 gives the folder name "2019-20". The next line gives "201920", the form
         // used in the 27A file name.
         string finyear = Common.ConvertToString(FinYearStart) + "-" + Common.ConvertToString(FinYearStart + 1).Substring(2);
 
@@ -57,7 +57,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         // The .tds input is read from this path later, whichever source the .csi came from. It
         // must already exist, or ReadAllLines throws.
         InputTDSFilePath = FolderPath + "\\UP" + _formType + "Q" + (int)(_quarter) + ".tds";
-        if (chkCIN.Checked && value )
+        if (chkCIN.Checked && isCsiFileRequired )
         {
             string TAN1 = new CorrectionFacade().GetCorrDeductorTAN(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
             DateTime tDate;
@@ -77,15 +77,15 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             string toDayDay = toDay.Substring(0, 2);
             string toDayMonth = toDay.Substring(2, 2);
             string toDayYear = toDay.Substring(4, 4);
-            string isKBText = string.Empty;
-            isKBText = System.Configuration.ConfigurationManager.AppSettings["CsiSearchUrl"];
-            isKBText = isKBText + "TAN_NO=" + TAN1 + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year + "&TAN_TO_DT_DD=" + toDayDay + "&TAN_TO_DT_MM=" + toDayMonth + "&TAN_TO_DT_YY=" + toDayYear + "&HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + toDayDay + "&HIDDEN_TAN_TO_DT_MM=" + toDayMonth + "&HIDDEN_TAN_TO_DT_YY=&appUser=T&submit=Download Challan file&appUser=T";
+            string csiSearchUrl = string.Empty;
+            csiSearchUrl = System.Configuration.ConfigurationManager.AppSettings["CsiSearchUrl"];
+            csiSearchUrl = csiSearchUrl + "TAN_NO=" + TAN1 + "&TAN_FROM_DT_DD=" + day + "&TAN_FROM_DT_MM=" + month + "&TAN_FROM_DT_YY=" + year + "&TAN_TO_DT_DD=" + toDayDay + "&TAN_TO_DT_MM=" + toDayMonth + "&TAN_TO_DT_YY=" + toDayYear + "&HIDDEN_TAN_FROM_DT_DD=" + day + "&HIDDEN_TAN_FROM_DT_MM=" + month + "&HIDDEN_TAN_TO_DT_DD=" + toDayDay + "&HIDDEN_TAN_TO_DT_MM=" + toDayMonth + "&HIDDEN_TAN_TO_DT_YY=&appUser=T&submit=Download Challan file&appUser=T";
             string csiPath = FolderPath + @"\UP" + _formType.ToString() + "Q" + (int)(_quarter) + ".csi";
-            using (WebClient _WebClient = new WebClient())
+            using (WebClient webClient = new WebClient())
             {
                 try
                 {
-                    _WebClient.DownloadFile(isKBText, csiPath);
+                    webClient.DownloadFile(csiSearchUrl, csiPath);
                 }
                 catch
                 {
@@ -140,7 +140,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         WriteLogFile("After getting Connection String", logFilePath);
         string[] fileContents = File.ReadAllLines(InputTDSFilePath);
 
-        StringBuilder strMessagessage = new StringBuilder();
+        StringBuilder alertText = new StringBuilder();
 
         ReadTDSFile(fileContents);
 
@@ -188,7 +188,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             // seconds, then polls once a second for up to 61 more seconds until at least three
             // files share the generated name prefix. After that it carries on whatever exists, so
             // the checks below can still find some outputs missing.
-            while (actualFiles.Length < 3)//Phase 2 blocking change
+            while (actualFiles.Length < 3)
             {
                 if (count > 60)
                 {
@@ -228,7 +228,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 hlnkHtmlError.Text = "View Error";
                 hlnkHtmlError.NavigateUrl = "~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + inputExeStatFileName + "err.html";
 
-                strMessagessage.Append("File validation is unsuccessful.\\nCheck error report for the details.");
+                alertText.Append("File validation is unsuccessful.\\nCheck error report for the details.");
                 UpdateCorrectionDetails(false);
             }
 
@@ -242,7 +242,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     hlnkDownloadFvu.NavigateUrl = "..\\Download\\Download.aspx?URL=" + BasePage.Encrypt_Query_String_Others("~\\UserFiles\\" + finyear + "\\" + BranchId + "\\Correction\\" + _formType + "\\Q" + (int)(_quarter) + "\\" + inputExeStatFileName + ".fvu", password, false);
                     hlnkDownloadFvu.Text = "Download FVU File";
                     hlnkDownloadFvu.Visible = true;
-                    strMessagessage.Append("File validation is successful.");
+                    alertText.Append("File validation is successful.");
 
                     // A zip holding only the .fvu file is rebuilt on every run. Any old zip is
                     // deleted first, so its link always matches the current FVU.
@@ -284,7 +284,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     hlnkStatisticsRpt.Text = "View Statistics Report";
                     hlnkStatisticsRpt.Visible = true;
 
-                    strMessagessage.Append("\\nCheck statistics report for the details.");
+                    alertText.Append("\\nCheck statistics report for the details.");
                 }
                 WriteLogFile("Before calling UpdateCorrectionDetails", logFilePath);
                 UpdateCorrectionDetails(File.Exists(FolderPath + @"\" + inputExeStatFileName + ".fvu"));
@@ -295,9 +295,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             WriteLogFile("Before calling UpdateControls", logFilePath);
             UpdateControls();
             WriteLogFile("After calling UpdateControls", logFilePath);
-            if (strMessagessage.ToString().Trim().Length > 0)
+            if (alertText.ToString().Trim().Length > 0)
             {
-                BasePage.ShowAlertMessage(strMessagessage.ToString());
+                BasePage.ShowAlertMessage(alertText.ToString());
             }
 
         }
@@ -319,9 +319,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     {
         
         string password = r.GetRandomKey();
-        StringBuilder strMessagessage = new StringBuilder();
         string BasePath = Server.MapPath("~");
-        int BranchId = System.Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int BranchId = SessionHelper.Current.SelectedBranchID;
         int FinYearStart = Common.ConvertToInt(SessionHelper.Current.FinYear);
         string finyear = Common.ConvertToString(FinYearStart) + "-" + Common.ConvertToString(FinYearStart + 1).Substring(2);
         string TAN = new CorrectionFacade().GetCorrDeductorTAN(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
@@ -562,7 +561,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         acknowledgeObject.BranchID = SessionHelper.Current.SelectedBranchID;
         acknowledgeObject.FormID = Convert.ToInt32(_formType);
         acknowledgeObject.QuarterID = Convert.ToInt32(_quarter);
-        acknowledgeObject.RRNO = ((Deductor)fvu).OriginalRRRNo;
+        acknowledgeObject.RRNO = fvu.OriginalRRRNo;
         acknowledgeObject.RRDate = System.DateTime.Now;
         acknowledgeObject.IsUploaded = true;
 
@@ -572,8 +571,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         correctionDetail.Quarter = Convert.ToInt32(_quarter);
         correctionDetail.ReviseNumber = Common.ConvertToInt(hdnReviseNumber.Value);
         correctionDetail.IsValidCorrEReturn = false;
-        correctionDetail.ReviseRRNo = ((Deductor)fvu).PreviousRRRNo;
-        correctionDetail.AcknowledgementNo = ((Deductor)fvu).OriginalRRRNo;
+        correctionDetail.ReviseRRNo = fvu.PreviousRRRNo;
+        correctionDetail.AcknowledgementNo = fvu.OriginalRRRNo;
         correctionDetail.AcknowledgeFiledDate = System.DateTime.Now;
         correctionDetail.IsFinalUpdate = false;
 

@@ -46,17 +46,17 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         int del = 0;
         int upd = 0;
         int add = 0;
-        int aff = 0;
+        int validPanPercentage = 0;
         int tanPan = 0;
 
 
-        CorrectionSummary Cy = new CorrectionFacade().GetC1YStatement(
+        CorrectionSummary c1YSummary = new CorrectionFacade().GetC1YStatement(
                                             SessionHelper.Current.SelectedBranchID,
                                             (short)_formType,
                                             (short)_quarter);
         // A cancelled statement shows a single "Y" row and returns early. That path leaves
         // IsCorrectionStarted and hdnC9Found unchanged and disables all editing.
-        if (Cy != null && Cy.CorrectionStatus == CorrectionStatus.Cancelled)
+        if (c1YSummary != null && c1YSummary.CorrectionStatus == CorrectionStatus.Cancelled)
         {
             desc = "Cancellation of Statement";
 
@@ -91,13 +91,13 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             return;
         }
 
-        List<CorrectionSummary> challanAndDeducteeRecordsOnly =
+        List<CorrectionSummary> c2Records =
                                             new CorrectionFacade().GetC2Statement(
                                             SessionHelper.Current.SelectedBranchID,
                                             (short)_formType,
                                             (short)_quarter);
 
-        List<CorrectionSummary> tanPanChallanDeductee =
+        List<CorrectionSummary> c3Records =
                                             new CorrectionFacade().GetC3Statement(
                                             SessionHelper.Current.SelectedBranchID,
                                             (short)_formType,
@@ -105,10 +105,10 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
         // The C1 row appears only when there are no C2 and no C3 records but a correction
         // statement exists.
-        if (challanAndDeducteeRecordsOnly.Count == 0 &&
-            tanPanChallanDeductee.Count == 0)
+        if (c2Records.Count == 0 &&
+            c3Records.Count == 0)
         {
-            if (Cy != null)
+            if (c1YSummary != null)
             {
                 desc = "Correction in deductor(excluding TAN) details";
 
@@ -128,11 +128,11 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         }
 
 
-        if (challanAndDeducteeRecordsOnly.Count > 0)
+        if (c2Records.Count > 0)
         {
             desc = "<b>Correction in deductor(excluding TAN) and/or challan details</b></br>";
 
-            challan = challanAndDeducteeRecordsOnly.FindAll(item => item.TransactionType == "CHALLAN").Count;
+            challan = c2Records.FindAll(item => item.TransactionType == "CHALLAN").Count;
             desc += "Challan detail updated: " + challan + "</br>";
 
             DataRow row2 = dt.NewRow();
@@ -184,19 +184,19 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             tanPan = 0;
         }
 
-        if (tanPanChallanDeductee.Count > 0)
+        if (c3Records.Count > 0)
         {
             desc = "<b>Correction in deductor(excluding TAN),challan,and/or deductee details</b></br>";
 
-            challan = tanPanChallanDeductee.FindAll(item => item.TransactionType == "CHALLAN").Count;
+            challan = c3Records.FindAll(item => item.TransactionType == "CHALLAN").Count;
             desc += "Challan detail included: " + challan + "</br>";
 
-            deduction = tanPanChallanDeductee.FindAll(item => item.TransactionType == "DEDUCTION").Count;
+            deduction = c3Records.FindAll(item => item.TransactionType == "DEDUCTION").Count;
             // Deduction records with status Tan are counted as deletions. They are not shown in
             // the text but are passed to the page through hdnDeletedRecordsCount.
-            del = tanPanChallanDeductee.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.Tan).Count;
-            upd = tanPanChallanDeductee.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.Complete).Count;
-            add = tanPanChallanDeductee.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.CompleteRevised).Count;
+            del = c3Records.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.Tan).Count;
+            upd = c3Records.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.Complete).Count;
+            add = c3Records.FindAll(item => item.TransactionType == "DEDUCTION" && item.CorrectionStatus == CorrectionStatus.CompleteRevised).Count;
             desc += "Deduction detail included: " + deduction + "</br>";
             desc += "&nbspFor Updation: " + upd + "</br>";
             desc += "&nbspFor Addition: " + add + "</br>";
@@ -205,7 +205,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
             if (deduction > 0)
             {
-                aff = new CorrectionFacade().GetCorrDeductionValidPanPercentage(
+                validPanPercentage = new CorrectionFacade().GetCorrDeductionValidPanPercentage(
                                                         SessionHelper.Current.SelectedBranchID,
                                                         (short)_formType,
                                                         (short)_quarter,
@@ -222,7 +222,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                         desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24)
                             ? "95%" : (_formType == FormType.Form26) ? "85%" : "")
                             + ";&nbsp&nbsp&nbspValid PAN Found: "
-                            + aff + "%";
+                            + validPanPercentage + "%";
                     }
                 }
                 else
@@ -230,7 +230,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                     if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
                         desc += "Required Valid PAN: 100%&nbsp&nbsp&nbspValid PAN Found: "
-                            + aff + "%";
+                            + validPanPercentage + "%";
                     }
                 }
             }
@@ -277,25 +277,25 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             }
         }
 
-        List<CorrectionSummary> et =
+        List<CorrectionSummary> c9Records =
         new CorrectionFacade().GetC9Statement(
             SessionHelper.Current.SelectedBranchID,
             (short)_formType,
             (short)_quarter);
 
-        if (et.Count > 0)
+        if (c9Records.Count > 0)
         {
             desc = "<b>Correction in deductor(excluding TAN) and/or challan details</b></br>";
 
-            challan = et.FindAll(item => item.TransactionType == "CHALLAN").Count;
-            deduction = et.FindAll(item => item.TransactionType == "DEDUCTION").Count;
+            challan = c9Records.FindAll(item => item.TransactionType == "CHALLAN").Count;
+            deduction = c9Records.FindAll(item => item.TransactionType == "DEDUCTION").Count;
 
             desc += "Challan detail included: " + challan + "</br>";
             desc += "Deduction detail included: " + deduction + "</br>";
 
             if (deduction > 0)
             {
-                aff = new CorrectionFacade().GetCorrDeductionValidPanPercentage(
+                validPanPercentage = new CorrectionFacade().GetCorrDeductionValidPanPercentage(
                                                         SessionHelper.Current.SelectedBranchID,
                                                         (short)_formType,
                                                         (short)_quarter,
@@ -309,7 +309,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                         desc += "Required Valid PAN: >= " + ((_formType == FormType.Form24)
                             ? "95%" : (_formType == FormType.Form26) ? "85%" : "")
                             + ";&nbsp&nbsp&nbspValid PAN Found: "
-                            + aff + "%";
+                            + validPanPercentage + "%";
                     }
                 }
                 else
@@ -317,7 +317,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                     if (_formType == FormType.Form24 || _formType == FormType.Form26)
                     {
                         desc += "Required Valid PAN: 100%&nbsp&nbsp&nbspValid PAN Found: "
-                            + aff + "%";
+                            + validPanPercentage + "%";
                     }
                 }
             }
@@ -355,10 +355,10 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
         // hdnC9Found is only ever set to "1" here and is never cleared by this method. The check
         // depends on the repeater template having a Label named lblCategory.
-        foreach (RepeaterItem lblText in rptCorrectionSummary.Items)
+        foreach (RepeaterItem item in rptCorrectionSummary.Items)
         {
-            Label lblCate = (Label)lblText.FindControl("lblCategory");
-            if (lblCate.Text == "C9")
+            Label categoryLabel = (Label)item.FindControl("lblCategory");
+            if (categoryLabel.Text == "C9")
             {
                 hdnC9Found.Value = "1";
             }
@@ -580,8 +580,8 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
 
         var eReturnCorrection = new CorrectionDetails();
         eReturnCorrection.BranchID = SessionHelper.Current.SelectedBranchID;
-        eReturnCorrection.FormID = (int)(short)_formType;
-        eReturnCorrection.Quarter = (int)(short)_quarter;
+        eReturnCorrection.FormID = (int)_formType;
+        eReturnCorrection.Quarter = (int)_quarter;
         eReturnCorrection.ReviseNumber = hdnReviseNumber.Value.ConvertToInt();
         eReturnCorrection.IsValidCorrEReturn = isValidCorrEreturn;
         eReturnCorrection.AcknowledgementNo = hdnOrgPRN.Value;
@@ -623,7 +623,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
     {
         string currentKey = r.GetRandomKey();
 
-        var branchID = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        var branchID = SessionHelper.Current.SelectedBranchID;
         var currentFY = SessionHelper.Current.FinYear.ConvertToInt();
         // The financial-year folder name is the start year plus the last two digits of the next
         // year, for example 2013 gives "2013-14".
@@ -636,9 +636,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         {
 
             string corrPath = "";
-            string excludeServerPath = Server.MapPath("~");
+            string serverPath = Server.MapPath("~");
 
-            corrPath = excludeServerPath + "\\UserFiles\\" + fy + "\\" + branchID
+            corrPath = serverPath + "\\UserFiles\\" + fy + "\\" + branchID
                                        + "\\CorrectioneReturn\\";
 
             // The revise number is padded to two digits so file names sort and match. For example,
