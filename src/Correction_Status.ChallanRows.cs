@@ -139,8 +139,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
         for (int i = 0; i < prop.Count; i++)
         {
-            var propName = prop[i];
-            table.Columns.Add(propName.Name, propName.PropertyType);
+            var property = prop[i];
+            table.Columns.Add(property.Name, property.PropertyType);
         }
 
         // One values array is reused for every row. This works because Rows.Add copies the values

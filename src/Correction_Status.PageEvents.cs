@@ -310,7 +310,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
             string savedFile = "";
             string rootPath = Server.MapPath("~");
             string tdsFileName = string.Empty;
-            int branchId = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+            int branchId = SessionHelper.Current.SelectedBranchID;
             short quarterNumber = Convert.ToInt16(_quarter);
             string formName = _formType.ToString();
             int finYear = Common.ConvertToInt(SessionHelper.Current.FinYear);
@@ -345,7 +345,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                     {
                         savedFile = folder + "\\" + fupCorrection.FileName;
                         fupCorrection.SaveAs(savedFile);
-                        if (CheckExtension(Path.GetFullPath(folder + "\\" + fupCorrection.FileName).ToString(), "tds", out tdsFileName))
+                        if (CheckExtension(Path.GetFullPath(folder + "\\" + fupCorrection.FileName), "tds", out tdsFileName))
                         {
                             string password = string.Empty;
                             System.Data.DataTable latestAck = new AcknowledgementFacade().GetLatestAckno(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
@@ -387,7 +387,7 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
                 {
                     savedFile = folder + "\\" + fupCorrection.FileName;
                     fupCorrection.SaveAs(savedFile);
-                    if (CheckExtension(Path.GetFullPath(folder + "\\" + fupCorrection.FileName).ToString(), "tds", out tdsFileName))
+                    if (CheckExtension(Path.GetFullPath(folder + "\\" + fupCorrection.FileName), "tds", out tdsFileName))
                     {
                         string acknowledgementNo = string.Empty;
                         System.Data.DataTable latestAck = new AcknowledgementFacade().GetLatestAckno(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);

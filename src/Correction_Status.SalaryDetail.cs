@@ -122,9 +122,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         // Field 3 is the deductee serial number used for grouping and matching later. It must
         // parse as an int after trimming, or a FormatException is thrown.
         var CorrDeducteeSerialNo = Convert.ToInt32(salary.Split('^')[3].Trim());
-        var DedctrName = salary.Split('^')[8];
-        var DedctrRef = salary.Split('^')[6];
-        var DedctrCode = salary.Split('^')[7];
+        var deducteeName = salary.Split('^')[8];
+        var pan = salary.Split('^')[6];
+        var panReference = salary.Split('^')[7];
         int DRNCC;
         // Field 9 is trimmed and upper-cased first, so "w" and " W " both set DRNCC to 1.
         if (salary.Split('^')[9].Trim().ToUpper() == "W")
@@ -243,9 +243,9 @@ public partial class Correction_Status : BasePage, ICallbackEventHandler
         return new SalaryDetail
         {
             CorrDeducteeSerialNo = CorrDeducteeSerialNo,
-            DeducteeName = DedctrName,
-            PAN = DedctrRef,
-            PANREFERENCE = DedctrCode,
+            DeducteeName = deducteeName,
+            PAN = pan,
+            PANREFERENCE = panReference,
             DRNCC = DRNCC,
             TAXPaidByCode = TAXPaidByCode,
             GrossSalDtly = GrossSalDtly,

@@ -462,7 +462,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         };
     }
 
-    private static bool CountS16Only(string salary)
+    private static bool IsSection16Line(string salary)
     {
         // Splits a '^'-separated detail line and keeps it only when its second field is "S16". A
         // line with no '^' has no second field and throws IndexOutOfRangeException, and a null
@@ -471,9 +471,9 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         return dedInformationSeparatedValue[1] == "S16";
     }
 
-    private static bool Count6AOnly(string salary)
+    private static bool IsChapter6ALine(string salary)
     {
-        // Same rule as CountS16Only, but keeps the line only when its second field is "C6A". The
+        // Same rule as IsSection16Line, but keeps the line only when its second field is "C6A". The
         // comparison is ordinal and case-sensitive, so "c6a" or " C6A" with padding does not
         // match.
         var dedInformationSeparatedValue = salary.Split('^');
@@ -485,7 +485,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="ded"></param>
     /// <returns></returns>
-    private static SectionDetail MakeSection16(Salary ded)
+    private static SectionDetail MakeSectionDetail(Salary ded)
     {
         return new SectionDetail
         {
@@ -500,7 +500,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="lines"></param>
     /// <returns></returns>
-    private static eReturnDeductees MakeSection16(SectionDetail lines)
+    private static eReturnDeductees MakeDeducteeFromSectionDetail(SectionDetail lines)
     {
         return new eReturnDeductees
         {
@@ -566,7 +566,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// <param name="emp"></param>
     /// <param name="exist"></param>
     /// <returns></returns>
-    private static EmployeeMatch MakeSection16KeyC21(Salary emp, eReturnDeductees exist)
+    private static EmployeeMatch MakeEmployeeMatch(Salary emp, eReturnDeductees exist)
     {
         return new EmployeeMatch()
         {
@@ -580,7 +580,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="c21"></param>
     /// <returns></returns>
-    private static SalReturnKey MakeSection16KeyC22(EmployeeMatch c21)
+    private static SalReturnKey MakeSalReturnKeyFromMatch(EmployeeMatch c21)
     {
         eReturnDeductees eRet = c21.exist;
         return new SalReturnKey
@@ -592,11 +592,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     }
 
     /// <summary>
-    /// Convert MakeTaxData_SalReturnKey from Deductees DataRow Type.
+    /// Convert SalReturnKey from Deductees DataRow Type.
     /// </summary>
     /// <param name="ded"></param>
     /// <returns></returns>
-    private static SalReturnKey MakeTaxData_SalReturnKey(DataRow ded)
+    private static SalReturnKey MakeSalReturnKeyFromDeducteeRow(DataRow ded)
     {
         return new SalReturnKey
         {
@@ -653,7 +653,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="rows"></param>
     /// <returns></returns>
-    private static SectionDetail MakeSalReturnKeyC(Salary rows)
+    private static SectionDetail MakeUpperSectionDetail(Salary rows)
     {
         return new SectionDetail()
         {
@@ -668,7 +668,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="remain"></param>
     /// <returns></returns>
-    private static SectionDetail MakeSalReturnKeyC(eReturnDeductees remain)
+    private static SectionDetail MakeUpperSectionDetail(eReturnDeductees remain)
     {
         return new SectionDetail()
         {
@@ -683,7 +683,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="rows"></param>
     /// <returns></returns>
-    private static SectionDetail MakeSectionKeyC(Salary rows)
+    private static SectionDetail MakeTrimmedSectionDetail(Salary rows)
     {
         return new SectionDetail()
         {
@@ -698,7 +698,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// </summary>
     /// <param name="exist"></param>
     /// <returns></returns>
-    private static SectionDetail MakeSectionKeyC(eReturnDeductees exist)
+    private static SectionDetail MakeTrimmedSectionDetail(eReturnDeductees exist)
     {
         return new SectionDetail()
         {
@@ -714,7 +714,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     /// <param name="rows"></param>
     /// <param name="exist"></param>
     /// <returns></returns>
-    private static RowMatch MakeSection16KeyC23(Salary rows, eReturnDeductees exist)
+    private static RowMatch MakeRowMatch(Salary rows, eReturnDeductees exist)
     {
         return new RowMatch()
         {
@@ -724,11 +724,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     }
 
     /// <summary>
-    /// Convert SalReturnKeyC24 from RowMatch
+    /// Convert trimmed SalReturnKey from RowMatch
     /// </summary>
     /// <param name="c23"></param>
     /// <returns></returns>
-    private static SalReturnKey MakeSalReturnKeyC24(RowMatch c23)
+    private static SalReturnKey MakeTrimmedSalReturnKey(RowMatch c23)
     {
         eReturnDeductees eRet = c23.exist;
         return new SalReturnKey()
@@ -740,11 +740,11 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     }
 
     /// <summary>
-    /// Convert SalReturnKeyC24 from Deductees data.
+    /// Convert trimmed SalReturnKey from Deductees data.
     /// </summary>
     /// <param name="ded"></param>
     /// <returns></returns>
-    private static SalReturnKey MakeSalReturnKeyC24(DataRow ded)
+    private static SalReturnKey MakeTrimmedSalReturnKey(DataRow ded)
     {
         return new SalReturnKey()
         {

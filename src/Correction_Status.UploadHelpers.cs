@@ -158,22 +158,22 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     {
 
         DirectoryInfo dirInfo = Directory.GetParent(filePath);
-        string foldersName = dirInfo.FullName;
+        string errorFolder = dirInfo.FullName;
         // The XSL works on this root name and the "Errors" table name.
         dataSet.DataSetName = "DocumentElement";
-        dataSet.WriteXml(foldersName + "\\Errors.xml");
-        string foldername = Server.MapPath("~") + @"\Correction\CorrectionError.xsl";
+        dataSet.WriteXml(errorFolder + "\\Errors.xml");
+        string xslPath = Server.MapPath("~") + @"\Correction\CorrectionError.xsl";
         //To Check whether "CorrectionError.xsl" file exists            
-        if (File.Exists(foldername))
+        if (File.Exists(xslPath))
         {
             //To Check whether "Errors.xml" file exists or not
-            if (File.Exists(foldersName + "\\Errors.xml"))
+            if (File.Exists(errorFolder + "\\Errors.xml"))
             {
                 // XmlWriter.Create makes ErrorList.html first, so the existence check below passes
                 // whenever the file could be created.
-                using (XmlWriter htmlWriter = XmlWriter.Create(foldersName + "\\ErrorList.html"))
+                using (XmlWriter htmlWriter = XmlWriter.Create(errorFolder + "\\ErrorList.html"))
                 {
-                    if (File.Exists(foldersName + "//ErrorList.html"))
+                    if (File.Exists(errorFolder + "//ErrorList.html"))
                     {
                         //To Transform the xml into requried html using xsl
                         XslCompiledTransform xslt = new XslCompiledTransform();
@@ -181,21 +181,21 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         // The XSL is allowed to run embedded script, so the transform needs this
                         // setting.
                         settings.EnableScript = true;
-                        xslt.Load(foldername, settings, null);
-                        XPathDocument docs = new XPathDocument(foldersName + "\\Errors.xml");
+                        xslt.Load(xslPath, settings, null);
+                        XPathDocument docs = new XPathDocument(errorFolder + "\\Errors.xml");
                         xslt.Transform(docs, htmlWriter);
                     }
                 }
             }
             // The link is refreshed whenever the XSL exists, even if the transform was skipped.
-            UpdateErrorLink(foldersName + "\\ErrorList.html");
+            UpdateErrorLink(errorFolder + "\\ErrorList.html");
         }
 
     }
 
     private void UpdateErrorLink(string errorFilePath)
     {
-        int branchNo = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int branchNo = SessionHelper.Current.SelectedBranchID;
         int fYear = Convert.ToInt32(SessionHelper.Current.FinYear);
         // Financial year 2012 gives "2012-13".
         string fVear = Convert.ToString(fYear) + "-" + Convert.ToString(fYear + 1).Substring(2);
@@ -271,13 +271,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
     private ErrorList CreateError(int rowNo, string columnNo, string description)
     {
-        ErrorList error = new ErrorList()
+        return new ErrorList()
         {
             RowNo = rowNo,
             ColumnNo = columnNo,
             Description = description
         };
-        return error;
 
     }
 
@@ -344,14 +343,14 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 spanReference += 1;
             }
         }
-        string IDsNEW = Common.ConvertToString(spanReference);
+        string number = Common.ConvertToString(spanReference);
         // The number is left-padded with zeros to five digits, so 42 becomes "NOPAN00042". Numbers
         // above 99999 are returned longer, without being truncated.
-        while (IDsNEW.Length < 5)
+        while (number.Length < 5)
         {
-            IDsNEW = "0" + IDsNEW;
+            number = "0" + number;
         }
-        return "NOPAN" + IDsNEW;
+        return "NOPAN" + number;
     }
 
     private void GetOrgAndPrePRNNofromTDSFile()
@@ -360,7 +359,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         filepath += "\\UserFiles\\LogFile_eReturn.txt";
         WriteLogFile("*******Start of GetOrgAndPrePRNNofromTDSFile********", filepath);
         string srcPath = Server.MapPath("~");
-        int branchId = Convert.ToInt32(SessionHelper.Current.SelectedBranchID);
+        int branchId = SessionHelper.Current.SelectedBranchID;
 
         short quarterNo = Convert.ToInt16(_quarter);
         string formType = _formType.ToString();
@@ -431,7 +430,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
     public void checkDeductorName(string BranchFolder)
     {
-        List<eReturnBatchHeader> deductorList = new CorrectionFacade().GetCorrDeductorDetails(Convert.ToInt32(SessionHelper.Current.SelectedBranchID), (int)_formType, (int)_quarter);
+        List<eReturnBatchHeader> deductorList = new CorrectionFacade().GetCorrDeductorDetails(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
         var type = _formType == FormType.Form27E ? "Frm27E" : _formType.ToString();
         var path = BranchFolder + @"\UP" + type + "Q" + (int)_quarter + ".csi";
         // The deductor name is read from the anonymous type's ToString form, "{ nam = ACME }".
@@ -439,8 +438,8 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         // contains '=' is cut at that point. An empty deductor list makes Last() throw, and this
         // happens before the try block.
         var deductor = deductorList.Select(dedctr => new { nam = dedctr.DeductorName }).Last().ToString();
-        string temp = deductor.Split('=')[1];
-        temp = temp.Substring(0, temp.Length - 1).Trim();
+        string storedDeductorName = deductor.Split('=')[1];
+        storedDeductorName = storedDeductorName.Substring(0, storedDeductorName.Length - 1).Trim();
 
         try
         {
@@ -451,21 +450,21 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             if (deductorRow.Count() == 6)
             {
                 string tdsDeductorName = deductorRow[2];
-                string str_firstnames = string.Empty;
-                string str_late = string.Empty;
-                if (tdsDeductorName.ToString() != temp)
+                string beforeApostrophe = string.Empty;
+                string fromApostrophe = string.Empty;
+                if (tdsDeductorName != storedDeductorName)
                 {
                     // A backslash is put before the first apostrophe only, e.g. O'NEIL becomes
                     // O\'NEIL, before the name is stored. Later apostrophes are left unchanged.
-                    if (tdsDeductorName.ToString().Contains("'"))
+                    if (tdsDeductorName.Contains("'"))
                     {
-                        int locofdot = Convert.ToInt32(tdsDeductorName.ToString().IndexOf("'"));
-                        str_firstnames = tdsDeductorName.ToString().Substring(0, locofdot);
-                        str_late = "\\" + tdsDeductorName.ToString().Substring(locofdot);
-                        tdsDeductorName = str_firstnames + str_late;
+                        int apostropheIndex = tdsDeductorName.IndexOf("'");
+                        beforeApostrophe = tdsDeductorName.Substring(0, apostropheIndex);
+                        fromApostrophe = "\\" + tdsDeductorName.Substring(apostropheIndex);
+                        tdsDeductorName = beforeApostrophe + fromApostrophe;
                     }
 
-                    new CorrectionFacade().SetCorrDeductorName(Convert.ToInt32(SessionHelper.Current.SelectedBranchID), (int)_formType, (int)_quarter, tdsDeductorName.ToString());
+                    new CorrectionFacade().SetCorrDeductorName(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter, tdsDeductorName);
                 }
             }
             else
@@ -494,18 +493,17 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             this.returnValue = CallbackEvent(eventArgument);
             return;
         }
-        string returnValue = string.Empty;
+        string dateFiled = string.Empty;
         Form27A form27A = new EReturnFacade().GetForm27ADetail(SessionHelper.Current.SelectedBranchID, (int)_formType, (int)_quarter);
 
         if (form27A != null)
         {
             // The text after the last '|' is kept only if it converts to a date other than
             // Common.DefaultDate. Otherwise it is replaced by an empty string.
-            returnValue = Common.ConvertToDateTime(form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1)) == Common.DefaultDate ? string.Empty : form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1);
-            // This sets the field that GetCallbackResult returns, not the local variable of the
-            // same name declared above. If no Form 27A is found, the field keeps its earlier
-            // value.
-            this.returnValue = form27A.FormattedValue.Substring(0, form27A.FormattedValue.LastIndexOf('|') + 1) + returnValue;
+            dateFiled = Common.ConvertToDateTime(form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1)) == Common.DefaultDate ? string.Empty : form27A.FormattedValue.Substring(form27A.FormattedValue.LastIndexOf('|') + 1);
+            // This sets the field that GetCallbackResult returns. If no Form 27A is found, the
+            // field keeps its earlier value.
+            this.returnValue = form27A.FormattedValue.Substring(0, form27A.FormattedValue.LastIndexOf('|') + 1) + dateFiled;
         }
 
     }
