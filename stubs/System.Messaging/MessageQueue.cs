@@ -67,7 +67,12 @@ namespace System.Messaging
 
         public Message[] GetAllMessages()
         {
-            return MessageFiles().Select(file => new Message(File.ReadAllText(file))).ToArray();
+            // A message that a receiver takes off the queue while the list is read is left out.
+            return MessageFiles().Select(file =>
+            {
+                try { return new Message(File.ReadAllText(file)); }
+                catch (FileNotFoundException) { return null; }
+            }).Where(message => message != null).ToArray();
         }
 
         public void Send(object obj)
