@@ -12,7 +12,7 @@ using Jalsano.Framework;
 using Jalsano.TDS.DataLayer.DataObjects;
 
 /// <summary>
-/// The controls and helpers of the data-entry handlers (Correction_Status.6.aspx.cs).
+/// The controls and helpers of the data-entry handlers (Correction_Status.DataEntryHandlers.cs).
 /// </summary>
 public partial class Correction_Status : BasePage
 {

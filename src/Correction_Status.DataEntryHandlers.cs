@@ -18,12 +18,12 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
     protected void btnSave_Click(object sender, EventArgs e)
     {
         StreamReader _stream;
-        if (txtCorrectionTokenNo.Text.ToString().Trim().Length == 0)
+        if (txtCorrectionTokenNo.Text.Trim().Length == 0)
         {
             WriteMessage("Token number is empty.", true, MessageType.Information);
             return;
         }
-        else if (txtFilePath.Text.ToString().Trim().Length == 0)
+        else if (txtFilePath.Text.Trim().Length == 0)
         {
             WriteMessage("File path is empty.", true, MessageType.Information);
             return;
@@ -43,7 +43,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
             }
             else
             {
-                string tmpFolder = BusinessFacade.Instance.GetTempFolder("FVU", (FormType)_formType, _quarter);
+                string tmpFolder = BusinessFacade.Instance.GetTempFolder("FVU", _formType, _quarter);
                 if (!Directory.Exists(tmpFolder))
                     Directory.CreateDirectory(tmpFolder);
                 foreach (string stale in Directory.GetFiles(tmpFolder, "*.txt"))
@@ -75,24 +75,24 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 }
                 if (txtCorrectionMonths.Text.Trim() == Convert.ToString(count))
                 {
-                    string path1, path2;
+                    string path2;
                     //find the header for the Ack File
                     string refId = "";
                     _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(files[0]));
-                    bool flag = true;
+                    bool isFirstLine = true;
                     do
                     {
                         string line = _stream.ReadLine();
-                        if (line.Split(',')[0] != "HD" && flag)
+                        if (line.Split(',')[0] != "HD" && isFirstLine)
                         {
-                            flag = false;
+                            isFirstLine = false;
                             WriteMessage("This data file cannot be uploaded as it contains Challan Data.  Only Acknowledgement for correction statement can be uploaded.", true, MessageType.Information);
                             _stream.Close();
                             return;
                         }
                         else
                         {
-                            flag = false;
+                            isFirstLine = false;
                             if (refId == "")
                                 refId = line.Split(',')[14].Replace("\"", "");
                             if (line.Split(',')[1].Replace("\"", "") != "")
@@ -125,7 +125,6 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     _stream.Close();
 
 
-                    int num = 0;
                     foreach (string file in files)
                     {
                         if (System.IO.File.Exists(file))
@@ -133,17 +132,16 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             _stream = File.OpenText(tmpFolder + "\\" + Path.GetFileName(file));
                             while (_stream.Peek() >= 0)
                             {
-                                string[] line1 = _stream.ReadLine().Split(',');
-                                if (line1[0] != "BH" && line1[0] != "HD")
+                                string[] fields = _stream.ReadLine().Split(',');
+                                if (fields[0] != "BH" && fields[0] != "HD")
                                 {
-                                    path1 = tmpFolder + "PV08352" + line1[1].Replace("\"", "") + ".txt";
                                     path2 = tmpFolder + "PV08352";
-                                    string fvu = path2 + "\\PV08352" + line1[1].Replace("\"", "") + ".txt";
+                                    string fvu = path2 + "\\PV08352" + fields[1].Replace("\"", "") + ".txt";
                                     string AckFVU = rFile.FileName;
                                     bool returnVal = BusinessFacade.Instance.UploadCorrectionStatus(currentUser.BranchId, SessionHelper.Current.SelectedBranchID, currentUser.UserRoleId, fvu, tmpFolder, txtCorrectionTokenNo.Text.Trim(), AckFVU);
                                     if (returnVal)
                                     {
-                                        _hashtable[1] = string.Format("Correction Statement Acknowledgement ({0}) remaining Amount($Descr(ConstName, PAYMMODE, 1, '')/ $Descr(ConstName, BANKCHALLKEYS, 1, '')) uploaded successfully.", ((FormType)_formType).ToString());
+                                        _hashtable[1] = string.Format("Correction Statement Acknowledgement ({0}) remaining Amount($Descr(ConstName, PAYMMODE, 1, '')/ $Descr(ConstName, BANKCHALLKEYS, 1, '')) uploaded successfully.", _formType.ToString());
                                         _hashtable[1] = _hashtable[1].ToString().Replace("$Descr(ConstName, PAYMMODE, 1, '')", App.GetString("PAYMMODE"));
                                         //Challan Number
                                         if (_formType == FormType.Form26)
@@ -162,7 +160,6 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             }
                             _stream.Close();
                         }
-                        num++;
                     }
 
 
@@ -222,7 +219,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
 
             if (Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")) > 0)
             {
-                var res = (new JalsanoTDSEntities()).SaveTanShortDigits(SessionHelper.Current.SelectedBranchID, Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")));
+                (new JalsanoTDSEntities()).SaveTanShortDigits(SessionHelper.Current.SelectedBranchID, Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS")));
                 BusinessFacade.Instance.tanSDigLastDigits = SessionHelper.Current.TanSDigitsLastDigits = Common.ConvertToInt(deductor.Field<object>("TAN SHORT LAST DIGITS"));
             }
 
@@ -414,7 +411,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                 using (ZipFile fvuzip = new ZipFile(tmpdestiation))
                 {
                     MemoryStream fvu;
-                    StringBuilder picStr = new StringBuilder();
+                    StringBuilder correctionText = new StringBuilder();
                     string s = "";
                     s = "HD,\"FVU5.38\",\"" + _formType.ToString().Replace("Form", "") + "Q\",\"C\",";
                     s = s + "\"" + string.Format("{0:ddMMyyyy}", DateTime.Now) + "\",";
@@ -426,7 +423,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                     s = s + "\"" + "" + "\",";
                     s = s + "\"" + "" + "\",";
                     s = s + "\"" + "2\"";
-                    picStr.Append(s + System.Environment.NewLine);
+                    correctionText.Append(s + System.Environment.NewLine);
                     DataView dv;
                     dv = dt.DefaultView;
                     dv.Sort = "BATCHNO ASC";
@@ -440,27 +437,27 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                         sortedDT = dv.ToTable(false, "BATCHNO", "KEYCOMB", "CINNO", "PAN", "FY", "QR", "SECTIONCODE", "INCTAX", "SURCHARGE", "CESS", "INT", "OTHERS", "FEE", "MH", "TAXDEDONSAL", "TDSCARRRYFWD", "BSRCODE", "CHALLANNO", "PAIDDATE", "CHEQUENO", "PLACEOFRMTNCERT", "PANVERIFY", "PANVID", "PANREASONCODE", "AMENDEDRECORDNO", "CHALSRNO", "SPLRATES", "LOWERCERT", "LOWERDEDNRECEIVED", "LOWDDEDNRATE", "OTHERRATE", "DEDUCTEETYPE", "CLAIMEDRELIEF", "RELDEDNINCOME");
                     }
 
-                    int claimedReliefCleared = 0;
+                    int remainingRecords = 0;
                     foreach (DataRow dr in sortedDT.Rows)
                     {
                         if (sortedDT.AsEnumerable().First(r => r["KEYCOMB"].ToString() == dr["KEYCOMB"].ToString()) != dr) continue;
-                        picStr.Append("BH,");
+                        correctionText.Append("BH,");
                         int totalRecords = 0;
                         totalRecords = dr["BATCHNO"].ToString() == "0" ? 0 : Convert.ToInt32(dr["BATCHNO"]) - 1;
-                        var dtnew = (from r in sortedDT.AsEnumerable()
-                                     where r["KEYCOMB"].ToString() == dr["KEYCOMB"].ToString()
-                                     select r).Take(BusinessFacade.Instance.GetStatusRecords());
+                        var batchRows = (from r in sortedDT.AsEnumerable()
+                                         where r["KEYCOMB"].ToString() == dr["KEYCOMB"].ToString()
+                                         select r).Take(BusinessFacade.Instance.GetStatusRecords());
                         if (dr["BATCHNO"].ToString() == "0")
                         {
-                            picStr.Append("\"" + (Convert.ToInt32(dr["BATCHNO"]) + dtnew.Count()) + "\",");
+                            correctionText.Append("\"" + (Convert.ToInt32(dr["BATCHNO"]) + batchRows.Count()) + "\",");
                         }
                         else
                         {
-                            picStr.Append("\"" + totalRecords + "\",");
+                            correctionText.Append("\"" + totalRecords + "\",");
                         }
-                        picStr.Append(System.Environment.NewLine);
+                        correctionText.Append(System.Environment.NewLine);
                         DataRow cr;
-                        foreach (DataRow rows in dtnew)
+                        foreach (DataRow rows in batchRows)
                         {
                             cr = ds.Tables[1].NewRow();
                             cr["Batchno"] = rows["BATCHNO"];
@@ -542,13 +539,13 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                                 ds.Tables[1].Rows.Add(cr);
                             }
                         }
-                        picStr.Append("BT," + System.Environment.NewLine);
+                        correctionText.Append("BT," + System.Environment.NewLine);
                         totalRecords = (totalRecords == -1) ? 0 : totalRecords + 1;
-                        claimedReliefCleared = totalRecords - (dtnew.Count());
+                        remainingRecords = totalRecords - (batchRows.Count());
                     }
                     dt = ds.Tables[1];
-                    picStr.Append(("FT,\"" + (claimedReliefCleared + 2)) + "\"\r\n");
-                    fvu = this.GetFVUStyle(picStr, _formType, _quarter, dt, "C");
+                    correctionText.Append(("FT,\"" + (remainingRecords + 2)) + "\"\r\n");
+                    fvu = this.GetFVUStyle(correctionText, _formType, _quarter, dt, "C");
                     fvuzip.AddEntry("CorrectionFile.txt", fvu);
                     Response.Clear();
                     Response.ContentType = "application/zip";
@@ -583,7 +580,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         objLogDetail.LogStatusId = (int)LogStatus.Deleted;
         objLogDetail.CreatedDate = DateTime.Now;
         objLogDetailCollection.Add(objLogDetail);
-        BusinessFacade.Instance.DeleteCorrectionData(SessionHelper.Current.SelectedBranchID, GetSelectedBranch(), (int)_formType, (int)_quarter, Convert.ToInt32(currentUser.UserRoleId), objLogDetailCollection);
+        BusinessFacade.Instance.DeleteCorrectionData(SessionHelper.Current.SelectedBranchID, GetSelectedBranch(), (int)_formType, (int)_quarter, currentUser.UserRoleId, objLogDetailCollection);
         WriteMessage("Data deleted", true, MessageType.Information);
 
     }
@@ -622,7 +619,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
         string[] array = eventArgument.Split('#');
         if (array.Length == 2 && array[0] == "C")
         {
-            PageBindDT objPageBindDT = BusinessFacade.Instance.BindDataTable(SessionHelper.Current.SelectedBranchID, Convert.ToString(array[1]), (int)currentUser.TanType, (int)currentUser.QuarterId);
+            PageBindDT objPageBindDT = BusinessFacade.Instance.BindDataTable(SessionHelper.Current.SelectedBranchID, array[1], (int)currentUser.TanType, (int)currentUser.QuarterId);
             if (objPageBindDT.ErrorMsg != "")
                 return objPageBindDT.ErrorMsg;
             else
