@@ -47,23 +47,23 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 }
                 // Each key is tested on its own and not with else-if, so several jobs can run in
                 // one request, in the order KeyVal lists them.
-                foreach (kEYDATA kEYDATA in fileGeneration.KeyVal)
+                foreach (KeyData keyData in fileGeneration.KeyVal)
                 {
-                    if (kEYDATA.Key == "IsUbi")
+                    if (keyData.Key == "IsUbi")
                     {
-                        isUbi = Convert.ToBoolean(kEYDATA.Value);
+                        isUbi = Convert.ToBoolean(keyData.Value);
                     }
-                    if (kEYDATA.Key == "IsServiceEnable")
+                    if (keyData.Key == "IsServiceEnable")
                     {
-                        IsServiceEnable = Convert.ToBoolean(kEYDATA.Value);
+                        IsServiceEnable = Convert.ToBoolean(keyData.Value);
                     }
-                    if (kEYDATA.Key == "IsCorrectionStarted")
+                    if (keyData.Key == "IsCorrectionStarted")
                     {
-                        IsCorrectionStarted = Convert.ToBoolean(kEYDATA.Value);
+                        IsCorrectionStarted = Convert.ToBoolean(keyData.Value);
                     }
-                    if (kEYDATA.Key == "IDS")
+                    if (keyData.Key == "IDS")
                     {
-                        ViewState.Add("IsIDS", kEYDATA.Value.Trim());
+                        ViewState.Add("IsIDS", keyData.Value.Trim());
                         // Decrypt's result is checked for null only. An empty batch id still
                         // passes this check and reaches Convert.ToInt32 in the branches below.
                         if (!(SelBatchId == null))
@@ -118,9 +118,9 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
 
                     }
 
-                    if (kEYDATA.Key == "CHUP")
+                    if (keyData.Key == "CHUP")
                     {
-                        ViewState.Add("IsCHUP", kEYDATA.Value.Trim());
+                        ViewState.Add("IsCHUP", keyData.Value.Trim());
                         if (!(SelBatchId == null))
                         {
                             if (!IsPostBack)
@@ -175,7 +175,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
 
                     }
 
-                    if (kEYDATA.Key == "DON")
+                    if (keyData.Key == "DON")
                     {
                         if (!(SelBatchId == null))
                         {
@@ -184,7 +184,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                                 lbl_BatchName.Text = "CH Generation for " + SelBatchId + " batch is Processing";
                             }
 
-                            lblNilChallan.Text = kEYDATA.Value.Trim();
+                            lblNilChallan.Text = keyData.Value.Trim();
                             if (!IsPostBack)
                             {
                                 if (ConfigurationSettings.AppSettings.Get("SendStartMessageToSMS").ToUpper() == "YES")
@@ -220,10 +220,10 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
 
                     }
 
-                    if (kEYDATA.Key == "ACK")
+                    if (keyData.Key == "ACK")
                     {
                         string AckType = Request.QueryString["AckType"];
-                        ViewState.Add("IsACK", kEYDATA.Value.Trim());
+                        ViewState.Add("IsACK", keyData.Value.Trim());
                         if (!(SelBatchIdAcknowledgement == null))
                         {
 
@@ -260,7 +260,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                     }
 
 
-                    if (kEYDATA.Key == "EXPORTERRLOG")
+                    if (keyData.Key == "EXPORTERRLOG")
                     {
                         // The job runs unless both ids are null. It uses SelBatchId, or the
                         // acknowledgement batch id when only that one is given.
@@ -401,7 +401,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 lblProgress.Visible = true;
                 // This runs synchronously inside Page_Load. The page does not respond until the
                 // generator has finished.
-                GenerateReturnFile(Convert.ToInt32(SessionHelper.Current.SelectedBranchID), (int)SessionHelper.Current.batchStatusTypeForReturnFilling, (int)formTypeRetFilling, (int)quarterRetFilling, (int)(branch.AoType), isDeductorFile);
+                GenerateReturnFile(SessionHelper.Current.SelectedBranchID, (int)SessionHelper.Current.batchStatusTypeForReturnFilling, (int)formTypeRetFilling, (int)quarterRetFilling, (int)(branch.AoType), isDeductorFile);
                 BatchStatus.Current.StartButtonClicked = SessionHelper.Current.IsStartButtonClickForRetfilling;
 
 
@@ -445,9 +445,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         {
             if (SessionHelper.Current.IsStartButtonClickForRectification == true)
             {
-                string retVal;
-
-                int batchid = Convert.ToInt32(SessionHelper.Current.RectificationBatchID);
+                int batchid = SessionHelper.Current.RectificationBatchID;
                 int filestatus = SessionHelper.Current.Filestatus;
                 // A correction statement is generated only when the stored file status is
                 // RecordGenerationForVAGenerated. Any other status sets slot 11 to "1" without
@@ -458,8 +456,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                 }
                 else
                 {
-                    retVal = "1";
-                    returnString[11] = retVal;
+                    returnString[11] = "1";
                 }
 
                 // This copies the rectification-specific flag, not the
@@ -478,7 +475,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
     /// <summary>
     /// ErrLog builds the error-log result for a batch from the pan-correction parser in session.
     /// That parser must already be loaded, for example by the ACK branch; if it is null, the call
-    /// on line 451 throws.
+    /// that reads it throws.
     /// </summary>
     public void ErrLog(int batchID)
     {
@@ -507,18 +504,16 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         // ReturnFileValidCheck_CorrectionStat. If there are none, the array is empty and nothing
         // is appended.
         strErrorLog = SessionHelper.Current.XMLParserForPanCorrection.RemoveNamespace().Descendants("ReturnFileValidCheck_CorrectionStat").Descendants("ERR_LOG_P").Select(element => element.Value).ToArray();
-        foreach (string strPolicyDetailsError in strErrorLog)
+        foreach (string errorLogEntry in strErrorLog)
         {
             // Values are appended with no separator, so "#a" and "#b#" become "#a#b#".
-            recipeErrorLog += strPolicyDetailsError;
+            recipeErrorLog += errorLogEntry;
         }
 
 
         // Trim removes '#' from both ends only, so "#a#b#" becomes "a#b" and the inner separators
         // stay.
-        string tmpErrLog = recipeErrorLog.Trim('#');
-
-        recipeErrorLog = tmpErrLog;
+        recipeErrorLog = recipeErrorLog.Trim('#');
 
         returnResult = true;
         uptoResult = true;
@@ -655,9 +650,9 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
         pFileProcessingParams.BatchStatusType = batchStatusTypeAcknowledgement;
         pFileProcessingParams.Quater = Quarter.All;
 
-        FileProcessing.PanCorrectionAcknowledgement plk = new FileProcessing.PanCorrectionAcknowledgement(pFileProcessingParams);
-        plk.SubscribeStatusUpdate(this);
-        plk.Generate();
+        FileProcessing.PanCorrectionAcknowledgement acknowledgement = new FileProcessing.PanCorrectionAcknowledgement(pFileProcessingParams);
+        acknowledgement.SubscribeStatusUpdate(this);
+        acknowledgement.Generate();
 
     }
 
@@ -682,13 +677,13 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             // The two digits at index 3 and 4 of the year's text select the file layout, so
             // "ABC22X" gives 22. A shorter string, or one whose characters there are not digits,
             // throws; the catch below logs that and throws it on.
-            int HHHH = Convert.ToInt32(instance.Year.ToString().Substring(3, 2));
+            int layoutYear = Convert.ToInt32(instance.Year.Substring(3, 2));
             // Years up to 19 read an already local file with no download. 20 and 21 use the _2_1
             // settings. 22 and every later year use the _2_2 settings, so a new layout needs its
             // own branch here.
-            if (HHHH <= 19)
+            if (layoutYear <= 19)
             { CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_0_ForRecipe"] + batch.NEWFILEPATH)); }
-                else if (HHHH == 20||HHHH==21)
+                else if (layoutYear == 20||layoutYear==21)
                 {
                     ftpHelper ftpHelp = new ftpHelper();
                     // The first attempt downloads from the server path to the local path. If it
@@ -699,7 +694,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                         result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH);
                     CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1_ForRecipe"] + batch.NEWFILEPATH));
                 }
-                else if (HHHH == 22)
+                else if (layoutYear == 22)
                 {
                     ftpHelper ftpHelp = new ftpHelper();
                     bool result = ftpHelp.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2_ForRecipe"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2_ForRecipe"] + batch.NEWFILEPATH);
@@ -728,10 +723,10 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
             try
             { 
             ftpHelper ftpH = new ftpHelper();
-            int HHHH = Convert.ToInt32(instance.Year.ToString().Substring(3, 2));
-            if (HHHH <= 19)
+            int layoutYear = Convert.ToInt32(instance.Year.Substring(3, 2));
+            if (layoutYear <= 19)
             { CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath"] + batch.NEWFILEPATH)); }
-            else if (HHHH == 20 || HHHH==21)
+            else if (layoutYear == 20 || layoutYear==21)
             {
 
                 // This is the same fallback as the "78" area branch, but it uses the settings keys
@@ -741,7 +736,7 @@ public partial class Correction_Status : BasePage, System.Web.UI.ICallbackEventH
                             result = ftpH.StartDownload(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH);
                   CXML = File.ReadAllText(ConfigurationSettings.AppSettings["CorrectionXMLPathXSD"] + ftpH.GetXMLPath(ConfigurationSettings.AppSettings["CorrectionXMLPath_2_1"] + batch.NEWFILEPATH));
             }
-                else if (HHHH == 22)
+                else if (layoutYear == 22)
                 {
                     bool result = ftpH.StartDownload(ConfigurationSettings.AppSettings["ServerCorrectionPath_2_2"] + batch.NEWFILEPATH, ConfigurationSettings.AppSettings["CorrectionXMLPath_2_2"] + batch.NEWFILEPATH);
                         if (result == false)

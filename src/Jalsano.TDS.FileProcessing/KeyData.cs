@@ -6,7 +6,7 @@ namespace Jalsano.TDS.FileProcessing
     /// One entry of the batch page's job list: a job key (IDS, CHUP, DON, ACK, EXPORTERRLOG) or a
     /// flag (IsUbi, IsServiceEnable, IsCorrectionStarted), with its value.
     /// </summary>
-    public class kEYDATA
+    public class KeyData
     {
         public string Key { get; set; }
         public string Value { get; set; }
@@ -19,10 +19,10 @@ namespace Jalsano.TDS.FileProcessing
     {
         public FileGenerationData()
         {
-            KeyVal = new List<kEYDATA>();
+            KeyVal = new List<KeyData>();
         }
 
-        public List<kEYDATA> KeyVal { get; set; }
+        public List<KeyData> KeyVal { get; set; }
 
         /// <summary>
         /// Reads "Key=Value;Key=Value" (a key without '=' has the value "").
@@ -38,8 +38,8 @@ namespace Jalsano.TDS.FileProcessing
                 }
                 int separator = entry.IndexOf('=');
                 data.KeyVal.Add(separator < 0
-                    ? new kEYDATA { Key = entry.Trim(), Value = "" }
-                    : new kEYDATA { Key = entry.Substring(0, separator).Trim(), Value = entry.Substring(separator + 1) });
+                    ? new KeyData { Key = entry.Trim(), Value = "" }
+                    : new KeyData { Key = entry.Substring(0, separator).Trim(), Value = entry.Substring(separator + 1) });
             }
             return data;
         }
