@@ -90,7 +90,7 @@ public partial class Correction_Status : BasePage, System.Web.SessionState.IRequ
                             _stream.Close();
                             return;
                         }
-                        else
+                        else if (line.Split(',')[0] == "HD")
                         {
                             isFirstLine = false;
                             if (refId == "")

@@ -63,8 +63,8 @@ namespace Tests
                 SaveAck(site, "4400110", zip, "3");
                 Assert.Contains("Correction Statement Acknowledgement (Form24) remaining Amount(Challan/ Bank Challan Number) uploaded successfully. Token number: 4400110.", site.Alerts());
                 Assert.Equal("REF778899", site.Text("ucDealCheck_lblReference"));
-                // Each line of the summary is dealt with; the last, a detail id, has no status text.
-                Assert.Equal("", site.Text("ucDealCheck_lblStatus"));
+                // The status comes from the HD line alone, not from the detail ids after it.
+                Assert.Equal("Consolidated file", site.Text("ucDealCheck_lblStatus"));
                 DataTable rows = Database.Query("SELECT DETAILFILE, LINE FROM CORRACKSTATUS WHERE TOKENNO = '4400110' ORDER BY DETAILFILE, LINENO");
                 Assert.Equal(new[] { "PV08352101.txt", "PV08352101.txt", "PV08352102.txt", "PV08352102.txt" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["DETAILFILE"]));
                 Assert.Equal("DD,102,BBBPB2222B,250.00", rows.Rows[3]["LINE"]);
